@@ -1,0 +1,14 @@
+using System;
+
+namespace SYLELIN.OctEngine.ConnectionManager
+{
+    [Serializable]
+    public enum BindingCode
+    {
+        None,
+        NamedPipes,
+        Tcp,
+        Basic,
+        WSHttp,
+    }
+}
