@@ -13,7 +13,7 @@ namespace SYLELIN.Utility
             using(Process cmdProcess = new Process())
             {
                 ProcessStartInfo cmdStartInfo = new ProcessStartInfo();
-                cmdStartInfo.FileName = @"CMD.EXE ";
+                cmdStartInfo.FileName = @"CMD.EXE";
                 cmdStartInfo.RedirectStandardError = false;
                 cmdStartInfo.RedirectStandardOutput = false;
                 cmdStartInfo.RedirectStandardInput = false;
