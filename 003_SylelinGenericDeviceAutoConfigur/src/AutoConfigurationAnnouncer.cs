@@ -48,6 +48,19 @@ namespace Sylelin.GenericDevice.AutoConfiguration
 
         private bool enforceUniqueServiceName;
 
+        /// <summary>Announces and browses through DNS-SD (Apple.DNSSD), serving the device configuration over HTTP.</summary>
+        public AutoConfigurationAnnouncer(IAutoConfigurationLogger logger)
+        {
+            Contract.Requires<ArgumentNullException>(logger != null);
+
+            this.logger = logger;
+            this.dnsService = new DNSServiceFacade();
+            this.restClientFactory = () => new RestClient();
+            this.restServiceHostFactory = RestServiceHost.Create;
+            this.dnsBrowsers = new ConcurrentDictionary<string, ServiceRef>();
+            this.services = new ConcurrentDictionary<string, ServiceInfo>();
+        }
+
         public event EventHandler<AsyncCompletedEventArgs> AnnouncementCompleted;
 
         public event EventHandler<ServiceEventArgs> ServiceFound;
@@ -824,7 +837,7 @@ namespace Sylelin.GenericDevice.AutoConfiguration
         {
             Contract.Requires<ArgumentNullException>(deviceConfigurationElement != null);
 
-            if (deviceConfigurationElement.Name != "deviceConfigurationElement")
+            if (deviceConfigurationElement.Name != "deviceConfiguration")
             {
                 return;
             }

@@ -1,0 +1,92 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml.Linq;
+using Sylelin.GenericDevice.AutoConfiguration;
+using Xunit;
+
+namespace Sylelin.Networking.Gateway.Tests
+{
+    public class DiscoveryTests
+    {
+        [Fact]
+        public void AnnouncementOfTheGatewayIsSeenByABrowse()
+        {
+            string aet = "GW" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant();
+            var discover = new DiscoverForum();
+            using (var browser = new AutoConfigurationAnnouncer(new Logging()))
+            {
+                discover.Announce("Gateway_" + aet, aet, "11113");
+                browser.BeginBrowse("_czmgd._tcp");
+                IServiceInfo found = null;
+                Assert.True(SpinWait.SpinUntil(() => (found = browser.GetResolvedServices().FirstOrDefault(s => s.AutoConfiguration.Contains(aet))) != null, 15000));
+                XElement dicom = XElement.Parse(found.AutoConfiguration).Element("dicomConfiguration");
+                Assert.Equal(new[] { aet, "Gateway_" + aet, "11113", "OPT" },
+                    new[] { "applicationEntityTitle", "stationName", "port", "modality" }.Select(n => dicom.Element(n).Value));
+                Assert.StartsWith("SYLELIN_", found.ServiceName);
+                Assert.InRange(found.Port, 24500, 24504);
+
+                discover.StopAnnounce();
+                Assert.True(SpinWait.SpinUntil(() => browser.GetResolvedServices().All(s => s.FullName != found.FullName), 5000));
+            }
+        }
+
+        [Fact]
+        public void ForumIsFoundWithItsConfigurationAndGivesATempAE()
+        {
+            string name = "FORUM " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            ForumServer server;
+            using (server = ForumServer.Start(name))
+            {
+                var discover = new DiscoverForum { ResolvedServicesDelay = 3000 };
+                IServiceInfo forum = discover.GetForumInfo.Single(s => s.ServiceName == name);
+                Assert.Equal("127.0.0.1", forum.AutoConfigurationUri.Host);
+                Assert.Contains("<dicomStorageConfiguration><applicationEntityTitle>FORUMARCHIVE<", forum.AutoConfiguration);
+
+                Assert.True(FORUMAETitleProvider.GetTempAET("127.0.0.1", server.Port, out string aet, out int port));
+                Assert.StartsWith("TMPAE", aet);
+                Assert.Equal(11113, port);
+            }
+
+            // the FORUM is gone: no temp AE
+            Assert.False(FORUMAETitleProvider.GetTempAET("127.0.0.1", server.Port, out string none, out int zero));
+            Assert.Equal(new object[] { "", 0 }, new object[] { none, zero });
+        }
+    }
+
+    /// <summary>Runs the FORUM stand-in (stubs/ForumServer) as its own process; Dispose stops it.</summary>
+    class ForumServer : IDisposable
+    {
+        Process process;
+
+        public int Port { get; private set; }
+
+        /// <summary>Starts the stand-in on a free port of 127.0.0.1.</summary>
+        public static ForumServer Start(string name)
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ForumServer.exe");
+            bool mono = Type.GetType("Mono.Runtime") != null;
+            var info = new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + "--port " + port + " --name \"" + name + "\"")
+            {
+                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
+            };
+            var server = new ForumServer { process = Process.Start(info), Port = port };
+            Assert.Contains("FORUM stand-in", server.process.StandardOutput.ReadLine());
+            return server;
+        }
+
+        public void Dispose()
+        {
+            process.StandardInput.WriteLine("quit");
+            if (!process.WaitForExit(5000))
+                process.Kill();
+            process.Dispose();
+        }
+    }
+}
