@@ -443,7 +443,7 @@ namespace Sylelin.Networking.Gateway
             _repository.StorageCommitSameAsStorage = _chkStorageCommitSame.Checked;
 
             // Query - if no input, assign white space for AE, (empty string won't get saved)
-            if (!string.IsNullOrEmpty(_txtQueryAETitle.Text + _mtxtQueryIPAddr.Text + _mtxtQueryIPAddr.Text))
+            if (!string.IsNullOrEmpty(_txtQueryAETitle.Text + _mtxtQueryIPAddr.Text + _mtxtQueryPort.Text))
             {
                 _repository.QueryAE = _txtQueryAETitle.Text.Trim();
                 _repository.QueryIP = _mtxtQueryIPAddr.Text.Trim();
@@ -1017,20 +1017,20 @@ namespace Sylelin.Networking.Gateway
         private bool UpdateTestIndicators()
         {
             IVerificationResponse vResp = VerificationResponseData;
-            _stoplightMWL.State = vResp.MwlProviderAvailable ? TrafficLightState.On :
-                  (string.IsNullOrEmpty(_txtMWLAETitle.Text + _mtxtMWLIPAddr.Text + _mtxtMWLPort.Text) ? TrafficLightState.Off : TrafficLightState.Failure);
+            _stoplightMWL.State = vResp.MwlProviderAvailable ? TrafficLightState.Go :
+                  (string.IsNullOrEmpty(_txtMWLAETitle.Text + _mtxtMWLIPAddr.Text + _mtxtMWLPort.Text) ? TrafficLightState.Off : TrafficLightState.Stop);
 
-            _stoplightStorage.State = vResp.StorageProviderAvailable ? TrafficLightState.On :
-                 (string.IsNullOrEmpty(_txtStorageAETitle.Text + _mtxtStorageIPAddr.Text + _mtxtStoragePort.Text) ? TrafficLightState.Off : TrafficLightState.Failure);
+            _stoplightStorage.State = vResp.StorageProviderAvailable ? TrafficLightState.Go :
+                 (string.IsNullOrEmpty(_txtStorageAETitle.Text + _mtxtStorageIPAddr.Text + _mtxtStoragePort.Text) ? TrafficLightState.Off : TrafficLightState.Stop);
 
-            _stoplightStorageCommit.State = vResp.StorageCommitProviderAvailable ? TrafficLightState.On :
-                 (string.IsNullOrEmpty(_txtStorageCommitAETitle.Text + _mtxtStorageCommitIPAddr.Text + _mtxtStorageCommitPort.Text) ? TrafficLightState.Off : TrafficLightState.Failure);
+            _stoplightStorageCommit.State = vResp.StorageCommitProviderAvailable ? TrafficLightState.Go :
+                 (string.IsNullOrEmpty(_txtStorageCommitAETitle.Text + _mtxtStorageCommitIPAddr.Text + _mtxtStorageCommitPort.Text) ? TrafficLightState.Off : TrafficLightState.Stop);
 
-            _stoplightQuery.State = vResp.QueryProviderAvailable ? TrafficLightState.On :
-                  (string.IsNullOrEmpty(_txtQueryAETitle.Text + _mtxtQueryIPAddr.Text + _mtxtQueryPort.Text) ? TrafficLightState.Off : TrafficLightState.Failure);
+            _stoplightQuery.State = vResp.QueryProviderAvailable ? TrafficLightState.Go :
+                  (string.IsNullOrEmpty(_txtQueryAETitle.Text + _mtxtQueryIPAddr.Text + _mtxtQueryPort.Text) ? TrafficLightState.Off : TrafficLightState.Stop);
 
-            _stoplightRetrieve.State = vResp.RetrieveProviderAvailable ? TrafficLightState.On :
-                 (string.IsNullOrEmpty(_txtRetrieveAETitle.Text + _mtxtRetrieveIPAddr.Text + _mtxtRetrievePort.Text) ? TrafficLightState.Off : TrafficLightState.Failure);
+            _stoplightRetrieve.State = vResp.RetrieveProviderAvailable ? TrafficLightState.Go :
+                 (string.IsNullOrEmpty(_txtRetrieveAETitle.Text + _mtxtRetrieveIPAddr.Text + _mtxtRetrievePort.Text) ? TrafficLightState.Off : TrafficLightState.Stop);
 
             return (vResp.MwlProviderAvailable && vResp.StorageProviderAvailable &&
                        vResp.StorageCommitProviderAvailable && vResp.QueryProviderAvailable &&

@@ -2,7 +2,6 @@ using System;
 using System.Net.Sockets;
 using System.Net;
 using System.Threading;
-using SYLELIN.ChameleonSDK;
 using LUCSharp;
 using SYLELIN.Utility.Logging;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Net;
 using System.Threading;
-using SYLELIN.ChameleonSDK;
 using LUCSharp;
 using SYLELIN.Utility.Logging;
 

@@ -74,7 +74,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
             {
                 // Each get asks the engine whether the data exists; when it no longer does, the
                 // cached wrapper is disposed and dropped so a stale wrapper is never handed out.
-                if (this._clientSession.ScanDataProxyWrapper.IsNull(this._acquisitionDataInstanceId, ScanDataInstanceId.ExternalFundus))
+                if (this._clientSession.ScanDataProxyWrapper.IsNull(this._acquisitionDataInstanceId, ScanDataInstanceId.AcquisitionDataExternalFundusData))
                 {
                     if (this._externalFundusData != null)
                         this._externalFundusData.Dispose();
@@ -87,7 +87,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                     // exists, so callers may hold on to it until the engine reports the data as
                     // gone.
                     if (this._externalFundusData == null)
-                        this._externalFundusData = new FundusScanDataClient(this._clientSession, this._acquisitionDataInstanceId, ScanDataInstanceId.ExternalFundus);
+                        this._externalFundusData = new FundusScanDataClient(this._clientSession, this._acquisitionDataInstanceId, ScanDataInstanceId.AcquisitionDataExternalFundusData);
                     return this._externalFundusData;
                 }
             }
@@ -128,7 +128,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
         {
             get
             {
-                if (this._clientSession.ScanDataProxyWrapper.IsNull(this._acquisitionDataInstanceId, ScanDataInstanceId.Fundus))
+                if (this._clientSession.ScanDataProxyWrapper.IsNull(this._acquisitionDataInstanceId, ScanDataInstanceId.AcquisitionDataFundusData))
                 {
                     if (this._fundusData != null)
                         this._fundusData.Dispose();
@@ -138,7 +138,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 else
                 {
                     if (this._fundusData == null)
-                        this._fundusData = new FundusScanDataClient(this._clientSession, this._acquisitionDataInstanceId, ScanDataInstanceId.Fundus);
+                        this._fundusData = new FundusScanDataClient(this._clientSession, this._acquisitionDataInstanceId, ScanDataInstanceId.AcquisitionDataFundusData);
                     return this._fundusData;
                 }
             }
@@ -156,7 +156,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
         {
             get
             {
-                if (this._clientSession.ScanDataProxyWrapper.IsNull(this._acquisitionDataInstanceId, ScanDataInstanceId.FundusCirrusFormat))
+                if (this._clientSession.ScanDataProxyWrapper.IsNull(this._acquisitionDataInstanceId, ScanDataInstanceId.AcquisitionDataFundusDataCirrusFormat))
                 {
                     if (this._fundusDataCirrusFormat != null)
                         this._fundusDataCirrusFormat.Dispose();
@@ -166,7 +166,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 else
                 {
                     if (this._fundusDataCirrusFormat == null)
-                        this._fundusDataCirrusFormat = new FundusScanDataClient(this._clientSession, this._acquisitionDataInstanceId, ScanDataInstanceId.FundusCirrusFormat);
+                        this._fundusDataCirrusFormat = new FundusScanDataClient(this._clientSession, this._acquisitionDataInstanceId, ScanDataInstanceId.AcquisitionDataFundusDataCirrusFormat);
                     return this._fundusDataCirrusFormat;
                 }
             }
@@ -184,7 +184,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
         {
             get
             {
-                if (this._clientSession.ScanDataProxyWrapper.IsNull(this._acquisitionDataInstanceId, ScanDataInstanceId.Lorefo))
+                if (this._clientSession.ScanDataProxyWrapper.IsNull(this._acquisitionDataInstanceId, ScanDataInstanceId.AcquisitionDataLoReFoData))
                 {
                     if (this._loReFoData != null)
                         this._loReFoData.Dispose();
@@ -194,7 +194,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 else
                 {
                     if (this._loReFoData == null)
-                        this._loReFoData = new LoReFoScanDataClient(this._clientSession, this._acquisitionDataInstanceId, ScanDataInstanceId.Lorefo);
+                        this._loReFoData = new LoReFoScanDataClient(this._clientSession, this._acquisitionDataInstanceId, ScanDataInstanceId.AcquisitionDataLoReFoData);
                     return this._loReFoData;
                 }
             }
@@ -211,7 +211,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
         {
             get
             {
-                if (this._clientSession.ScanDataProxyWrapper.IsNull(this._acquisitionDataInstanceId, ScanDataInstanceId.LorefoCirrusFormat))
+                if (this._clientSession.ScanDataProxyWrapper.IsNull(this._acquisitionDataInstanceId, ScanDataInstanceId.AcquisitionDataLoReFoDataCirrusFormat))
                 {
                     if (this._loReFoDataCirrusFormat != null)
                         this._loReFoDataCirrusFormat.Dispose();
@@ -221,7 +221,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 else
                 {
                     if (this._loReFoDataCirrusFormat == null)
-                        this._loReFoDataCirrusFormat = new LoReFoScanDataClient(this._clientSession, this._acquisitionDataInstanceId, ScanDataInstanceId.LorefoCirrusFormat);
+                        this._loReFoDataCirrusFormat = new LoReFoScanDataClient(this._clientSession, this._acquisitionDataInstanceId, ScanDataInstanceId.AcquisitionDataLoReFoDataCirrusFormat);
                     return this._loReFoDataCirrusFormat;
                 }
             }

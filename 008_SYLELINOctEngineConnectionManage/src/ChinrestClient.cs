@@ -19,7 +19,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
         
         public ChinrestClient(OctEngineControllerClient parentController, ClientSession _clientSession)
-            :base (_clientSession, InstanceType.CHINREST_SERVICE)
+            :base (_clientSession, InstanceType.Chinrest)
         {
             _parentController = parentController;
         }
@@ -41,7 +41,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
         {
             switch ((ChinrestEventType)eventRecord.EventType)
             {
-                case ChinrestEventType.EYE_SENSOR_STATUS:
+                case ChinrestEventType.EyeSensorStatusChanged:
                     DataChangedEventData<EyeSensor> eyeSensorStatus = eventRecord.EyeSensorDataChangedEventDataArgs;
                     DataChangedEventArgs<EyeSensor> eyeSensorDataChangedEventArgs = eyeSensorStatus.ToDataChangedEventArgs();
                     // Copy-free null check; a handler removed on another thread between the check
@@ -49,7 +49,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                     if (_eyeSensorStatusChangedEvent != null)
                         _eyeSensorStatusChangedEvent(this, eyeSensorDataChangedEventArgs);
                     break;
-                case ChinrestEventType.HOME_COMPLETE:
+                case ChinrestEventType.HomeComplete:
                     // Home completion arrives in the exception-status payload of the record and is
                     // converted to a motor-move-complete argument.
                     MotorMoveCompleteEventArgs homeComplete = eventRecord.ExceptionStatusEventDataArgs.ToMotorMoveCompleteEventArgs();
@@ -87,7 +87,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 // attaches; later handlers share that one server-side subscription.
                 if (_eyeSensorStatusChangedEvent == null)
                 {
-                    ClientSession.ChinrestProxyWrapper.SubscribeEvent(ClientSession.SessionId, ChinrestEventType.EYE_SENSOR_STATUS);
+                    ClientSession.ChinrestProxyWrapper.SubscribeEvent(ClientSession.SessionId, ChinrestEventType.EyeSensorStatusChanged);
                 }
                 _eyeSensorStatusChangedEvent += value;
             }
@@ -107,7 +107,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 if (_eyeSensorStatusChangedEvent == null)
                 {
                     if (resetSession)
-                        ClientSession.ChinrestProxyWrapper.UnsubscribeEvent(ClientSession.SessionId, ChinrestEventType.EYE_SENSOR_STATUS);
+                        ClientSession.ChinrestProxyWrapper.UnsubscribeEvent(ClientSession.SessionId, ChinrestEventType.EyeSensorStatusChanged);
                 }
             }
         }
@@ -124,7 +124,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 // One remote subscription per session covers all local HomeComplete handlers.
                 if (_homeCompleteEvent == null)
                 {
-                    ClientSession.ChinrestProxyWrapper.SubscribeEvent(ClientSession.SessionId, ChinrestEventType.HOME_COMPLETE);
+                    ClientSession.ChinrestProxyWrapper.SubscribeEvent(ClientSession.SessionId, ChinrestEventType.HomeComplete);
                 }
                 _homeCompleteEvent += value;
             }
@@ -142,7 +142,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 if (_homeCompleteEvent == null)
                 {
                     if(resetSession)
-                        ClientSession.ChinrestProxyWrapper.UnsubscribeEvent(ClientSession.SessionId, ChinrestEventType.HOME_COMPLETE);
+                        ClientSession.ChinrestProxyWrapper.UnsubscribeEvent(ClientSession.SessionId, ChinrestEventType.HomeComplete);
                 }
             }
         }

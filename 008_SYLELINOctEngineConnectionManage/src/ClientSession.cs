@@ -6,6 +6,7 @@ using System.Windows;
 using System.ComponentModel;
 using System.ServiceModel;
 using SYLELIN.OctEngine.Wcf.Utility.LargeDataTransfer;
+using SYLELIN.OctEngine.ConnectionManager.Properties;
 
 namespace SYLELIN.OctEngine.ConnectionManager
 {
@@ -416,10 +417,10 @@ namespace SYLELIN.OctEngine.ConnectionManager
 		{
 			switch (instanceType)
 			{
-				case InstanceType.ChinrestController:
+				case InstanceType.Chinrest:
 					_chinrestProxyWrapper.SubscribeEvent(_sessionId, (ChinrestEventType)eventTypeId);
 					break;
-				case InstanceType.AcquisitionController:
+				case InstanceType.Controller:
 					_acquisitionControllerProxyWrapper.SubscribeEvent(_sessionId, (AcquisitionControllerEventType)eventTypeId);
 					break;
 				case InstanceType.FirmwareController:
@@ -454,10 +455,10 @@ namespace SYLELIN.OctEngine.ConnectionManager
 		{
 			switch (instanceType)
 			{
-				case InstanceType.ChinrestController:
+				case InstanceType.Chinrest:
 					Console.WriteLine("Chinrest " + (ChinrestEventType)eventTypeId);
 					break;
-				case InstanceType.AcquisitionController:
+				case InstanceType.Controller:
 					Console.WriteLine("OCT Controller " + (AcquisitionControllerEventType)eventTypeId);
 					break;
 				case InstanceType.FirmwareController:

@@ -11,7 +11,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
     public CorrectedScanDataClient(ClientSession clientSession, int acquisitionDataInstanceId)
       : base(0)
     {
-      this._scanDataClient = new ScanDataClient(clientSession, acquisitionDataInstanceId, ScanDataInstanceId.CorrectedScanData);
+      this._scanDataClient = new ScanDataClient(clientSession, acquisitionDataInstanceId, ScanDataInstanceId.AcquisitionDataOctDataCorrectedScanData);
     }
 
     public CorrectedScanDataClient(int size)

@@ -11,7 +11,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
     public CubeScanDataClient(ClientSession clientSession, int acquisitionDataInstanceId)
       : base((OctScanData)null)
     {
-      this._scanDataClient = new ScanDataClient(clientSession, acquisitionDataInstanceId, ScanDataInstanceId.CubeScanData);
+      this._scanDataClient = new ScanDataClient(clientSession, acquisitionDataInstanceId, ScanDataInstanceId.AcquisitionDataOctDataCubeScanData);
     }
 
     public CubeScanDataClient(OctScanData octScanData)

@@ -19,7 +19,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
     public override string SaveRawData(AcquisitionData rawData)
     {
-      if (OctManager.BindingCode == ServiceBindingCode.NonRemote)
+      if (OctManager.BindingCode == BindingCode.None)
       {
         return base.SaveRawData(rawData);
       }

@@ -15,7 +15,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
             : base(0)
         {
             _scanDataClient = new ScanDataClient(clientSession, acquisitionDataInstanceId,
-                ScanDataInstanceId.EnhancedRasterScanData);
+                ScanDataInstanceId.AcquisitionDataOctDataEnhancedRasterScanData);
         }
 
         public override string AlgorithmVersion

@@ -182,7 +182,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
         private void InitialzieInstances()
         {
             // The Sld client shares this camera's session and uses the fixed Instance identifier.
-            _sld = new SldClient(this.ClientSession, SldInstanceId.Instance);
+            _sld = new SldClient(this.ClientSession, SldInstanceId.FundusCameraSld);
 
         }
 

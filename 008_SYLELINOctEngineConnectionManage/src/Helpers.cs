@@ -20,11 +20,51 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
             // The message box blocks until dismissed; shutdown and the exception only happen after
             // the user clicks OK.
-            System.Windows.MessageBox.Show(msg, "SYLELIN.OctEngine.ConectionManager", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
-            System.Windows.Application.Current.Shutdown();
+            if (IsWpfApplication())
+            {
+                ShowMessageAndShutdown(msg);
+            }
+            else
+            {
+                // No WPF application (always so under Mono, which has no WPF): the message goes to the error output.
+                Console.Error.WriteLine(msg);
+            }
             // Shutdown only queues the exit, so the throw stops the caller from carrying on with a
             // missing remote call.
             throw new NotImplementedException();
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void ShowMessageAndShutdown(string msg)
+        {
+            System.Windows.MessageBox.Show(msg, "SYLELIN.OctEngine.ConectionManager", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+            System.Windows.Application.Current.Shutdown();
+        }
+
+        /// <summary>
+        /// True inside a WPF application. Where WPF itself is missing (Mono), the method that reads
+        /// Application.Current cannot even be compiled, which counts as "no WPF application".
+        /// </summary>
+        internal static bool IsWpfApplication()
+        {
+            try
+            {
+                return GetWpfApplicationDispatcher() != null;
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+                return false;
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static System.Windows.Threading.Dispatcher GetWpfApplicationDispatcher()
+        {
+            return System.Windows.Application.Current == null ? null : System.Windows.Application.Current.Dispatcher;
         }
 
         private static object syncRoot = new Object();

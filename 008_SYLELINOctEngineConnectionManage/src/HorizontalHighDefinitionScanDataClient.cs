@@ -25,7 +25,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
             // The instance id is fixed here, so this adapter always addresses the horizontal
             // high-definition scan data of the given acquisition.
-            _scanDataClient = new ScanDataClient(clientSession, acquisitionDataInstanceId, ScanDataInstanceId.HorizontalHighDefinition);
+            _scanDataClient = new ScanDataClient(clientSession, acquisitionDataInstanceId, ScanDataInstanceId.AcquisitionDataOctDataHorizontalHighDefinitionScanData);
         }
 
         public override string AlgorithmVersion

@@ -172,11 +172,11 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
             // Only these five property changes are subscribed. RaiseEvent handles the same five,
             // so keep the two lists in step.
-            _clientSession.ImageSettingsProxyWrapper.SubscribeEvent(this._clientSession.SessionId, this._instanceId, ImageSettingsEventType.BrightnessColorModePropertyChanged);
-            _clientSession.ImageSettingsProxyWrapper.SubscribeEvent(this._clientSession.SessionId, this._instanceId, ImageSettingsEventType.BrightnessMonoPropertyChanged);
-            _clientSession.ImageSettingsProxyWrapper.SubscribeEvent(this._clientSession.SessionId, this._instanceId, ImageSettingsEventType.ContrastColorModePropertyChanged);
-            _clientSession.ImageSettingsProxyWrapper.SubscribeEvent(this._clientSession.SessionId, this._instanceId, ImageSettingsEventType.ContrastMonoPropertyChanged);
-            _clientSession.ImageSettingsProxyWrapper.SubscribeEvent(this._clientSession.SessionId, this._instanceId, ImageSettingsEventType.GammaPropertyChanged);
+            _clientSession.ImageSettingsProxyWrapper.SubscribeEvent(this._clientSession.SessionId, this._instanceId, ImageSettingsEventType.BrightnessColorChanged);
+            _clientSession.ImageSettingsProxyWrapper.SubscribeEvent(this._clientSession.SessionId, this._instanceId, ImageSettingsEventType.BrightnessMonoChanged);
+            _clientSession.ImageSettingsProxyWrapper.SubscribeEvent(this._clientSession.SessionId, this._instanceId, ImageSettingsEventType.ContrastColorChanged);
+            _clientSession.ImageSettingsProxyWrapper.SubscribeEvent(this._clientSession.SessionId, this._instanceId, ImageSettingsEventType.ContrastMonoChanged);
+            _clientSession.ImageSettingsProxyWrapper.SubscribeEvent(this._clientSession.SessionId, this._instanceId, ImageSettingsEventType.GammaChanged);
 
             // This is set only after all five calls succeed. If one throws, the flag stays false
             // even though some events may already be registered.
@@ -188,11 +188,11 @@ namespace SYLELIN.OctEngine.ConnectionManager
         {
             try
             {
-                _clientSession.ImageSettingsProxyWrapper.UnsubscribeEvent(this._clientSession.SessionId, this._instanceId, ImageSettingsEventType.BrightnessColorModePropertyChanged);
-                _clientSession.ImageSettingsProxyWrapper.UnsubscribeEvent(this._clientSession.SessionId, this._instanceId, ImageSettingsEventType.BrightnessMonoPropertyChanged);
-                _clientSession.ImageSettingsProxyWrapper.UnsubscribeEvent(this._clientSession.SessionId, this._instanceId, ImageSettingsEventType.ContrastColorModePropertyChanged);
-                _clientSession.ImageSettingsProxyWrapper.UnsubscribeEvent(this._clientSession.SessionId, this._instanceId, ImageSettingsEventType.ContrastMonoPropertyChanged);
-                _clientSession.ImageSettingsProxyWrapper.UnsubscribeEvent(this._clientSession.SessionId, this._instanceId, ImageSettingsEventType.GammaPropertyChanged);
+                _clientSession.ImageSettingsProxyWrapper.UnsubscribeEvent(this._clientSession.SessionId, this._instanceId, ImageSettingsEventType.BrightnessColorChanged);
+                _clientSession.ImageSettingsProxyWrapper.UnsubscribeEvent(this._clientSession.SessionId, this._instanceId, ImageSettingsEventType.BrightnessMonoChanged);
+                _clientSession.ImageSettingsProxyWrapper.UnsubscribeEvent(this._clientSession.SessionId, this._instanceId, ImageSettingsEventType.ContrastColorChanged);
+                _clientSession.ImageSettingsProxyWrapper.UnsubscribeEvent(this._clientSession.SessionId, this._instanceId, ImageSettingsEventType.ContrastMonoChanged);
+                _clientSession.ImageSettingsProxyWrapper.UnsubscribeEvent(this._clientSession.SessionId, this._instanceId, ImageSettingsEventType.GammaChanged);
 
                 // This is not reached if any unsubscribe throws, so the flag stays true and the
                 // next SubscribeEvents will try to unsubscribe again.
@@ -209,19 +209,19 @@ namespace SYLELIN.OctEngine.ConnectionManager
             // Event types outside the five subscribed ones are ignored without an error.
             switch (eventType)
             {
-                case ImageSettingsEventType.BrightnessColorModePropertyChanged:
+                case ImageSettingsEventType.BrightnessColorChanged:
                     this.OnBrightnessColorChanged(args);
                     break;
-                case ImageSettingsEventType.BrightnessMonoPropertyChanged:
+                case ImageSettingsEventType.BrightnessMonoChanged:
                     this.OnBrightnessMonoChanged(args);
                     break;
-                case ImageSettingsEventType.ContrastColorModePropertyChanged:
+                case ImageSettingsEventType.ContrastColorChanged:
                     this.OnContrastColorChanged(args);
                     break;
-                case ImageSettingsEventType.ContrastMonoPropertyChanged:
+                case ImageSettingsEventType.ContrastMonoChanged:
                     this.OnContrastMonoChanged(args);
                     break;
-                case ImageSettingsEventType.GammaPropertyChanged:
+                case ImageSettingsEventType.GammaChanged:
                     this.OnGammaChanged(args);
                     break;
             }

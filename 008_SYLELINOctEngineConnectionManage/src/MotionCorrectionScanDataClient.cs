@@ -6,7 +6,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
 {
     /// <summary>
     /// Motion-correction scan data whose state lives entirely in a ScanDataClient bound to
-    /// ScanDataInstanceId.OctAnalysis. The base instance only supplies the type, and every override
+    /// ScanDataInstanceId.AcquisitionDataOctDataMotionCorrectionScanData. The base instance only supplies the type, and every override
     /// forwards to the client.
     /// </summary>
     public class MotionCorrectionScanDataClient : MotionCorrectionScanData
@@ -21,7 +21,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
             : base(0)
         {
             // The acquisition id and this fixed scan-data id together select the remote scan data.
-            _scanDataClient = new ScanDataClient(clientSession, acquisitionDataInstanceId, ScanDataInstanceId.OctAnalysis);
+            _scanDataClient = new ScanDataClient(clientSession, acquisitionDataInstanceId, ScanDataInstanceId.AcquisitionDataOctDataMotionCorrectionScanData);
         }
 
         #region Overrides

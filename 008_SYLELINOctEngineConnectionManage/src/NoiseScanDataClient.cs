@@ -6,7 +6,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
 {
     /// <summary>
     /// Noise-analysis scan data whose state lives entirely in a ScanDataClient bound to
-    /// ScanDataInstanceId.NoiseAnalysis. Every override forwards to the client.
+    /// ScanDataInstanceId.AcquisitionDataOctDataNoiseScanData. Every override forwards to the client.
     /// </summary>
     public class NoiseScanDataClient : NoiseScanData
     {
@@ -20,7 +20,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
             : base(0)
         {
             // The acquisition id and this fixed scan-data id together select the remote scan data.
-            _scanDataClient = new ScanDataClient(clientSession, acquisitionDataInstanceId, ScanDataInstanceId.NoiseAnalysis);
+            _scanDataClient = new ScanDataClient(clientSession, acquisitionDataInstanceId, ScanDataInstanceId.AcquisitionDataOctDataNoiseScanData);
         }
 
         #region Overrides

@@ -46,7 +46,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
             switch (eventType)
             {
-                case OctCameraEventType.StartedEvent:
+                case OctCameraEventType.Started:
                     {
                         // The host may deliver an event after the last local handler is removed.
                         // This check keeps that case from raising on a null delegate.
@@ -324,7 +324,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 // event once per session.
                 if (_startedEvent == null)
                 {
-                    ClientSession.OctCameraProxyWrapper.SubscribeEvent(ClientSession.SessionId, OctCameraEventType.StartedEvent);
+                    ClientSession.OctCameraProxyWrapper.SubscribeEvent(ClientSession.SessionId, OctCameraEventType.Started);
                 }
                 _startedEvent += value;
             }
@@ -345,7 +345,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 {
                     if (hasSubscribers)
                     {
-                        ClientSession.OctCameraProxyWrapper.UnsubscribeEvent(ClientSession.SessionId, OctCameraEventType.StartedEvent);
+                        ClientSession.OctCameraProxyWrapper.UnsubscribeEvent(ClientSession.SessionId, OctCameraEventType.Started);
                     }
                 }
             }
@@ -459,12 +459,12 @@ namespace SYLELIN.OctEngine.ConnectionManager
         #region Internal Functions
 
         /// <summary>
-        /// The SLD client shares this session and is identified by SldInstanceId.OctCamera, so its
+        /// The SLD client shares this session and is identified by SldInstanceId.OctCameraSld, so its
         /// calls go to the camera's SLD on the host.
         /// </summary>
         private void InitialzieInstances()
         {
-            _sld = new SldClient(ClientSession, SldInstanceId.OctCamera);
+            _sld = new SldClient(ClientSession, SldInstanceId.OctCameraSld);
         }
 
         #endregion

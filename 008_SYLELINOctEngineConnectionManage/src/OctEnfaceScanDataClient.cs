@@ -6,7 +6,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
 {
     /// <summary>
     /// En-face scan data whose state lives entirely in a ScanDataClient bound to
-    /// ScanDataInstanceId.OctEnface. Every override forwards to the client.
+    /// ScanDataInstanceId.AcquisitionDataOctDataOctEnfaceScanData. Every override forwards to the client.
     /// </summary>
     public class OctEnfaceScanDataClient : OctEnfaceScanData
     {
@@ -19,7 +19,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
         public OctEnfaceScanDataClient(ClientSession clientSession, int acquisitionDataInstanceId)
         {
             // The acquisition id and this fixed scan-data id together select the remote scan data.
-            _scanDataClient = new ScanDataClient(clientSession, acquisitionDataInstanceId, ScanDataInstanceId.OctEnface);
+            _scanDataClient = new ScanDataClient(clientSession, acquisitionDataInstanceId, ScanDataInstanceId.AcquisitionDataOctDataOctEnfaceScanData);
         }
 
         #region Overrides

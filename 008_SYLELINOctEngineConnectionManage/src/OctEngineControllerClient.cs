@@ -57,7 +57,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
         private event EventHandler<EventArgs> _useExternalFundusImageValueChangedEvent;
 
         internal OctEngineControllerClient(ClientSession clientSession, string pathOctEngineConfiguration)
-            : base(clientSession, InstanceType.OctEngineController)
+            : base(clientSession, InstanceType.Controller)
         {
             _pathOctEngineConfiguration = pathOctEngineConfiguration;
 
@@ -257,7 +257,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                         _acquisitionTypeChangedEvent(this, atArgs);
                     }
                     break;
-                case AcquisitionControllerEventType.UseExternalFundusImageValueChangedEvent:
+                case AcquisitionControllerEventType.UseExternalFundusImageValueChanged:
                     if (_useExternalFundusImageValueChangedEvent != null)
                     {
                         _useExternalFundusImageValueChangedEvent(this, new EventArgs());
@@ -376,7 +376,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 {
                     return null;
                 }
-                return _operationIndex[OperationInstanceId.AutoPolarizationSingle];
+                return _operationIndex[OperationInstanceId.AutoPolarization];
             }
         }
 
@@ -388,7 +388,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 {
                     return null;
                 }
-                return _operationIndex[OperationInstanceId.AutoPolarizationSingle2];
+                return _operationIndex[OperationInstanceId.AutoPolarization2];
             }
         }
 
@@ -1578,16 +1578,16 @@ namespace SYLELIN.OctEngine.ConnectionManager
             }
 
             // Create new instances
-            _loReFoImageSettings = new ImageSettingsClient(this.ClientSession, ImageSettingsInstanceId.LoReFo);
-            _octImageSettings = new ImageSettingsClient(this.ClientSession, ImageSettingsInstanceId.Oct);
-            _fundusImageSettings = new ImageSettingsClient(this.ClientSession, ImageSettingsInstanceId.Fundus);
+            _loReFoImageSettings = new ImageSettingsClient(this.ClientSession, ImageSettingsInstanceId.LoReFoImageSettings);
+            _octImageSettings = new ImageSettingsClient(this.ClientSession, ImageSettingsInstanceId.OctImageSettings);
+            _fundusImageSettings = new ImageSettingsClient(this.ClientSession, ImageSettingsInstanceId.FundusImageSettings);
         }
 
         private void InitializeOperations()
         {
             InitalizeOperationInstance(OperationInstanceId.AutoFocus);
-            InitalizeOperationInstance(OperationInstanceId.AutoPolarizationSingle);
-            InitalizeOperationInstance(OperationInstanceId.AutoPolarizationSingle2);
+            InitalizeOperationInstance(OperationInstanceId.AutoPolarization);
+            InitalizeOperationInstance(OperationInstanceId.AutoPolarization2);
             InitalizeOperationInstance(OperationInstanceId.AutoPolarizationDual);
             InitalizeOperationInstance(OperationInstanceId.AutoReferenceArm);
             InitalizeOperationInstance(OperationInstanceId.Optimize);
@@ -1604,6 +1604,16 @@ namespace SYLELIN.OctEngine.ConnectionManager
             InitializeMotor(MotorInstanceId.ReferenceArm, MotorType.ReferenceArm);
             InitializeMotor(MotorInstanceId.ArenaTranslator, MotorType.ArenaTranslator);
             InitializeMotor(MotorInstanceId.ArenaLift, MotorType.ArenaLift);
+            // The motors of the server's set (010 OctEngineHost.BuildInstanceIndex), joined with the ones above.
+            InitializeMotor(MotorInstanceId.Polarization1, MotorType.Polarization1);
+            InitializeMotor(MotorInstanceId.Polarization2, MotorType.Polarization2);
+            InitializeMotor(MotorInstanceId.LightSource, MotorType.LightSource);
+            InitializeMotor(MotorInstanceId.Chinrest, MotorType.Chinrest);
+            InitializeMotor(MotorInstanceId.FundusCamera, MotorType.FundusCamera);
+            InitializeMotor(MotorInstanceId.Lens, MotorType.Lens);
+            InitializeMotor(MotorInstanceId.ChinX, MotorType.CHINREST_X);
+            InitializeMotor(MotorInstanceId.ChinY, MotorType.CHINREST_Y);
+            InitializeMotor(MotorInstanceId.ChinZ, MotorType.CHINREST_Z);
         }
 
         private void InitializeMotor(MotorInstanceId instanceId, MotorType motorType)

@@ -1,5 +1,6 @@
 using SYLELIN.OctEngine.Core;
 using SYLELIN.OctEngine.Core.Controllers;
+using SYLELIN.OctEngine.Core.Devices;
 using SYLELIN.OctEngine.Core.Operations.ScanConfigurations;
 using SYLELIN.OctEngine.Wcf.Services.Utility;
 using SYLELIN.OctEngine.Wcf.Utility;
@@ -102,7 +103,9 @@ namespace SYLELIN.OctEngine.ConnectionManager
         private static void StartServiceProcess(bool restartService)
         {
             bool serviceHostRunning = WcfServiceHostManager.IsServiceHostRunning(SERVICE_HOST);
-            if (!serviceHostRunning && _bindingCode == BindingCode.NamedPipes || restartService)
+            // The host is started here whenever it is not running (named pipes or NetTcp; NetTcp is what works
+            // under Mono), and always on a restart.
+            if (!serviceHostRunning && (_bindingCode == BindingCode.NamedPipes || _bindingCode == BindingCode.Tcp) || restartService)
             {
                 if (serviceHostRunning)
                 {
@@ -157,7 +160,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 }
             }
 
-            if(System.Windows.Application.Current == null)
+            if(!Helpers.IsWpfApplication())
             {
                 Console.WriteLine("Not running in WPF!");
                 // If running outside WPF we might not want to automatically start a Dispatcher (causes problems with Saas API)
@@ -165,7 +168,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 CallbackThreadManager.RegisterNoWpfDispatcher();
             }
             else
-                CallbackThreadManager.RegisterWpfDispatcher(System.Windows.Application.Current.Dispatcher);
+                CallbackThreadManager.RegisterWpfDispatcher(Helpers.GetWpfApplicationDispatcher());
 
             // I we would like to return before the host has started then remove following line and add continuation mechanisms
             System.Threading.Thread.Sleep(2000);
@@ -504,9 +507,11 @@ namespace SYLELIN.OctEngine.ConnectionManager
             double widthMM = OctEngineController.OctImageSettings.WidthMM;
 
             //Move one motor to make sure we get a new position when we move it back
-            var reference = OctEngineController.Motors[Core.Devices.MotorType.SA];
-            var referenceX = OctEngineController.Motors[Core.Devices.MotorType.SensorArm];
-            var sample = OctEngineController.Motors[Core.Devices.MotorType.SampleArm];
+            // A motor this instrument does not have stays null (the indexer would throw).
+            IMotor reference, referenceX, sample;
+            OctEngineController.Motors.TryGetValue(Core.Devices.MotorType.SA, out reference);
+            OctEngineController.Motors.TryGetValue(Core.Devices.MotorType.SensorArm, out referenceX);
+            OctEngineController.Motors.TryGetValue(Core.Devices.MotorType.SampleArm, out sample);
 
             int sampleA = 0;
             int measureA = 0;

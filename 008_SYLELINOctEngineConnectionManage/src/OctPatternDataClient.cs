@@ -87,7 +87,7 @@ namespace SYLELIN.OctEngine.ConnectionManager {
         /// </summary>
         public override SYLELIN.OctEngine.Core.CorrectedScanData CorrectedScanData {
             get {
-                ScanDataInstanceId scanDataId = ScanDataInstanceId._CorrectedScanData;
+                ScanDataInstanceId scanDataId = ScanDataInstanceId.AcquisitionDataOctDataCorrectedScanData;
                 // Checked on every access, so a sub-scan removed on the service side is noticed at
                 // the next read.
                 if (_clientSession.ScanDataProxyWrapper.IsNull(_acquisitionDataInstanceId, scanDataId)) {
@@ -139,7 +139,7 @@ namespace SYLELIN.OctEngine.ConnectionManager {
         /// </summary>
         public override SYLELIN.OctEngine.Core.CubeScanData CubeScanData {
             get {
-                ScanDataInstanceId scanDataId = ScanDataInstanceId._CubeScanData;
+                ScanDataInstanceId scanDataId = ScanDataInstanceId.AcquisitionDataOctDataCubeScanData;
                 if (_clientSession.ScanDataProxyWrapper.IsNull(_acquisitionDataInstanceId, scanDataId)) {
                     if (_cubeScanData != null) {
                         _cubeScanData.Dispose();
@@ -158,7 +158,7 @@ namespace SYLELIN.OctEngine.ConnectionManager {
         
         public override SYLELIN.OctEngine.Core.EnhancedRasterScanData EnhancedRasterScanData {
             get {
-                ScanDataInstanceId scanDataId = ScanDataInstanceId._EnhancedRasterScanData;
+                ScanDataInstanceId scanDataId = ScanDataInstanceId.AcquisitionDataOctDataEnhancedRasterScanData;
                 if (_clientSession.ScanDataProxyWrapper.IsNull(_acquisitionDataInstanceId, scanDataId)) {
                     if (_enhancedRasterScanData != null) {
                         _enhancedRasterScanData.Dispose();
@@ -190,7 +190,7 @@ namespace SYLELIN.OctEngine.ConnectionManager {
         
         public override SYLELIN.OctEngine.Core.HorizontalHighDefinitionScanData HorizontalHighDefinitionScanData {
             get {
-                ScanDataInstanceId scanDataId = ScanDataInstanceId._HorizontalHighDefinitionScanData;
+                ScanDataInstanceId scanDataId = ScanDataInstanceId.AcquisitionDataOctDataHorizontalHighDefinitionScanData;
                 if (_clientSession.ScanDataProxyWrapper.IsNull(_acquisitionDataInstanceId, scanDataId)) {
                     if (_horizontalHighDefinitionScanData != null) {
                         _horizontalHighDefinitionScanData.Dispose();
@@ -213,7 +213,7 @@ namespace SYLELIN.OctEngine.ConnectionManager {
         
         public override SYLELIN.OctEngine.Core.MotionCorrectionScanData MotionCorrectionScanData {
             get {
-                ScanDataInstanceId scanDataId = ScanDataInstanceId._MotionCorrectionScanData;
+                ScanDataInstanceId scanDataId = ScanDataInstanceId.AcquisitionDataOctDataMotionCorrectionScanData;
                 if (_clientSession.ScanDataProxyWrapper.IsNull(_acquisitionDataInstanceId, scanDataId)) {
                     if (_motionCorrectionScanData != null) {
                         _motionCorrectionScanData.Dispose();
@@ -242,7 +242,7 @@ namespace SYLELIN.OctEngine.ConnectionManager {
         public override SYLELIN.OctEngine.Core.NoiseScanData NoiseScanData {
             get {
                 if (_noiseScanData == null) {
-                    ScanDataInstanceId scanDataId = ScanDataInstanceId._NoiseScanData;
+                    ScanDataInstanceId scanDataId = ScanDataInstanceId.AcquisitionDataOctDataNoiseScanData;
                     if (_clientSession.ScanDataProxyWrapper.IsNull(_acquisitionDataInstanceId, scanDataId)) {
                         // Nothing is cached on a null result, so the next read checks the service
                         // again.
@@ -260,7 +260,7 @@ namespace SYLELIN.OctEngine.ConnectionManager {
         
         public override SYLELIN.OctEngine.Core.OctEnfaceScanData OctEnfaceScanData {
             get {
-                ScanDataInstanceId scanDataId = ScanDataInstanceId._OctEnfaceScanData;
+                ScanDataInstanceId scanDataId = ScanDataInstanceId.AcquisitionDataOctDataOctEnfaceScanData;
                 if (_clientSession.ScanDataProxyWrapper.IsNull(_acquisitionDataInstanceId, scanDataId)) {
                     if (_octEnfaceScanData != null) {
                         _octEnfaceScanData.Dispose();
@@ -292,7 +292,7 @@ namespace SYLELIN.OctEngine.ConnectionManager {
         
         public override SYLELIN.OctEngine.Core.RasterScanData RasterScanData {
             get {
-                ScanDataInstanceId scanDataId = ScanDataInstanceId._RasterScanData;
+                ScanDataInstanceId scanDataId = ScanDataInstanceId.AcquisitionDataOctDataRasterScanData;
                 if (_clientSession.ScanDataProxyWrapper.IsNull(_acquisitionDataInstanceId, scanDataId)) {
                     if (_rasterScanData != null) {
                         _rasterScanData.Dispose();
@@ -335,7 +335,7 @@ namespace SYLELIN.OctEngine.ConnectionManager {
         
         public override SYLELIN.OctEngine.Core.VerticalHighDefinitionScanData VerticalHighDefinitionScanData {
             get {
-                ScanDataInstanceId scanDataId = ScanDataInstanceId._VerticalHighDefinitionScanData;
+                ScanDataInstanceId scanDataId = ScanDataInstanceId.AcquisitionDataOctDataVerticalHighDefinitionScanData;
                 if (_clientSession.ScanDataProxyWrapper.IsNull(_acquisitionDataInstanceId, scanDataId)) {
                     if (_verticalHighDefinitionScanData != null) {
                         _verticalHighDefinitionScanData.Dispose();
@@ -410,7 +410,7 @@ namespace SYLELIN.OctEngine.ConnectionManager {
         /// </summary>
         public override SYLELIN.OctEngine.Core.OctScanData OctScanData {
             get {
-                ScanDataInstanceId scanDataId = ScanDataInstanceId._OctScanData;
+                ScanDataInstanceId scanDataId = ScanDataInstanceId.AcquisitionDataOctDataOctScanData;
                 if (_clientSession.ScanDataProxyWrapper.IsNull(_acquisitionDataInstanceId, scanDataId)) {
                     if (_octScanData != null) {
                         _octScanData.Dispose();

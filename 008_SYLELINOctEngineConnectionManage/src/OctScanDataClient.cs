@@ -27,7 +27,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
         /// </summary>
         public OctScanDataClient(ClientSession clientSession, int acquisitionDataInstanceId) : base(0)
         {
-            _scanDataClient = new ScanDataClient(clientSession, acquisitionDataInstanceId, ScanDataInstanceId.CurrentScan);    
+            _scanDataClient = new ScanDataClient(clientSession, acquisitionDataInstanceId, ScanDataInstanceId.AcquisitionDataOctDataOctScanData);    
         }
 
         /// <summary>

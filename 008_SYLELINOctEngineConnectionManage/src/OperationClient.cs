@@ -17,7 +17,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
         }
 
         public OperationClient(ClientSession clientSession, DataTypes.OperationInstanceId instanceId)
-            : base(clientSession, SYLELIN.OctEngine.Wcf.Data.InstanceType.IOperation)
+            : base(clientSession, SYLELIN.OctEngine.Wcf.Data.InstanceType.Operation)
         {
             _instanceId = instanceId;
         }

@@ -35,7 +35,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
         {
             // The instance id and the raster scan kind together identify the engine-side object.
             // The base gets null because this class keeps no local scan data.
-            _scanDataClient = new ScanDataClient(clientSession, acquisitionDataInstanceId, ScanDataInstanceId.RasterScanData);
+            _scanDataClient = new ScanDataClient(clientSession, acquisitionDataInstanceId, ScanDataInstanceId.AcquisitionDataOctDataRasterScanData);
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
         {
             get
             {
-                if (OctManager.BindingCode == OctEngineBindingCode.Internal)
+                if (OctManager.BindingCode == BindingCode.None)
                     return SYLELIN.OctEngine.Core.Versions.OctEngine;
 
                 // Remote binding: the version comes back from the acquisition proxy in the
@@ -44,7 +44,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
         {
             get
             {
-                if (OctManager.BindingCode == OctEngineBindingCode.Internal)
+                if (OctManager.BindingCode == BindingCode.None)
                     return SYLELIN.OctEngine.Core.Versions.Fpga;
 
                 // Under a remote binding the FPGA version is read from the diagnostics controller
@@ -77,7 +77,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
         {
             get
             {
-                if (OctManager.BindingCode == OctEngineBindingCode.Internal)
+                if (OctManager.BindingCode == BindingCode.None)
                     return SYLELIN.OctEngine.Core.Versions.Firmware;
 
                 // Same lookup as Fpga; only the property read at the end differs.
@@ -107,7 +107,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
         {
             get
             {
-                if (OctManager.BindingCode == OctEngineBindingCode.Internal)
+                if (OctManager.BindingCode == BindingCode.None)
                     return SYLELIN.OctEngine.Core.Versions.CameraDriver;
 
                 // Camera driver checks the camera controller instead of the firmware controller

@@ -17,7 +17,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
             // The instance id plus the scan data kind identify which remote object all calls
             // address.
             _scanDataClient = new ScanDataClient(clientSession, acquisitionDataInstanceId,
-                ScanDataInstanceId.VerticalHighDefinitionScanData);
+                ScanDataInstanceId.AcquisitionDataOctDataVerticalHighDefinitionScanData);
         }
 
         public override string AlgorithmVersion

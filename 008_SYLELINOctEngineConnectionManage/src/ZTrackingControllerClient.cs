@@ -26,7 +26,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
             var z = (ZTrackingControllerEventType)eventRecord.EventType;
             switch (z)
             {
-                case ZTrackingControllerEventType.ZTraceEvent:
+                case ZTrackingControllerEventType.ZTrackingTrace:
                     var ztt = eventRecord.ZTrackerTraceEventDataArgs.ToZTrackerTrace();
                     //  raise Trace event
                     if (_zTrackingTrace != null)
@@ -36,7 +36,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
                     break;
 
-                case ZTrackingControllerEventType.ZDiagnosticsEvent:
+                case ZTrackingControllerEventType.ZDiagnosticsReady:
                     var ztd = eventRecord.ZTrackerDiagnosticsEventData.ToZTrackingDiagnostics();
                     //  raise diagnostics ready event
                     if (_zDiagnosticsReady != null)
@@ -45,7 +45,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                     }
                     break;
 
-                case ZTrackingControllerEventType.ZStartTrackingEvent:
+                case ZTrackingControllerEventType.ZTrackingStarted:
                     //  raise started event
                     if (_zTrackingStarted != null)
                     {
@@ -53,7 +53,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                     }
                     break;
 
-                case ZTrackingControllerEventType.ZStopTrackingEvent:
+                case ZTrackingControllerEventType.ZTrackingStopped:
                     //  raise stopped event
                     if (_zTrackingStopped != null)
                     {
@@ -61,7 +61,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                     }
                     break;
 
-                case ZTrackingControllerEventType.ZStatusEvent:
+                case ZTrackingControllerEventType.ZStatusReady:
                     var zts = eventRecord.ZTrackingStatusEventDataArgs.ToZTrackingStatus();
                     //  raise status ready event
                     if (_zStatusReady != null)
@@ -215,7 +215,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 if (_zDiagnosticsReady == null)
                 {
                     //  subscribe for event on the server
-                    ClientSession.ZTrackingControllerProxyWrapper.SubscribeEvent(ClientSession.SessionId, ZTrackingControllerEventType.ZDiagnosticsEvent);
+                    ClientSession.ZTrackingControllerProxyWrapper.SubscribeEvent(ClientSession.SessionId, ZTrackingControllerEventType.ZDiagnosticsReady);
                 }
                 //  add it to the event queue
                 this._zDiagnosticsReady += value;
@@ -227,7 +227,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 if (_zDiagnosticsReady == null && hadSubscribers)
                 {
                     //  unsubscribe from event on the server
-                    ClientSession.ZTrackingControllerProxyWrapper.UnsubscribeEvent(ClientSession.SessionId, ZTrackingControllerEventType.ZDiagnosticsEvent);
+                    ClientSession.ZTrackingControllerProxyWrapper.UnsubscribeEvent(ClientSession.SessionId, ZTrackingControllerEventType.ZDiagnosticsReady);
                 }
             }
         }
@@ -240,7 +240,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 if (_zStatusReady == null)
                 {
                     //  subscribe for event on the server
-                    ClientSession.ZTrackingControllerProxyWrapper.SubscribeEvent(ClientSession.SessionId, ZTrackingControllerEventType.ZStatusEvent);
+                    ClientSession.ZTrackingControllerProxyWrapper.SubscribeEvent(ClientSession.SessionId, ZTrackingControllerEventType.ZStatusReady);
                 }
                 //  add it to the event queue
                 this._zStatusReady += value;
@@ -252,7 +252,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 if (_zStatusReady == null && hadSubscribers)
                 {
                     //  unsubscribe from event on the server
-                    ClientSession.ZTrackingControllerProxyWrapper.UnsubscribeEvent(ClientSession.SessionId, ZTrackingControllerEventType.ZStatusEvent);
+                    ClientSession.ZTrackingControllerProxyWrapper.UnsubscribeEvent(ClientSession.SessionId, ZTrackingControllerEventType.ZStatusReady);
                 }
             }
         }
@@ -264,7 +264,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 if (_zTrackingStarted == null)
                 {
                     //  subscribe for event on the server
-                    ClientSession.ZTrackingControllerProxyWrapper.SubscribeEvent(ClientSession.SessionId, ZTrackingControllerEventType.ZStartTrackingEvent);
+                    ClientSession.ZTrackingControllerProxyWrapper.SubscribeEvent(ClientSession.SessionId, ZTrackingControllerEventType.ZTrackingStarted);
                 }
                 //  add it to the event queue
                 this._zTrackingStarted += value;
@@ -276,7 +276,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 if (_zTrackingStarted == null && hadSubscribers)
                 {
                     //  unsubscribe from event on the server
-                    ClientSession.ZTrackingControllerProxyWrapper.UnsubscribeEvent(ClientSession.SessionId, ZTrackingControllerEventType.ZStartTrackingEvent);
+                    ClientSession.ZTrackingControllerProxyWrapper.UnsubscribeEvent(ClientSession.SessionId, ZTrackingControllerEventType.ZTrackingStarted);
                 }
             }
         }
@@ -288,7 +288,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 if (_zTrackingStopped == null)
                 {
                     //  subscribe for event on the server
-                    ClientSession.ZTrackingControllerProxyWrapper.SubscribeEvent(ClientSession.SessionId, ZTrackingControllerEventType.ZStopTrackingEvent);
+                    ClientSession.ZTrackingControllerProxyWrapper.SubscribeEvent(ClientSession.SessionId, ZTrackingControllerEventType.ZTrackingStopped);
                 }
                 //  add it to the event queue
                 this._zTrackingStopped += value;
@@ -300,7 +300,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 if (_zTrackingStopped == null && hadSubscribers)
                 {
                     //  unsubscribe from event on the server
-                    ClientSession.ZTrackingControllerProxyWrapper.UnsubscribeEvent(ClientSession.SessionId, ZTrackingControllerEventType.ZStopTrackingEvent);
+                    ClientSession.ZTrackingControllerProxyWrapper.UnsubscribeEvent(ClientSession.SessionId, ZTrackingControllerEventType.ZTrackingStopped);
                 }
             }
         }
@@ -312,7 +312,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 if (_zTrackingTrace == null)
                 {
                     //  subscribe for event on the server
-                    ClientSession.ZTrackingControllerProxyWrapper.SubscribeEvent(ClientSession.SessionId, ZTrackingControllerEventType.ZTraceEvent);
+                    ClientSession.ZTrackingControllerProxyWrapper.SubscribeEvent(ClientSession.SessionId, ZTrackingControllerEventType.ZTrackingTrace);
                 }
                 //  add it to the event queue
                 this._zTrackingTrace += value;
@@ -324,7 +324,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 if (_zTrackingTrace == null && hadSubscribers)
                 {
                     //  unsubscribe from event on the server
-                    ClientSession.ZTrackingControllerProxyWrapper.UnsubscribeEvent(ClientSession.SessionId, ZTrackingControllerEventType.ZTraceEvent);
+                    ClientSession.ZTrackingControllerProxyWrapper.UnsubscribeEvent(ClientSession.SessionId, ZTrackingControllerEventType.ZTrackingTrace);
                 }
             }
         }

@@ -38,15 +38,18 @@ namespace SYLELIN.OctEngine.Wcf.Utility
         {
             ExeConfigurationFileMap fileMap = new ExeConfigurationFileMap();
             fileMap.ExeConfigFilename = _configurationPath;
-            Configuration configuration = ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
+            System.Configuration.Configuration configuration = ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
             ServiceElement serviceElement = GetServiceConfiguration(configuration);
             LoadConfigurationSection(serviceElement);
         }
-        private ServiceElement GetServiceConfiguration(Configuration configuration)
+        private ServiceElement GetServiceConfiguration(System.Configuration.Configuration configuration)
         {
             ServiceModelSectionGroup serviceModel = ServiceModelSectionGroup.GetSectionGroup(configuration);
+            // Mono leaves ConfigurationName empty until after ApplyConfiguration; its default is the service type's full name
+            // (_type is not yet set: the base constructor calls ApplyConfiguration).
+            string configurationName = string.IsNullOrEmpty(Description.ConfigurationName) ? Description.ServiceType.FullName : Description.ConfigurationName;
             foreach (ServiceElement serviceElement in serviceModel.Services.Services)
-                if (serviceElement.Name == Description.ConfigurationName)
+                if (serviceElement.Name == configurationName)
                     return serviceElement;
             return null;
         }

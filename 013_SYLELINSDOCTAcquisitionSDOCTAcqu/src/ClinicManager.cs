@@ -2,12 +2,12 @@ using SYLELIN.Core.DataAccess;
 using SYLELIN.OctEngine.Core;
 using SYLELIN.SDOCT.Acquisition.InfoModel;
 using SYLELIN.SDOCT.Acquisition.OCTAcquisition;
-using SYLELIN.SDOCT.Acquisition.SystemComponents;
+// using SYLELIN.SDOCT.Acquisition.SystemComponents; -- no such namespace in the product's code; nothing here uses it
 using SYLELIN.SDOCT.BackgroundProcessing;
 using SYLELIN.SDOCT.CDMLight;
 using SYLELIN.SDOCT.CorecoBridge;
 using SYLELIN.SDOCT.DataManagement.Model.ZDB;
-using SYLELIN.SDOCT.Licensing;
+// using SYLELIN.SDOCT.Licensing; -- no such namespace in the product's code; nothing here uses it
 using SYLELIN.SDOCT.ProtocolManagement;
 using System.Collections.Generic;
 using SystemInfoModel = SYLELIN.SDOCT.Acquisition.InfoModel;

@@ -61,6 +61,8 @@ namespace LUCSharp
 			if (myNIMLUWork != null)
 			{
 				myNIMLUWork.Exit();
+				// The ended worker cannot serve a later Init; the next Init starts a new one.
+				myNIMLUWork = null;
 			}
 		}
 		/// <summary>

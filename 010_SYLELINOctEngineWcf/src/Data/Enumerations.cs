@@ -86,7 +86,8 @@ namespace SYLELIN.OctEngine.Wcf.Data
         AcquisitionData,
         ImageSettings,
         ZTrackingController,
-        TestTimeout
+        TestTimeout,
+        IrisIllumination
     }
 
     /// <summary>Motor event type.</summary>
@@ -112,7 +113,17 @@ namespace SYLELIN.OctEngine.Wcf.Data
         OcularLens,
         Polarization1,
         Polarization2,
-        ReferenceArm
+        ReferenceArm,
+        // Motors of other instrument models; each id stays unique across the instance-id enums (40-49 is free).
+        LightSource,
+        Chinrest,
+        FundusCamera,
+        Lens,
+        BeamTranslator,
+        FocusMotor,
+        FundusMotor,
+        ArenaTranslator,
+        ArenaLift
     }
 
     /// <summary>Oct camera event type.</summary>

@@ -81,8 +81,6 @@ namespace Sylelin.Networking.Gateway
             RetrieveFilter = new ServiceFilter(XmlServiceNameTags.TagRetrieve, temp);
 
             temp = new List<string>();
-            // The retrieve UID constant ends with a space, so a response UID without it will not
-            // match this entry.
             temp.Add(UidNamePair.UID_MPPS);
             temp.Add(UidNamePair.UID_MPPS_RETRIEVE);
             temp.Add(UidNamePair.UID_MPPS_NOTIFICATION);

@@ -70,7 +70,7 @@ namespace Sylelin.Networking.Gateway
         /// <summary>
         /// Modality Performed Procedure Retrieve UID.
         /// </summary>
-        public const string UID_MPPS_RETRIEVE = "1.2.840.10008.3.1.2.3.4 ";
+        public const string UID_MPPS_RETRIEVE = "1.2.840.10008.3.1.2.3.4";
 
         /// <summary>
         /// Modality Performed Procedure Notification UID.

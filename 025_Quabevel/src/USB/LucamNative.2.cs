@@ -38,7 +38,8 @@ namespace Quabevel.USB
             RED = 0x00000001,
             GREEN1 = 0x00000002,
             GREEN2 = 0x00000004,
-            BLUE = 0x00000008
+            BLUE = 0x00000008,
+            all = 0xFFFFFFFF /* every flag bit, the default mask of GetPropertyFlags */
         }
 
         /// <summary>
@@ -275,6 +276,7 @@ namespace Quabevel.USB
 
         public enum LucamEvent
         {
+            DEFAULT = 0x00, /* no particular event: ReadNotification reads the next one of any kind */
             START_OF_READOUT = 0x02,
             DEVICE_NOTIFICATION = 0x08,
             POWER_BUTTON = 0x0b,

@@ -794,8 +794,10 @@ namespace Quabevel.USB
                 return new Range<float>((float)rates.Min(), (float)rates.Max());
             }
 
+            // The pseudo pixel format is read and set as a LucamPixelFormat code, so its range is
+            // in codes too: PF_8 to PF_16.
             if (p == LucamNative.LucamProperty.PSEUDO_PIXEL_FORMAT)
-                return new Range<float>(8, 16);
+                return new Range<float>((float)LucamNative.LucamPixelFormat.PF_8, (float)LucamNative.LucamPixelFormat.PF_16);
 
             float d;
             LucamNative.LucamPropertyFlag f;
@@ -839,7 +841,7 @@ namespace Quabevel.USB
                 return 0;
 
             if (p == LucamNative.LucamProperty.PSEUDO_PIXEL_FORMAT)
-                return 8;
+                return (float)LucamNative.LucamPixelFormat.PF_8;
 
             LucamNative.LucamPropertyFlag f;
             float d;

@@ -123,6 +123,17 @@ namespace Elrevia.Vcl
 			: base(Collection)
         {
         }
+
+        /// <summary>The class reference TCheckConstraints creates its items from.</summary>
+        public class ay : TCollectionItem.ItemClassRef
+        {
+            public static ay Instance = new ay();
+
+            public ay()
+            {
+                FInstanceTypeHandle = typeof(TCheckConstraint).TypeHandle;
+            }
+        }
     }
 
 	[TUnitName("Elrevia.Vcl.Db")]
@@ -387,6 +398,11 @@ namespace Elrevia.Vcl
 
         public TParams() : base((TCollectionItem.ItemClassRef)GetParamClass())
         {
+        }
+
+        public TParams(MarshalByRefObject Owner) : this()
+        {
+            FOwner = Owner;
         }
 
         public void AddParam(TParam Value)

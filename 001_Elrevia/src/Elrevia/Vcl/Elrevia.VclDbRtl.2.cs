@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 using Elrevia.Delphi;
-using Elrevia.Delphi.System;
 using Elrevia.Vcl;
 
 namespace Elrevia.Vcl

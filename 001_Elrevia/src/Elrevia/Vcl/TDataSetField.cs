@@ -147,7 +147,7 @@ namespace Elrevia.Vcl
 		/// </summary>
 		public override void Assign(MarshalByRefObject Source)
 		{
-			base.Assign(Source);
+			
 			if (Source is TDataSetField)
 			{
 				TField FromField;

@@ -136,7 +136,7 @@ namespace Elrevia.Vcl
 		{
 			if (IsLinkedTo(ADataSet))
 			{
-				Units.Db.DatabaseError(DBConsts.SCircularDataLink, this);
+				Units.Db.DatabaseError(Elrevia.Delphi.Units.System.LoadResString(typeof(DBConsts), DBConsts.SCircularDataLink), this);
 			}
 			if (FDataSet != null)
 			{
@@ -386,6 +386,11 @@ namespace Elrevia.Vcl
 			{
 				set_OnStateChange(value);
 			}
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+			remove
+			{
+				set_OnStateChange(null);
+			}
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
@@ -408,6 +413,11 @@ namespace Elrevia.Vcl
 			{
 				set_OnDataChange(value);
 			}
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+			remove
+			{
+				set_OnDataChange(null);
+			}
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
@@ -429,6 +439,11 @@ namespace Elrevia.Vcl
 			add
 			{
 				set_OnUpdateData(value);
+			}
+			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+			remove
+			{
+				set_OnUpdateData(null);
 			}
 		}
 

@@ -1538,6 +1538,8 @@ namespace Elrevia.Vcl
         [TUnitName("Elrevia.Vcl.Db")]
         public class FieldClass : Elrevia.Delphi.ObjectClass
         {
+            public static FieldClass Instance = new FieldClass();
+
             #region Constructors
 
             public FieldClass()

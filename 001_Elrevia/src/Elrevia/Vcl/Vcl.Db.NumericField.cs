@@ -388,7 +388,7 @@ namespace Elrevia.Vcl
 			{
 				if ((TBcd.Compare(Value, TBcd.Parse(FMaxValue, '\0')) > 0) || (TBcd.Compare(Value, TBcd.Parse(FMinValue, '\0')) < 0))
 				{
-					BcdRangeError(Value, FMinValue, FMaxValue);
+					BcdRangeError(Value, FMaxValue, FMinValue);
 				}
 			}
 			if (DataSet.IsManaged)

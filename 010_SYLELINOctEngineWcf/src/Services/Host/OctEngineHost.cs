@@ -179,6 +179,24 @@ namespace SYLELIN.OctEngine.Wcf.Services.Host
                 motor = OctManager.OctEngineController.Motors[MotorType.Lens];
                 InstanceIndex.Instance.RegisterInstance((IMotor)motor, (int)MotorInstanceId.Lens);
             }
+
+            // The rest of the motor set shared with the client (008 OctEngineControllerClient.InitializeMotors), each
+            // registered when the hardware has it.
+            var otherMotors = new Dictionary<MotorType, MotorInstanceId>
+            {
+                { MotorType.CornealLens, MotorInstanceId.CornealLens }, { MotorType.CHINREST_X, MotorInstanceId.ChinX },
+                { MotorType.CHINREST_Y, MotorInstanceId.ChinY }, { MotorType.CHINREST_Z, MotorInstanceId.ChinZ },
+                { MotorType.BeamTranslator, MotorInstanceId.BeamTranslator }, { MotorType.FocusMotor, MotorInstanceId.FocusMotor },
+                { MotorType.FundusMotor, MotorInstanceId.FundusMotor }, { MotorType.ArenaTranslator, MotorInstanceId.ArenaTranslator },
+                { MotorType.ArenaLift, MotorInstanceId.ArenaLift }
+            };
+            foreach (KeyValuePair<MotorType, MotorInstanceId> otherMotor in otherMotors)
+            {
+                if (OctManager.OctEngineController.Motors.ContainsKey(otherMotor.Key))
+                {
+                    InstanceIndex.Instance.RegisterInstance(OctManager.OctEngineController.Motors[otherMotor.Key], (int)otherMotor.Value);
+                }
+            }
             // Case with no IDiagnosticsController
 
             if (controllerDiagnostic != null)

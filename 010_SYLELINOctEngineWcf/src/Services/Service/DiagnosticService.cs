@@ -1,10 +1,7 @@
 using SYLELIN.OctEngine.Core.Controllers;
-using SYLELIN.OctEngine.Core.Entities;
-using SYLELIN.OctEngine.Core.Processors.Hardware;
 using SYLELIN.OctEngine.Wcf.Data;
 using SYLELIN.OctEngine.Wcf.Services.Contracts;
 using SYLELIN.OctEngine.Wcf.Services.Host;
-using SYLELIN.OctEngine.Wcf.Services.Log;
 using SYLELIN.OctEngine.Wcf.Services.Utility;
 using SYLELIN.SDOCT.CorecoBridge;
 using SYLELIN.SDOCT.FirmwareBridge;

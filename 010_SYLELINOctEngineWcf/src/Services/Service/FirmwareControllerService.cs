@@ -7,7 +7,6 @@ using SYLELIN.OctEngine.Wcf.Data;
 using SYLELIN.OctEngine.Wcf.Services.Contracts;
 using SYLELIN.OctEngine.Wcf.Services.EventListeners;
 using SYLELIN.OctEngine.Wcf.Services.Host;
-using SYLELIN.OctEngine.Wcf.Services.Log;
 using SYLELIN.SDOCT.CorecoBridge;
 using SYLELIN.SDOCT.FirmwareBridge;
 

@@ -2,7 +2,6 @@ using SYLELIN.OctEngine.Wcf.Data;
 using SYLELIN.OctEngine.Wcf.Services.Contracts;
 using SYLELIN.OctEngine.Wcf.Services.EventListeners;
 using SYLELIN.OctEngine.Wcf.Services.Host;
-using SYLELIN.OctEngine.Wcf.Services.Log;
 using System.Diagnostics;
 using System.ServiceModel;
 using System.Windows;

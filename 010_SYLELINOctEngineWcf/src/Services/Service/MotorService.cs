@@ -4,7 +4,6 @@ using SYLELIN.OctEngine.Wcf.Data;
 using OctEngineServices.Server.EventListeners;
 using SYLELIN.OctEngine.Core.Devices;
 using SYLELIN.OctEngine.Wcf.Services.Contracts;
-using SYLELIN.OctEngine.Wcf.Utility.Wcf;
 
 namespace SYLELIN.OctEngine.Wcf.Services.Service
 {

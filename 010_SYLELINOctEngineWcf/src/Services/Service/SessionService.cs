@@ -5,7 +5,6 @@ using System.Diagnostics;
 using SYLELIN.OctEngine.Core;
 using SYLELIN.OctEngine.Wcf.Services.Contracts;
 using SYLELIN.OctEngine.Wcf.Services.Contracts.Callbacks;
-using SYLELIN.OctEngine.Wcf.Services.SessionCallbackManagement;
 using SYLELIN.OctEngine.Wcf.Services.Host;
 using SYLELIN.OctEngine.Wcf.Utility;
 using SYLELIN.OctEngine.Wcf.Data;

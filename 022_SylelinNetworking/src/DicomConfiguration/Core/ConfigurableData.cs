@@ -350,9 +350,7 @@ namespace Sylelin.Networking.DicomConfiguration.Core
       public string GatewayLocalIP
       {
          get { return _gatewayRep.GatewayLocalIP; }
-         // This setter calls Trim on the current value and throws the result away. Neither the
-         // incoming value nor the repository is changed.
-         set { _gatewayRep.GatewayLocalIP.Trim(); }
+         set { _gatewayRep.GatewayLocalIP = value.Trim(); }
       }
 
       public string GetDataAsXmlString()

@@ -13,6 +13,7 @@ namespace Elrevia.Vcl.Units
 		internal static readonly int[] AdjustMinutesAmt;
 		internal static readonly int[] AdjustSecondsAmt;
 		internal static int FVarType;
+		internal static int FVarTypeOffset;
 		[return: Elrevia.Vcl.Variant]
 		public static object VarSQLTimeStampCreate([In] string AValue)
 		{
@@ -88,7 +89,7 @@ namespace Elrevia.Vcl.Units
 		}
 		public static int VarSQLTimeStampOffset()
 		{
-			return FVarType;
+			return FVarTypeOffset;
 		}
 		public static bool VarIsSQLTimeStampOffset([In] [Elrevia.Vcl.Variant] object aValue)
 		{
@@ -218,7 +219,7 @@ namespace Elrevia.Vcl.Units
 		public static void RegisterVariantTypes()
 		{
 			FVarType = Variants.RegisterCustomVariantType(typeof(TSQLTimeStamp));
-			FVarType = Variants.RegisterCustomVariantType(typeof(TSQLTimeStampOffset));
+			FVarTypeOffset = Variants.RegisterCustomVariantType(typeof(TSQLTimeStampOffset));
 		}
 		static SqlTimSt()
 		{
