@@ -276,7 +276,7 @@ namespace Quabevel.USB
 
         public enum LucamEvent
         {
-            DEFAULT = 0x00, /* no particular event: ReadNotification reads the next one of any kind */
+            DEFAULT = 0x00, /* default event argument of ReadNotification (value assumed: 0) */
             START_OF_READOUT = 0x02,
             DEVICE_NOTIFICATION = 0x08,
             POWER_BUTTON = 0x0b,
