@@ -7,54 +7,59 @@ namespace DBPlatform
     public partial class TPlatformBytes
     {
         
+        // Each writes the bytes of Value into the start of the caller's Bytes array (as far as it
+        // reaches); the array is not replaced, so the caller sees the result.
         public static void StringToBytes(string Value, params byte[] Bytes)
         {
-            if (Bytes != null)
-                Bytes = (byte[])Bytes.Clone();
+            Put(Elrevia.Delphi.Units.System.BytesOf(Value), Bytes);
         }
 
         public static void WideStringToBytes(string Value, params byte[] Bytes)
         {
-            if (Bytes != null)
-                Bytes = (byte[])Bytes.Clone();
+            Put(System.Text.Encoding.Unicode.GetBytes(Value ?? ""), Bytes);
         }
 
         public static void Int16ToBytes(short Value, params byte[] Bytes)
         {
-            if (Bytes != null)
-                Bytes = (byte[])Bytes.Clone();
+            Put(System.BitConverter.GetBytes(Value), Bytes);
         }
 
         public static void Int32ToBytes(int Value, params byte[] Bytes)
         {
-            if (Bytes != null)
-                Bytes = (byte[])Bytes.Clone();
+            Put(System.BitConverter.GetBytes(Value), Bytes);
         }
 
         public static void Int64ToBytes(long Value, params byte[] Bytes)
         {
-            if (Bytes != null)
-                Bytes = (byte[])Bytes.Clone();
+            Put(System.BitConverter.GetBytes(Value), Bytes);
         }
 
         public static void DoubleToBytes(double Value, params byte[] Bytes)
         {
-            if (Bytes != null)
-                Bytes = (byte[])Bytes.Clone();
+            Put(System.BitConverter.GetBytes(Value), Bytes);
         }
 
         public static void BcdToBytes(TBcd Value, params byte[] Bytes)
         {
-            if (Bytes != null)
-                Bytes = (byte[])Bytes.Clone();
             Value.ee();
+            Put(TBcd.ToBytes(Value), Bytes);
         }
 
-        public static void TimeStampToBytes(TBcd Value, params byte[] Bytes)
+        /// <summary>Year, Month, Day, Hour, Minute, Second as 2 bytes each, then Fractions as 4 (16 bytes).</summary>
+        public static void TimeStampToBytes(TSQLTimeStamp Value, params byte[] Bytes)
+        {
+            byte[] data = new byte[16];
+            ushort[] parts = { (ushort)Value.Year, Value.Month, Value.Day, Value.Hour, Value.Minute, Value.Second };
+            for (int i = 0; i < parts.Length; i++)
+                System.BitConverter.GetBytes(parts[i]).CopyTo(data, i * 2);
+            System.BitConverter.GetBytes(Value.Fractions).CopyTo(data, 12);
+            Put(data, Bytes);
+        }
+
+        private static void Put(byte[] Data, byte[] Bytes)
         {
             if (Bytes != null)
-                Bytes = (byte[])Bytes.Clone();
-            Value.ee();
+                System.Array.Copy(Data, Bytes, System.Math.Min(Data.Length, Bytes.Length));
         }
 
         /// <summary>

@@ -25,9 +25,12 @@ namespace DBPlatform
             System.Runtime.InteropServices.Marshal.FreeHGlobal(Buffer);
         }
         
+        /// <summary>Writes the 34 bytes of value at Buffer, the layout GetFMTBcd reads back.</summary>
         public static void SetFMTBcd(IntPtr Buffer, TBcd value)
         {
             value.ee();
+            byte[] bytes = TBcd.ToBytes(value);
+            System.Runtime.InteropServices.Marshal.Copy(bytes, 0, Buffer, bytes.Length);
         }
         
         /// <summary>

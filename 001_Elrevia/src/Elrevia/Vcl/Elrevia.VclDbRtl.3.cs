@@ -806,7 +806,8 @@ namespace Elrevia.Vcl
 		etLIKE,
 		etISNULL,
 		etISNOTNULL,
-		etIN
+		etIN,
+		etEOF = etEnd
 	}
 
 	/// <summary>
@@ -977,7 +978,8 @@ namespace Elrevia.Vcl
 		poDefaultExpr = 4,
 		poUseOrigNames = 8,
 		poFieldNameGiven = 0x10,
-		poFieldDepend = 0x20
+		poFieldDepend = 0x20,
+		poAssign = 0x40
 	}
 
 	[TUnitName("Elrevia.Vcl.DBCommon")]

@@ -88,39 +88,39 @@ namespace Elrevia.Vcl
                 case 0x14:
                 case 0x15:
                     {
-                        AsInteger = (VariantHelper)(Value);
+                        AsInteger = VariantHelper.op_Implicit(Value);
                         break;
                     }
                 case Units.Variants.varSingle:
                     {
-                        AsSingle = (VariantHelper)(Value);
+                        AsSingle = VariantHelper.op_Implicit(Value);
                         break;
                     }
                 case Units.Variants.varDouble:
                     {
-                        AsFloat = (VariantHelper)(Value);
+                        AsFloat = VariantHelper.op_Implicit(Value);
                         break;
                     }
                 case Units.Variants.varCurrency:
                     {
-                        AsCurrency = (VariantHelper)(Value);
+                        AsCurrency = VariantHelper.op_Implicit(Value);
                         break;
                     }
                 case Units.Variants.varDate:
                 case 0x17:
                     {
-                        AsDateTime = (VariantHelper)(Value);
+                        AsDateTime = VariantHelper.op_Implicit(Value);
                         break;
                     }
                 case Units.Variants.varOleStr:
                 case 0x16:
                     {
-                        AsString = (VariantHelper)(Value);
+                        AsString = VariantHelper.op_Implicit(Value);
                         break;
                     }
                 case 11:
                     {
-                        AsBoolean = (VariantHelper)(Value);
+                        AsBoolean = VariantHelper.op_Implicit(Value);
                         break;
                     }
                 case Units.Variants.varVariant:
@@ -145,7 +145,7 @@ namespace Elrevia.Vcl
                         }
                         else if ((Units.Variants.VarType(Value) == Units.SqlTimSt.VarSQLTimeStamp()))
                         {
-                            AsDateTime = (VariantHelper)(Value);
+                            AsDateTime = VariantHelper.op_Implicit(Value);
                         }
                         else if ((Units.Variants.VarType(Value) == Units.FMTBcd.VarFMTBcd()))
                         {
