@@ -1081,9 +1081,9 @@ namespace SYLELIN.OctEngine.Core.Controllers
 
         public override void Dispose()
         {
-            // disable events
+            // disable events (the tracker exists only after Initialize)
 
-            RegisterEvents(false);
+            if (_tracker != null) RegisterEvents(false);
 
             base.Dispose();
         }
