@@ -47,10 +47,13 @@ namespace Sylelin.Networking.Gateway
         // Full path of the NIM configuration file used at runtime
         private static readonly string _workingConfigPath;
 
+        // Folder of the installed gateway files; Application.StartupPath is mono-service's folder under mono-service.
+        private static readonly string StartupPath = Path.GetDirectoryName(typeof(NimConfig).Assembly.Location);
+
         static NimConfig()
         {
             // Get the path of the original NIM configuration 
-            _originalConfigPath = System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, INITIAL_NIM_CONFIG);
+            _originalConfigPath = System.IO.Path.Combine(StartupPath, INITIAL_NIM_CONFIG);
 
             // Get the complete path for the working NIM configuration
             _workingConfigPath = System.IO.Path.Combine(Sylelin.Networking.Gateway.CommonValues.CommonDataPath, WORKING_NIM_CONFIG);
@@ -121,7 +124,7 @@ namespace Sylelin.Networking.Gateway
             XmlNode dataNode = _doc.SelectSingleNode(TagJavaHome, _namespace);
             if (dataNode != null)
             {
-                string java_home = Path.Combine(Application.StartupPath, dataNode.InnerText);
+                string java_home = Path.Combine(StartupPath, dataNode.InnerText);
                 dataNode.InnerText = java_home;
             }
         }
@@ -173,7 +176,7 @@ namespace Sylelin.Networking.Gateway
             for (int i = 0; i < entities.Length; i++ )
             {
                 // for each entity, append the full path
-                sb.Append(Path.Combine(Application.StartupPath, entities[i]));
+                sb.Append(Path.Combine(StartupPath, entities[i]));
                 sb.Append(';');
             }
 
