@@ -47,20 +47,32 @@ namespace SYLELIN.SDOCT.FirmwareBridge
 
     public class FirmwareParameters
     {
+        // The constructor fills these fields, not the virtual properties, so that a subclass that overrides them
+        // (the remote client's FirmwareParametersClient, whose members throw) is not called from here.
+        MotorParameters _chinXMotor, _chinYMotor, _chinZMotor;
+        CRMotor _cRMotor;
+        PMotor _pMotor;
+        RefArmMotor _refArmMotor;
+        OcularLensMotor _ocularLensMotor;
+        SldParameters _lsloSld, _octSld;
+        IrisIlluminationLed _irisIlluminationLed;
+        SdoctTcpIpAddress _sdoctTcpIpAddress;
+        Fixation _fixation;
+
         public FirmwareParameters()
         {
-            ChinXMotor = new MotorParameters { Minimum = 0, Maximum = 20000, Default = 10000, CountsPerTick = 200 };
-            ChinYMotor = new MotorParameters { Minimum = 0, Maximum = 20000, Default = 10000, CountsPerTick = 200 };
-            ChinZMotor = new MotorParameters { Minimum = 0, Maximum = 20000, Default = 10000, CountsPerTick = 200 };
-            CRMotor = new CRMotor { Minimum = 0, Maximum = 1000, Default = 0, CountsPerTick = 50, PositionIn = 900, PositionOut = 0 };
-            PMotor = new PMotor { Minimum = 0, Maximum = 360, Default = 90, CountsPerTick = 4 };
-            RefArmMotor = new RefArmMotor { Minimum = 0, Maximum = 40000, Default = 20000, CountsPerTick = 400 };
-            OcularLensMotor = new OcularLensMotor { Minimum = 0, Maximum = 2400, Default = 1200, CountsPerTick = 40, CountsPerDiopter = 60, MinimumDiopters = -20, MaximumDiopters = 20 };
-            LsloSld = new SldParameters { MaximumCurrent = 150, DefaultCurrent = 80 };
-            OctSld = new SldParameters { MaximumCurrent = 200, DefaultCurrent = 120 };
-            IrisIlluminationLed = new IrisIlluminationLed { DefaultIntensity = 128 };
-            SdoctTcpIpAddress = new SdoctTcpIpAddress { Address = "127.0.0.1", Port = 0 };
-            Fixation = new Fixation
+            _chinXMotor = new MotorParameters { Minimum = 0, Maximum = 20000, Default = 10000, CountsPerTick = 200 };
+            _chinYMotor = new MotorParameters { Minimum = 0, Maximum = 20000, Default = 10000, CountsPerTick = 200 };
+            _chinZMotor = new MotorParameters { Minimum = 0, Maximum = 20000, Default = 10000, CountsPerTick = 200 };
+            _cRMotor = new CRMotor { Minimum = 0, Maximum = 1000, Default = 0, CountsPerTick = 50, PositionIn = 900, PositionOut = 0 };
+            _pMotor = new PMotor { Minimum = 0, Maximum = 360, Default = 90, CountsPerTick = 4 };
+            _refArmMotor = new RefArmMotor { Minimum = 0, Maximum = 40000, Default = 20000, CountsPerTick = 400 };
+            _ocularLensMotor = new OcularLensMotor { Minimum = 0, Maximum = 2400, Default = 1200, CountsPerTick = 40, CountsPerDiopter = 60, MinimumDiopters = -20, MaximumDiopters = 20 };
+            _lsloSld = new SldParameters { MaximumCurrent = 150, DefaultCurrent = 80 };
+            _octSld = new SldParameters { MaximumCurrent = 200, DefaultCurrent = 120 };
+            _irisIlluminationLed = new IrisIlluminationLed { DefaultIntensity = 128 };
+            _sdoctTcpIpAddress = new SdoctTcpIpAddress { Address = "127.0.0.1", Port = 0 };
+            _fixation = new Fixation
             {
                 BacklightIntensityOff = 0, BacklightIntensityOn = 100, BlinkPeriodMillisec = 500, ChinFixCoordinationVelocity = 1f,
                 ChinXMillimeterPerFixationXPixel = 0.05f, ChinYMillimeterPerFixationYPixel = 0.05f,
@@ -69,18 +81,18 @@ namespace SYLELIN.SDOCT.FirmwareBridge
             };
         }
 
-        public virtual MotorParameters ChinXMotor { get; set; }
-        public virtual MotorParameters ChinYMotor { get; set; }
-        public virtual MotorParameters ChinZMotor { get; set; }
-        public virtual CRMotor CRMotor { get; set; }
-        public virtual PMotor PMotor { get; set; }
-        public virtual RefArmMotor RefArmMotor { get; set; }
-        public virtual OcularLensMotor OcularLensMotor { get; set; }
-        public virtual SldParameters LsloSld { get; set; }
-        public virtual SldParameters OctSld { get; set; }
-        public virtual IrisIlluminationLed IrisIlluminationLed { get; set; }
-        public virtual SdoctTcpIpAddress SdoctTcpIpAddress { get; set; }
-        public virtual Fixation Fixation { get; set; }
+        public virtual MotorParameters ChinXMotor { get { return _chinXMotor; } set { _chinXMotor = value; } }
+        public virtual MotorParameters ChinYMotor { get { return _chinYMotor; } set { _chinYMotor = value; } }
+        public virtual MotorParameters ChinZMotor { get { return _chinZMotor; } set { _chinZMotor = value; } }
+        public virtual CRMotor CRMotor { get { return _cRMotor; } set { _cRMotor = value; } }
+        public virtual PMotor PMotor { get { return _pMotor; } set { _pMotor = value; } }
+        public virtual RefArmMotor RefArmMotor { get { return _refArmMotor; } set { _refArmMotor = value; } }
+        public virtual OcularLensMotor OcularLensMotor { get { return _ocularLensMotor; } set { _ocularLensMotor = value; } }
+        public virtual SldParameters LsloSld { get { return _lsloSld; } set { _lsloSld = value; } }
+        public virtual SldParameters OctSld { get { return _octSld; } set { _octSld = value; } }
+        public virtual IrisIlluminationLed IrisIlluminationLed { get { return _irisIlluminationLed; } set { _irisIlluminationLed = value; } }
+        public virtual SdoctTcpIpAddress SdoctTcpIpAddress { get { return _sdoctTcpIpAddress; } set { _sdoctTcpIpAddress = value; } }
+        public virtual Fixation Fixation { get { return _fixation; } set { _fixation = value; } }
 
         /// <summary>Reads "Section.Property=value" lines (e.g. "RefArmMotor.Maximum=40000"); unknown lines are ignored.</summary>
         public virtual void Load(string fileName)

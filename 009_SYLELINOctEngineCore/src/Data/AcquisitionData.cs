@@ -43,32 +43,40 @@ namespace SYLELIN.OctEngine.Core
     [DataContract]
     public class AcquisitionData
     {
+        // The constructor fills these fields, not the virtual properties, so that a subclass that overrides them
+        // (the remote client's AcquisitionDataClient) is not called before its own constructor has run.
+        DateTime _acquisitionDate;
+        Dictionary<MotorType, int> _motorPositions;
+        OctPatternData _octData;
+        FundusScanData _fundusData, _fundusDataCirrusFormat;
+        LoReFoScanData _loReFoData, _loReFoDataCirrusFormat;
+
         public AcquisitionData()
         {
-            OctData = new OctPatternData();
-            FundusData = new FundusScanData();
-            FundusDataCirrusFormat = new FundusScanData();
-            LoReFoData = new LoReFoScanData();
-            LoReFoDataCirrusFormat = new LoReFoScanData();
-            MotorPositions = new Dictionary<MotorType, int>();
+            _octData = new OctPatternData();
+            _fundusData = new FundusScanData();
+            _fundusDataCirrusFormat = new FundusScanData();
+            _loReFoData = new LoReFoScanData();
+            _loReFoDataCirrusFormat = new LoReFoScanData();
+            _motorPositions = new Dictionary<MotorType, int>();
             TrackingData = new TrackingData();
-            AcquisitionDate = DateTime.Now;
+            _acquisitionDate = DateTime.Now;
         }
 
-        [DataMember] public virtual DateTime AcquisitionDate { get; set; }
+        [DataMember] public virtual DateTime AcquisitionDate { get { return _acquisitionDate; } set { _acquisitionDate = value; } }
         [DataMember] public virtual bool EnhancedDepth { get; set; }
         [DataMember] public virtual Eye Eye { get; set; }
         [DataMember] public virtual System.Windows.Point FixationPosition { get; set; }
         [DataMember] public virtual int OcluarLensPosition { get; set; }
         [DataMember] public virtual PatternType PatternType { get; set; }
         [DataMember] public virtual int ReferenceArmOffsetForEnhancedDepth { get; set; }
-        [DataMember] public virtual Dictionary<MotorType, int> MotorPositions { get; set; }
-        [DataMember] public virtual OctPatternData OctData { get; set; }
-        [DataMember] public virtual FundusScanData FundusData { get; set; }
-        [DataMember] public virtual FundusScanData FundusDataCirrusFormat { get; set; }
+        [DataMember] public virtual Dictionary<MotorType, int> MotorPositions { get { return _motorPositions; } set { _motorPositions = value; } }
+        [DataMember] public virtual OctPatternData OctData { get { return _octData; } set { _octData = value; } }
+        [DataMember] public virtual FundusScanData FundusData { get { return _fundusData; } set { _fundusData = value; } }
+        [DataMember] public virtual FundusScanData FundusDataCirrusFormat { get { return _fundusDataCirrusFormat; } set { _fundusDataCirrusFormat = value; } }
         [DataMember] public virtual FundusScanData ExternalFundusData { get; set; }
-        [DataMember] public virtual LoReFoScanData LoReFoData { get; set; }
-        [DataMember] public virtual LoReFoScanData LoReFoDataCirrusFormat { get; set; }
+        [DataMember] public virtual LoReFoScanData LoReFoData { get { return _loReFoData; } set { _loReFoData = value; } }
+        [DataMember] public virtual LoReFoScanData LoReFoDataCirrusFormat { get { return _loReFoDataCirrusFormat; } set { _loReFoDataCirrusFormat = value; } }
         [DataMember] public TrackingData TrackingData { get; set; }
         [DataMember] public int XGalvoTemperature { get; set; }
         [DataMember] public int YGalvoTemperature { get; set; }

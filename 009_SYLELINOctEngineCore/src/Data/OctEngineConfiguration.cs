@@ -13,53 +13,60 @@ namespace SYLELIN.OctEngine.Core
     /// </summary>
     public class OctEngineConfiguration
     {
+        // Backing fields of the properties the constructor fills: it sets these, not the virtual properties, so that
+        // a subclass that overrides the setters (the remote client's OctEngineConfigurationRemote) is not called early.
+        string _pathConfigurations, _pathAnalysisData, _pathGalvoTables, _pathSimulatedData, _pathWorkspace,
+            _fileAlgorithmParameters, _fileCorecoCalibration, _fileCorecoParameters, _fileDiagnosticParameters, _fileFirmwareCalibration,
+            _fileFirmwareParameters, _fileScanDefinitions, _fileFundusCameraConfiguration, _fileOctCameraConfiguration;
+        bool _isChinrestSupported, _isCornealLensSupported, _isFixationSupported, _isFundusCameraSupported, _isIrisIlliminationSupported, _isOcularLensSupported, _simulatedMode;
+
         /// <summary>Defaults: every folder is the engine's own folder, all devices present, simulated hardware.</summary>
         public OctEngineConfiguration()
         {
             string folder = Path.GetDirectoryName(typeof(OctEngineConfiguration).Assembly.Location);
-            PathConfigurations = folder; PathAnalysisData = folder; PathGalvoTables = folder; PathSimulatedData = folder; PathWorkspace = folder;
-            FileAlgorithmParameters = Path.Combine(folder, "AlgorithmParameters.xml");
-            FileCorecoCalibration = Path.Combine(folder, "CorecoCalibration.xml");
-            FileCorecoParameters = Path.Combine(folder, "CorecoParameters.xml");
-            FileDiagnosticParameters = Path.Combine(folder, "DiagnosticParameters.xml");
-            FileFirmwareCalibration = Path.Combine(folder, "FirmwareCalibration.xml");
-            FileFirmwareParameters = Path.Combine(folder, "FirmwareParameters.txt");
-            FileScanDefinitions = Path.Combine(folder, "ScanDefinitions.xml");
-            FileFundusCameraConfiguration = Path.Combine(folder, "FundusCamera.ccf");
-            FileOctCameraConfiguration = Path.Combine(folder, "OctCamera.ccf");
-            IsChinrestSupported = IsCornealLensSupported = IsFixationSupported = IsFundusCameraSupported = true;
-            IsIrisIlliminationSupported = IsOcularLensSupported = true;
-            SimulatedMode = true;
+            _pathConfigurations = folder; _pathAnalysisData = folder; _pathGalvoTables = folder; _pathSimulatedData = folder; _pathWorkspace = folder;
+            _fileAlgorithmParameters = Path.Combine(folder, "AlgorithmParameters.xml");
+            _fileCorecoCalibration = Path.Combine(folder, "CorecoCalibration.xml");
+            _fileCorecoParameters = Path.Combine(folder, "CorecoParameters.xml");
+            _fileDiagnosticParameters = Path.Combine(folder, "DiagnosticParameters.xml");
+            _fileFirmwareCalibration = Path.Combine(folder, "FirmwareCalibration.xml");
+            _fileFirmwareParameters = Path.Combine(folder, "FirmwareParameters.txt");
+            _fileScanDefinitions = Path.Combine(folder, "ScanDefinitions.xml");
+            _fileFundusCameraConfiguration = Path.Combine(folder, "FundusCamera.ccf");
+            _fileOctCameraConfiguration = Path.Combine(folder, "OctCamera.ccf");
+            _isChinrestSupported = _isCornealLensSupported = _isFixationSupported = _isFundusCameraSupported = true;
+            _isIrisIlliminationSupported = _isOcularLensSupported = true;
+            _simulatedMode = true;
         }
 
         /// <summary>Reads the configuration from an OctEngine.xml file.</summary>
         public OctEngineConfiguration(string fileName) : this() { Load(fileName); }
 
-        public virtual string PathConfigurations { get; set; }
-        public virtual string PathAnalysisData { get; set; }
-        public virtual string PathGalvoTables { get; set; }
-        public virtual string PathSimulatedData { get; set; }
-        public virtual string PathWorkspace { get; set; }
-        public virtual string FileAlgorithmParameters { get; set; }
-        public virtual string FileCorecoCalibration { get; set; }
-        public virtual string FileCorecoParameters { get; set; }
-        public virtual string FileDiagnosticParameters { get; set; }
-        public virtual string FileFirmwareCalibration { get; set; }
-        public virtual string FileFirmwareParameters { get; set; }
-        public virtual string FileScanDefinitions { get; set; }
-        public virtual string FileFundusCameraConfiguration { get; set; }
-        public virtual string FileOctCameraConfiguration { get; set; }
+        public virtual string PathConfigurations { get { return _pathConfigurations; } set { _pathConfigurations = value; } }
+        public virtual string PathAnalysisData { get { return _pathAnalysisData; } set { _pathAnalysisData = value; } }
+        public virtual string PathGalvoTables { get { return _pathGalvoTables; } set { _pathGalvoTables = value; } }
+        public virtual string PathSimulatedData { get { return _pathSimulatedData; } set { _pathSimulatedData = value; } }
+        public virtual string PathWorkspace { get { return _pathWorkspace; } set { _pathWorkspace = value; } }
+        public virtual string FileAlgorithmParameters { get { return _fileAlgorithmParameters; } set { _fileAlgorithmParameters = value; } }
+        public virtual string FileCorecoCalibration { get { return _fileCorecoCalibration; } set { _fileCorecoCalibration = value; } }
+        public virtual string FileCorecoParameters { get { return _fileCorecoParameters; } set { _fileCorecoParameters = value; } }
+        public virtual string FileDiagnosticParameters { get { return _fileDiagnosticParameters; } set { _fileDiagnosticParameters = value; } }
+        public virtual string FileFirmwareCalibration { get { return _fileFirmwareCalibration; } set { _fileFirmwareCalibration = value; } }
+        public virtual string FileFirmwareParameters { get { return _fileFirmwareParameters; } set { _fileFirmwareParameters = value; } }
+        public virtual string FileScanDefinitions { get { return _fileScanDefinitions; } set { _fileScanDefinitions = value; } }
+        public virtual string FileFundusCameraConfiguration { get { return _fileFundusCameraConfiguration; } set { _fileFundusCameraConfiguration = value; } }
+        public virtual string FileOctCameraConfiguration { get { return _fileOctCameraConfiguration; } set { _fileOctCameraConfiguration = value; } }
         public virtual bool IsAnteriorPatternReversed { get; set; }
-        public virtual bool IsChinrestSupported { get; set; }
-        public virtual bool IsCornealLensSupported { get; set; }
-        public virtual bool IsFixationSupported { get; set; }
-        public virtual bool IsFundusCameraSupported { get; set; }
-        public virtual bool IsIrisIlliminationSupported { get; set; }
-        public virtual bool IsOcularLensSupported { get; set; }
+        public virtual bool IsChinrestSupported { get { return _isChinrestSupported; } set { _isChinrestSupported = value; } }
+        public virtual bool IsCornealLensSupported { get { return _isCornealLensSupported; } set { _isCornealLensSupported = value; } }
+        public virtual bool IsFixationSupported { get { return _isFixationSupported; } set { _isFixationSupported = value; } }
+        public virtual bool IsFundusCameraSupported { get { return _isFundusCameraSupported; } set { _isFundusCameraSupported = value; } }
+        public virtual bool IsIrisIlliminationSupported { get { return _isIrisIlliminationSupported; } set { _isIrisIlliminationSupported = value; } }
+        public virtual bool IsOcularLensSupported { get { return _isOcularLensSupported; } set { _isOcularLensSupported = value; } }
         public virtual bool IsScanMirrorX { get; set; }
         public virtual bool IsScanMirrorY { get; set; }
         public virtual bool IsXYSwapped { get; set; }
-        public virtual bool SimulatedMode { get; set; }
+        public virtual bool SimulatedMode { get { return _simulatedMode; } set { _simulatedMode = value; } }
         public virtual bool DoNotDeleteProcessedData { get; set; }
 
         /// <summary>

@@ -18,6 +18,8 @@ namespace SYLELIN.OctEngine.Core
         [DataMember] int _length;                 // bytes in use
         [DataMember] int _frameWidth, _frameHeight, _numberOfFrames;
         [DataMember] ImageSettings _settings = new ImageSettings();
+        string _algorithmVersion;
+        int _framesPerGroup;
 
         /// <summary>Guards the pixels (made on first use, so deserialized instances have one too).</summary>
         protected object _sync { get { if (_syncRoot == null) System.Threading.Interlocked.CompareExchange(ref _syncRoot, new object(), null); return _syncRoot; } }
@@ -28,11 +30,11 @@ namespace SYLELIN.OctEngine.Core
 
         public ScanData(byte[] buffer) { _pixels = buffer ?? new byte[0]; _length = _pixels.Length; }
 
-        [DataMember] public virtual string AlgorithmVersion { get; set; }
+        [DataMember] public virtual string AlgorithmVersion { get { return _algorithmVersion; } set { _algorithmVersion = value; } }
 
         public virtual int FrameWidth { get { return _frameWidth; } set { _frameWidth = value; } }
         public virtual int FrameHeight { get { return _frameHeight; } set { _frameHeight = value; } }
-        [DataMember] public virtual int FramesPerGroup { get; set; }
+        [DataMember] public virtual int FramesPerGroup { get { return _framesPerGroup; } set { _framesPerGroup = value; } }
 
         /// <summary>The frames held; when not set explicitly, the count of whole frames in the data.</summary>
         public virtual int NumberOfFrames
@@ -132,6 +134,27 @@ namespace SYLELIN.OctEngine.Core
             if (source == null) throw new ArgumentNullException("source");
             FrameWidth = source.FrameWidth; FrameHeight = source.FrameHeight; FramesPerGroup = source.FramesPerGroup;
             AlgorithmVersion = source.AlgorithmVersion; Settings = new ImageSettings(source.Settings);
+        }
+
+        /// <summary>
+        /// What SetMemberVariables and SetFrames(source.PixelData, source.NumberOfFrames) do, written to this instance's
+        /// fields without calling its virtual members, so that a subclass's constructor (the remote clients') may use it.
+        /// </summary>
+        internal void CopyFieldsFrom(ScanData source)
+        {
+            var pixels = source.PixelData;
+            int frames = source.NumberOfFrames;
+            lock (_sync)
+            {
+                _frameWidth = source.FrameWidth; _frameHeight = source.FrameHeight; _framesPerGroup = source.FramesPerGroup;
+                _algorithmVersion = source.AlgorithmVersion; _settings = new ImageSettings(source.Settings);
+                int bytes = _frameWidth * _frameHeight * frames;
+                if (bytes > pixels.Length) throw new ArgumentException("The buffer holds fewer than " + frames + " frames.");
+                _pixels = new byte[bytes];
+                Buffer.BlockCopy(pixels, 0, _pixels, 0, bytes);
+                _length = bytes;
+                _numberOfFrames = 0;
+            }
         }
 
         public virtual FrameData GetFrameData(int frame)
@@ -256,9 +279,7 @@ namespace SYLELIN.OctEngine.Core
 
         internal static void CopyFrom(ScanData target, ScanData source)
         {
-            if (source == null) return;
-            target.SetMemberVariables(source);
-            target.SetFrames(source.PixelData, source.NumberOfFrames);
+            if (source != null) target.CopyFieldsFrom(source);
         }
     }
 
