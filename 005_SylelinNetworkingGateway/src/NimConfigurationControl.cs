@@ -2609,7 +2609,7 @@ namespace Sylelin.Networking.Gateway
             if (e.Button == MouseButtons.Left || e.Button == MouseButtons.Right) // mouse button text, for some reason, left click doesnt show MS ToolStripMenu
             {
                 MethodInfo mi = typeof(NotifyIcon).GetMethod("ShowContextMenu", BindingFlags.Instance | BindingFlags.NonPublic);
-                mi.Invoke(_notifyIconGateway, null); //shows the tray icon context Menu
+                mi?.Invoke(_notifyIconGateway, null); //shows the tray icon context Menu (Mono's NotifyIcon has no such method)
 
                 _contextMenuStripForGateway.Show(Control.MousePosition, ToolStripDropDownDirection.AboveRight); //also shows the context menu
             }

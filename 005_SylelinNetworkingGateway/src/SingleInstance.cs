@@ -25,8 +25,22 @@ namespace Sylelin.Networking.Gateway
             // life of the process.
             mutex = new Mutex(true, mutexName, out onlyInstance);
 
+            // Mono keeps named mutexes inside one process, so there the machine-wide claim is also an
+            // exclusive lock on a file, held until the process ends.
+            if (onlyInstance && Type.GetType("Mono.Runtime") != null)
+            {
+                int fd = open(System.IO.Path.Combine(System.IO.Path.GetTempPath(), AssemblyGuid + ".lock"), 66 /* O_RDWR|O_CREAT */, 438 /* 0666 */);
+                onlyInstance = fd < 0 || flock(fd, 6 /* LOCK_EX|LOCK_NB */) == 0;
+            }
+
             return onlyInstance;
         }
+
+        [System.Runtime.InteropServices.DllImport("libc")]
+        private static extern int open(string path, int flags, int mode);
+
+        [System.Runtime.InteropServices.DllImport("libc")]
+        private static extern int flock(int fd, int operation);
 
 
         public static void ShowFirstInstance()

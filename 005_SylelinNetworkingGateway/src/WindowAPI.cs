@@ -35,6 +35,9 @@ namespace Sylelin.Networking.Gateway
 
         public static void ShowToFront(IntPtr window)
         {
+            // Mono's WinForms does not learn from the window system that a hidden form is shown again,
+            // so the form itself is made visible first.
+            System.Windows.Forms.Control.FromHandle(window)?.Show();
             // Restores a minimized window before activating it; SetForegroundWindow alone does not
             // un-minimize.
             ShowWindow(window, _SWShowNormal);

@@ -45,9 +45,9 @@ namespace SYLELIN.SDOCT.Acquisition.SDOCTAcquisition
             EyeSite eyesite = ScanPatternInterop.EyeSiteTransform(acquisitionModel.Eye);
             SystemInfoModel.ScanID currentScanID = OCTEngineInterop.TransformToScanID(acquisitionModel.Frodoscan.Parameters.AcquisitionProtocol.PatternType);
             FrodoScanTypeStatus scan = GetFrodoScanTypeStatus(currentScanID, eyesite);
-            // The use count is kept per eye and per pattern type, so one save adds one to exactly
-            // one entry of that eye's list.
-            scan.UseCount += 1;
+            // The use count is kept per eye and per pattern type, so one save adds one to at most
+            // one entry of that eye's list; a scan of an unknown eye or pattern is saved uncounted.
+            if (scan != null) scan.UseCount += 1;
 
             return scanID;
         }

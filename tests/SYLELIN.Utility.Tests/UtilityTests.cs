@@ -173,3 +173,39 @@ namespace SYLELIN.Utility.Tests
         }
     }
 }
+
+namespace SYLELIN.Utility.Tests
+{
+    using System.Linq;
+    using System.Windows.Forms;
+    using SYLELIN.Utility.UI;
+
+    public class ListViewSorterTests
+    {
+        [Fact]
+        public void ColumnClickSortsAscendingThenDescending()
+        {
+            using (var form = new Form())
+            {
+                var view = new ListView { View = View.Details };
+                view.Columns.Add(new ColumnHeader { Text = "Name", Tag = "string" });
+                view.Columns.Add(new ColumnHeader { Text = "Count", Tag = "number" });
+                foreach (var row in new[] { new[] { "b", "10" }, new[] { "c", "9" }, new[] { "a", "100" } })
+                    view.Items.Add(new ListViewItem(row));
+                form.Controls.Add(view);
+                var sorter = new ListViewSorter();
+                view.ColumnClick += sorter.ProcessColumnClick;
+                form.Show();
+
+                Func<int, string[]> column = c => view.Items.Cast<ListViewItem>().Select(i => i.SubItems[c].Text).ToArray();
+                sorter.ProcessColumnClick(view, new ColumnClickEventArgs(1));
+                string[] first = column(1);
+                Assert.Contains(string.Join(",", first), new[] { "9,10,100", "100,10,9" });
+                sorter.ProcessColumnClick(view, new ColumnClickEventArgs(1));
+                Assert.Equal(first.Reverse(), column(1));
+                sorter.ProcessColumnClick(view, new ColumnClickEventArgs(0));
+                Assert.Equal(first[0] == "9" ? new[] { "a", "b", "c" } : new[] { "c", "b", "a" }, column(0));
+            }
+        }
+    }
+}

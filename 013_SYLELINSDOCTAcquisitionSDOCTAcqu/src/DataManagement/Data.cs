@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Text.RegularExpressions;
+using SYLELIN.SDOCT.Acquisition.InfoModel;
+using SYLELIN.SDOCT.Acquisition.OCTAcquisition;
+using SYLELIN.SDOCT.CDMLight;
+using SYLELIN.SDOCT.ProtocolManagement;
+
+namespace SYLELIN.SDOCT.DataManagement.Model.ZDB
+{
+    /// <summary>
+    /// The acquisition side's data: the database, the acquisition saved last and the current scan
+    /// protocol.
+    /// </summary>
+    public static class Data
+    {
+        private static readonly object _sync = new object();
+        private static Db _db;
+
+        static Data()
+        {
+            CurrentFrodoProtocol = CreateDefaultProtocol();
+        }
+
+        /// <summary>The database; unless the host sets another, the one in the user's local application data.</summary>
+        public static Db Db
+        {
+            get
+            {
+                lock (_sync)
+                {
+                    if (_db == null)
+                        _db = new Db(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SYLELIN", "ZDB"));
+                    return _db;
+                }
+            }
+            set { lock (_sync) _db = value; }
+        }
+
+        /// <summary>The acquisition record that Save wrote last.</summary>
+        public static Acquisition CurrentAcquisition { get; private set; }
+
+        public static FrodoProtocol CurrentFrodoProtocol { get; set; }
+
+        /// <summary>Saves the model as a new acquisition record, which becomes CurrentAcquisition.</summary>
+        public static void Save(AcquisitionModel acquisitionModel)
+        {
+            if (acquisitionModel == null) throw new ArgumentNullException("acquisitionModel");
+            var acquisition = new Acquisition();
+            using (var stream = new MemoryStream())
+            {
+                new BinaryFormatter().Serialize(stream, acquisitionModel);
+                acquisition.ModelData = stream.ToArray();
+            }
+            Db.Save(acquisition);
+            CurrentAcquisition = acquisition;
+        }
+
+        /// <summary>Adds a set of angio layer outlines to a saved acquisition.</summary>
+        public static void SaveAngioSegmentations(Acquisition acquisition, bool original, short[] ilm, short[] rpe, short[] rpeFit, short[] ipl, short[] opl, uint dllMajorVersion)
+        {
+            if (acquisition == null) throw new ArgumentNullException("acquisition");
+            acquisition.AngioSegmentations.Add(new AngioSegmentation
+            {
+                Original = original, Ilm = ilm, Rpe = rpe, RpeFit = rpeFit, Ipl = ipl, Opl = opl, AlgorithmMajorVersion = dllMajorVersion,
+            });
+            Db.Save(acquisition);
+        }
+
+        public static AcquisitionModel GetAcquisitionModel(Acquisition acquisition)
+        {
+            if (acquisition == null) throw new ArgumentNullException("acquisition");
+            using (var stream = new MemoryStream(acquisition.ModelData))
+            {
+                return (AcquisitionModel)new BinaryFormatter().Deserialize(stream);
+            }
+        }
+
+        /// <summary>
+        /// The protocol used until the host sets another: every scan of ScanID for both eyes, with
+        /// the size its name gives (e.g. Angio3mm245x245 is 3 mm; 6 mm otherwise).
+        /// </summary>
+        private static FrodoProtocol CreateDefaultProtocol()
+        {
+            var od = new List<FrodoScanType>();
+            var os = new List<FrodoScanType>();
+            foreach (ScanID id in Enum.GetValues(typeof(ScanID)))
+            {
+                if (id == ScanID.None || id == ScanID.Undefined) continue;
+                Match size = Regex.Match(id.ToString(), @"(\d+)mm");
+                float mm = size.Success ? float.Parse(size.Groups[1].Value) : 6f;
+                int lines = id == ScanID.Raster5Line ? 5 : id == ScanID.HDSpotlightRadial ? 6 : 1;
+                var protocol = new AcquisitionProtocol(OCTEngineInterop.TransformToPatternType(id), mm, mm, lines, 0.25f, 0f);
+                od.Add(new FrodoScanType(id.ToString(), protocol));
+                os.Add(new FrodoScanType(id.ToString(), protocol));
+            }
+            return new FrodoProtocol("Default", od, os);
+        }
+    }
+}
