@@ -7,7 +7,6 @@ using SYLELIN.OctEngine.Core;
 using SYLELIN.OctEngine.Core.Devices;
 
 using SYLELIN.OctEngine.Wcf.Data;
-using SYLELIN.OctEngine.Wcf.Services.Interface;
 
 using System.ServiceModel;
 

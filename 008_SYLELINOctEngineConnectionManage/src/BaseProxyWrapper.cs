@@ -8,11 +8,9 @@ using System.Collections.Generic;
 using System.Linq;
 
 using SYLELIN.OctEngine.Wcf;
-using SYLELIN.OctEngine.Wcf.Services.Interface;
 using SYLELIN.OctEngine.Wcf.Services.Utility;
 using SYLELIN.OctEngine.Wcf.Utility;
 using SYLELIN.OctEngine.Wcf.Utility.CustomChannelFactory;
-using SYLELIN.OctEngine.Wcf.Utility.Exceptions;
 
 namespace SYLELIN.OctEngine.ConnectionManager
 {
@@ -51,6 +49,11 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
         List<ProxyStorage> _proxyObjectPool = new List<ProxyStorage>();
 
+        /// <summary>
+        /// True when the endpoint's binding streams (the large data service); its channels carry one call each.
+        /// </summary>
+        bool _isStreamed;
+
         internal BaseProxyWrapper(BindingCode bindingCode, string serviceInterfaceName)
         {
             _bindingCode = bindingCode;
@@ -69,10 +72,11 @@ namespace SYLELIN.OctEngine.ConnectionManager
         #endregion
         protected C CheckConnection()
         {
-            IChannel connectionChannel;
+            IChannel connectionChannel = null;
 
-            // The whole take-or-create-and-open sequence runs under the pool lock, so two callers
-            // never receive the same pooled channel.
+            // Taking a channel from the pool runs under the pool lock, so two callers never receive the same pooled
+            // channel; a new channel is made and opened outside it, so that slow opens (every call of a streamed
+            // binding opens one) do not queue all other calls.
             lock (_proxyObjectPool)
             {
                 // Expired channels are aborted first so they are never picked up for reuse.
@@ -84,32 +88,28 @@ namespace SYLELIN.OctEngine.ConnectionManager
                     // only after a successful call.
                     _proxyObjectPool.Remove(connectionProxyStorage);
                     connectionChannel = connectionProxyStorage.Proxy;
-
-                    // A pooled channel that is no longer open is replaced by a fresh one rather
-                    // than reopened.
-                    if (connectionChannel.State != CommunicationState.Opened)
-                        connectionChannel = (IChannel)ResetConnection(BindingName);
                 }
-                else
-                {
-                    connectionChannel = (IChannel)ResetConnection(BindingName);
-                }
-
-                if (connectionChannel.State == CommunicationState.Created)
-                    connectionChannel.Open();
-
-                // Spins without sleeping until the channel leaves the Opening state.
-                do
-                {
-                } while (connectionChannel.State == CommunicationState.Opening);
-
-                // Any state other than Opened here, for example Faulted or Closed, is reported as
-                // a CommunicationException.
-                if (connectionChannel.State != CommunicationState.Opened)
-                    throw new CommunicationException("Unable to open client side proxy.");
-
-                return (C)connectionChannel;
             }
+
+            // A pooled channel that is no longer open is replaced by a fresh one rather
+            // than reopened.
+            if (connectionChannel == null || connectionChannel.State != CommunicationState.Opened)
+                connectionChannel = (IChannel)ResetConnection(BindingName);
+
+            if (connectionChannel.State == CommunicationState.Created)
+                connectionChannel.Open();
+
+            // Spins without sleeping until the channel leaves the Opening state.
+            do
+            {
+            } while (connectionChannel.State == CommunicationState.Opening);
+
+            // Any state other than Opened here, for example Faulted or Closed, is reported as
+            // a CommunicationException.
+            if (connectionChannel.State != CommunicationState.Opened)
+                throw new CommunicationException("Unable to open client side proxy.");
+
+            return (C)connectionChannel;
         }
         /// <summary>
         /// Picks a duplex factory when a subclass supplies an instance context for callbacks,
@@ -120,15 +120,22 @@ namespace SYLELIN.OctEngine.ConnectionManager
             InstanceContext context = GetInstanceContext();
             if (context == null)
             {
-                using (ChannelFactory<C> factory = new CustomChannelFactory<C>(bindingName, Properties.Resources.ClientConfigFilePath ))
-                {
-                    return factory.CreateChannel();
-                }
+                return CreateChannel(new CustomChannelFactory<C>(bindingName, Properties.Resources.ClientConfigFilePath));
             }
-            using (DuplexChannelFactory<C> factory = new CustomDuplexChannelFactory<C>(context, bindingName, Properties.Resources.ClientConfigFilePath))
-            {
-                return factory.CreateChannel();
-            }
+            return CreateChannel(new CustomDuplexChannelFactory<C>(context, bindingName, Properties.Resources.ClientConfigFilePath));
+        }
+
+        /// <summary>
+        /// Closing a factory disposes the channels it made, so the factory stays open while its channel is in use and
+        /// is closed when the channel closes (or is aborted).
+        /// </summary>
+        C CreateChannel(ChannelFactory<C> factory)
+        {
+            ConnectionOrientedTransportBindingElement transport = factory.Endpoint.Binding.CreateBindingElements().Find<ConnectionOrientedTransportBindingElement>();
+            _isStreamed = transport != null && transport.TransferMode != TransferMode.Buffered;
+            C channel = factory.CreateChannel();
+            ((ICommunicationObject)channel).Closed += (sender, e) => factory.Abort();
+            return channel;
         }
 
         /// <summary>
@@ -301,9 +308,17 @@ namespace SYLELIN.OctEngine.ConnectionManager
             CallbackThreadManager.Instance.CompleteRemoteCall();
 
             // Only after a successful call does the channel go back to the pool for the next
-            // CheckConnection.
-            lock (_proxyObjectPool)
-                _proxyObjectPool.Add(new ProxyStorage((IChannel)connection));
+            // CheckConnection. A streamed reply keeps its channel until the stream is read (and under
+            // Mono that channel cannot carry another request), so it is closed with the stream instead.
+            // A channel of a streamed binding is not reused either (Mono cannot send a second request on it).
+            System.IO.Stream stream = returnValue as System.IO.Stream;
+            if (stream != null)
+                returnValue = (T)(object)new ChannelStream(stream, (IChannel)connection);
+            else if (_isStreamed)
+                ChannelStream.CloseChannel((IChannel)connection);
+            else
+                lock (_proxyObjectPool)
+                    _proxyObjectPool.Add(new ProxyStorage((IChannel)connection));
 
             clientLatencyWatch.Stop();
 

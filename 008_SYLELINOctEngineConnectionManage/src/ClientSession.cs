@@ -341,8 +341,10 @@ namespace SYLELIN.OctEngine.ConnectionManager
 		/// </summary>
 		public void RegisterClientInstance(BaseClientInstance clientInstance)
 		{
-			// Duplicates are kept, so an instance registered twice receives each event twice.
-			_clientInstances.Add(clientInstance);
+			// Duplicates are kept, so an instance registered twice receives each event twice. The lock is the one the
+			// event dispatch takes its snapshot under.
+			lock (_clientInstances)
+				_clientInstances.Add(clientInstance);
 		}
 
 		/// <summary>
@@ -356,13 +358,11 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
 			foreach (EventRecord e in events)
 			{
-				foreach (BaseClientInstance i in _clientInstances)
-				{
-					i.ProcessEventLogEntry(e);
+				// ReportEvent dispatches to a snapshot of the instances (they may register more while handling).
+				ReportEvent(e);
 
-					if (e.Ticks > _lastEventTick)
-						_lastEventTick = e.Ticks;
-				}
+				if (e.Ticks > _lastEventTick)
+					_lastEventTick = e.Ticks;
 			}
 		}
 

@@ -24,7 +24,17 @@ namespace SYLELIN.OctEngine.ConnectionManager
             _clientSession = clientSession;
         }
 
+        /// <summary>
+        /// Handles each callback on its own pool thread, as ConcurrencyMode.Multiple means: Mono's duplex channel
+        /// delivers callbacks one after another, so without this a slow frame transfer would hold back every later event
+        /// and the "more than 2 active" frame dropping below could never happen.
+        /// </summary>
         public void ReportEvent(EventRecord eventRecord)
+        {
+            System.Threading.ThreadPool.QueueUserWorkItem(state => ProcessEvent(eventRecord));
+        }
+
+        private void ProcessEvent(EventRecord eventRecord)
         {
             try
             {

@@ -1,7 +1,6 @@
 using SYLELIN.OctEngine.Core;
 using SYLELIN.OctEngine.Wcf.Data;
 using SYLELIN.OctEngine.Wcf.Services;
-using SYLELIN.OctEngine.Wcf.Services.Contracts.Duplex;
 using SYLELIN.OctEngine.Wcf.Utility;
 using SYLELIN.OctEngine.Wcf.Utility.LargeDataTransfer;
 

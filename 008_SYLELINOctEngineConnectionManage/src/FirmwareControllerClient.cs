@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.ServiceModel;
 using System.Security.Policy;
 using SYLELIN.OctEngine.Core.Controllers;
-using SYLELIN.OctEngine.Core.CornealTracking;
 using SYLELIN.OctEngine.Core.Devices;
 using SYLELIN.OctEngine.Core.Diagnostics;
 using SYLELIN.OctEngine.Wcf.Data;

@@ -1,5 +1,4 @@
 using SYLELIN.OctEngine.Core;
-using SYLELIN.OctEngine.Core.Applications;
 using SYLELIN.OctEngine.Core.Devices;
 using SYLELIN.OctEngine.Core.OctSystem;
 using SYLELIN.OctEngine.Wcf.Data;

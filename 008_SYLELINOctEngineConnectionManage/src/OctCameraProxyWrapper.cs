@@ -2,7 +2,6 @@ using System.Diagnostics;
 
 using SYLELIN.OctEngine.Wcf.Data;
 using SYLELIN.OctEngine.Wcf.Services.Contracts;
-using SYLELIN.OctEngine.Wcf.Utility.Proxies;
 using SYLELIN.SDOCT.CorecoBridge;
 
 namespace SYLELIN.OctEngine.ConnectionManager

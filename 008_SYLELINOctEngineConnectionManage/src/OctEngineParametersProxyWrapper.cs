@@ -2,7 +2,6 @@ using System.Windows;
 
 using SYLELIN.OctEngine.Wcf.Data;
 using SYLELIN.OctEngine.Wcf.Services.Contracts;
-using SYLELIN.OctEngine.Wcf.Utility.Proxies;
 
 namespace SYLELIN.OctEngine.ConnectionManager
 {

@@ -1,7 +1,6 @@
 using SYLELIN.OctEngine.Core;
 using SYLELIN.OctEngine.Core.Controllers;
 using SYLELIN.OctEngine.Core.Devices;
-using SYLELIN.OctEngine.Core.Operations.ScanConfigurations;
 using SYLELIN.OctEngine.Wcf.Services.Utility;
 using SYLELIN.OctEngine.Wcf.Utility;
 using System;
@@ -492,7 +491,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
             //Save off what we can't re-initialize
             PatternType scanType = OctEngineController.ScanType;
             ScanPatternSettings scanPatternSettings = OctEngineController.ScanPatternSettings;
-            List<ScanConfiguration> scanDefinition = OctEngineController.ScanDefinition;
+            ScanDefinition scanDefinition = OctEngineController.ScanDefinition;
             bool isScanning = OctEngineController.IsScanning;
             LoReFoScanType lorefoMode = OctEngineController.LoReFoMode;
 

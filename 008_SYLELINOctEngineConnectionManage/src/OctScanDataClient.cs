@@ -2,7 +2,6 @@ using SYLELIN.OctEngine.Wcf.Data;
 using SYLELIN.OctEngine.Core;
 using SYLELIN.OctEngine.Core.OctSystem;
 using SYLELIN.SDOCT.ScanPatterns;
-using SYLELIN.OctEngine.Core.Utilities;
 
 
         

@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
-using SYLELIN.OctEngine.Core.Data;
 using SYLELIN.OctEngine.Core.Devices;
-using SYLELIN.OctEngine.Wcf.Interfaces;
 using SYLELIN.OctEngine.Wcf.Data;
 
 namespace SYLELIN.OctEngine.ConnectionManager

@@ -2,7 +2,6 @@ using SYLELIN.OctEngine.Core;
 using SYLELIN.OctEngine.Core.Controllers;
 using SYLELIN.OctEngine.Wcf.Data;
 using SYLELIN.OctEngine.Wcf.Services.Data.EventTypes;
-using Sylelin.Wcf.Utility;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,10 +1,12 @@
 using SYLELIN.SYLELINGraphics.GraphicsLib;
 using SYLELIN.SDOCT.Common.InfoModel;
 using SYLELIN.SDOCT.Acquisition.InfoModel;
-using SYLELIN.SDOCT.SdoctSystemParameter;
+// using SYLELIN.SDOCT.SdoctSystemParameter; -- no such namespace in the product's code; nothing here uses it
 using SYLELIN.SDOCT.Acquisition.SDOCTAcquisition;
 using SYLELIN.OctEngine.Core;
 using SYLELIN.SDOCT.CDMLight;
+// The acquisition's scan definition, not the engine's SYLELIN.OctEngine.Core.ScanDefinition.
+using ScanDefinition = SYLELIN.SDOCT.Acquisition.SDOCTAcquisition.ScanDefinition;
 
 namespace SYLELIN.SDOCT.Plugins.ScanReview
 {   

@@ -17,9 +17,14 @@ namespace SYLELIN.OctEngine.Wcf.Services
                 // NullReferenceException is not caught here.
                 OperationContext context = OperationContext.Current;
                 MessageProperties prop = context.IncomingMessageProperties;
-                string fullMessage = context.Channel.RemoteAddress.Uri.ToString();
+                string fullMessage = context.Channel.RemoteAddress == null ? "" : context.Channel.RemoteAddress.Uri.ToString();
 
-                RemoteEndpointMessageProperty endpoint = prop[RemoteEndpointMessageProperty.Name] as RemoteEndpointMessageProperty;
+                RemoteEndpointMessageProperty endpoint = prop.ContainsKey(RemoteEndpointMessageProperty.Name) ? prop[RemoteEndpointMessageProperty.Name] as RemoteEndpointMessageProperty : null;
+                // Mono's NetTcp transport does not add the remote endpoint property: no address then.
+                if (endpoint == null)
+                {
+                    return "";
+                }
                 string ipAddress = endpoint.Address + ":" + endpoint.Port;
                 return ipAddress;
             }

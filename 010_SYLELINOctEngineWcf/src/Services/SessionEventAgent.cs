@@ -37,16 +37,11 @@ namespace SYLELIN.OctEngine.Wcf.Services
         }
 
         /// <summary>
-        /// While the session has no callback, events are discarded here, so the history branch
-        /// below is never reached.
+        /// Without a callback the event is kept in the history, for the client to poll with
+        /// GetEventsSinceTick; with one it is pushed to the client.
         /// </summary>
         internal void ReportEvent(EventRecord eventRecord)
         {
-            //This would need to change if the event type could change to require callbacks vs manual
-            if ( _sessionCallback == null )
-            {
-                return;
-            }
             var sw = new Stopwatch();
             sw.Start();
 

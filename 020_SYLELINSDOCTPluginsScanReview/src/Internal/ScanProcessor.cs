@@ -3,6 +3,8 @@ using System.Timers;
 using SYLELIN.OctEngine.Core;
 using SYLELIN.OctEngine.Core.Controllers;
 using SYLELIN.Utility.Logging;
+// The engine's controller as 008 gives it (in process or over WCF), not the engine's own OctManager.
+using OctManager = SYLELIN.OctEngine.ConnectionManager.OctManager;
 using ElapsedEventArgs = System.Timers.ElapsedEventArgs;
 
 namespace SYLELIN.SDOCT.Plugins.ScanReview.Internal

@@ -9,7 +9,9 @@ namespace SYLELIN.OctEngine.Wcf.Services.Contracts.Callbacks
     /// </summary>
     public interface ISessionEventCallback
     {
-        [OperationContract]
+        // One-way: Mono's NetTcp duplex cannot carry a callback that waits for a reply (the client cannot dispatch it
+        // and the host times out); the host does not use a reply.
+        [OperationContract(IsOneWay = true)]
         void ReportEvent(EventRecord eventRecord);
     }
 }

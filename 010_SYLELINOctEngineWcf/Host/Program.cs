@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using SYLELIN.OctEngine.Wcf.Utility;
+
+namespace SYLELIN.OctEngine.Wcf.Host
+{
+    /// <summary>
+    /// The OCT engine service host, SYLELIN.OctEngine.Wcf.Host.exe (the name 008's OctManager starts and looks for).
+    /// It loads the status logging of StatusLog.config, creates a WcfService for each service of its own configuration
+    /// file, opens them and runs until it is stopped (Ctrl+C or the "/tray" icon's menu, or killed by the client or by its
+    /// watchdog). The engine
+    /// itself starts on the first call that needs it.
+    /// </summary>
+    internal static class Program
+    {
+        private static readonly ManualResetEvent _stop = new ManualResetEvent(false);
+
+        private static int Main()
+        {
+            string directory = AppDomain.CurrentDomain.BaseDirectory;
+            StatusManager.Instance.LoadConfiguration(Path.Combine(directory, "StatusLog.config"));
+
+            List<WcfService> services = WcfServiceHostManager.Instance.GetServices().ToList();
+            foreach (WcfService service in services)
+            {
+                service.StartService();
+            }
+
+            // Each service opens on its own thread; wait until every one has opened or failed.
+            Stopwatch stopwatch = Stopwatch.StartNew();
+            while (services.Any(service => !service.IsRunning && service.StatusMessage == "Ready to run.") && stopwatch.ElapsedMilliseconds < 60000)
+            {
+                Thread.Sleep(50);
+            }
+
+            List<WcfService> failed = services.Where(service => !service.IsRunning).ToList();
+            foreach (WcfService service in failed)
+            {
+                ApplicationStatus.ReportGeneralStatus(service.ServiceName + ": " + service.StatusMessage + " " + service.StatusMessageDetailed);
+                Console.Error.WriteLine(service.ServiceName + ": " + service.StatusMessage + " " + service.StatusMessageDetailed);
+            }
+            if (failed.Count > 0)
+            {
+                return 1;
+            }
+            ApplicationStatus.ReportGeneralStatus("OCT engine service host is running " + services.Count + " services.");
+            Console.WriteLine("OCT engine service host is running " + services.Count + " services (log: SYLELIN.OctEngine.Wcf.Host.log).");
+
+            if (Helpers.GetCommandLineArgument("tray", null) != null)
+            {
+                // "/tray": a tray icon whose menu stops the host (needs a display).
+                var trayMenu = new SystemTrayMenu(SystemIcons.Application, "OCT Engine Service Host");
+                trayMenu.AddMenuItem("Stop service host", (sender, e) => Application.Exit());
+                Application.Run(trayMenu);
+            }
+            else
+            {
+                Console.CancelKeyPress += (sender, e) => { e.Cancel = true; _stop.Set(); };
+                _stop.WaitOne();
+            }
+
+            foreach (WcfService service in services)
+            {
+                service.StopService();
+            }
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,2 @@
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("SYLELIN.OctEngine.Wcf.Host")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("SYLELIN.OctEngine.Wcf.Tests")]

@@ -1,0 +1,190 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using SYLELIN.OctEngine.ConnectionManager;
+using SYLELIN.OctEngine.Core;
+using SYLELIN.OctEngine.Core.Controllers;
+using SYLELIN.OctEngine.Core.Devices;
+using SYLELIN.OctEngine.Core.Operations;
+using SYLELIN.OctEngine.Wcf.Tests;
+using Xunit;
+using OctManager = SYLELIN.OctEngine.ConnectionManager.OctManager;
+using Versions = SYLELIN.OctEngine.ConnectionManager.Versions;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SYLELIN.OctEngine.ConnectionManager.Tests
+{
+    /// <summary>
+    /// The jobs of the engine client: each test starts a session (and with it the service host, or the engine in
+    /// process) and closes it again. OctManager is static, so the tests run one after another.
+    /// </summary>
+    public class OctManagerTests
+    {
+        private static readonly string Configuration = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OctEngine.xml");
+
+        private static void WithEngine(BindingCode binding, bool useCallbacks, Action<IAcquisitionController> job)
+        {
+            // WCF callbacks must not wait for the test framework's synchronization context
+            SynchronizationContext.SetSynchronizationContext(null);
+            System.Net.Sockets.TcpListener hostLock = HostProcess.TakeLock();
+            try
+            {
+                OctManager.StartSession(binding, true, useCallbacks);
+                OctManager.Create(OctControllerType.OctExotics, Configuration);
+                OctManager.OctEngineController.Initialize();
+                job(OctManager.OctEngineController);
+            }
+            finally
+            {
+                OctManager.CloseSession();
+                hostLock.Stop();
+            }
+        }
+
+        private static void Wait(ManualResetEvent done)
+        {
+            Assert.True(done.WaitOne(30000));
+        }
+
+        [Fact]
+        public void SessionStartsTheHostAndClosingStopsIt()
+        {
+            System.Net.Sockets.TcpListener hostLock = HostProcess.TakeLock();
+            try
+            {
+                OctManager.StartSession(BindingCode.Tcp);
+                Assert.True(HostProcess.IsRunning);
+                OctManager.Create(OctControllerType.OctExotics, Configuration);
+                Assert.IsType<OctEngineControllerClient>(OctManager.OctEngineController);
+                OctManager.CloseSession();
+                Assert.False(HostProcess.IsRunning);
+            }
+            finally
+            {
+                hostLock.Stop();
+            }
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void MotorEventsArriveByCallbackAndByPolling(bool useCallbacks)
+        {
+            WithEngine(BindingCode.Tcp, useCallbacks, engine =>
+            {
+                IMotor motor = engine.Motors[MotorType.ReferenceArm];
+                var moved = new ManualResetEvent(false);
+                int reported = -1;
+                motor.MoveComplete += (sender, e) => { reported = e.ActualPosition; moved.Set(); };
+                int target = (motor.GetPosition() + motor.GetMinimum()) / 2 + 1;
+                motor.SetPosition(target);
+                Wait(moved);
+                Assert.Equal(target, reported);
+                Assert.Equal(target, motor.GetPosition());
+            });
+        }
+
+        [Fact]
+        public void DevicesAnswerThroughTheClientClasses()
+        {
+            WithEngine(BindingCode.Tcp, true, engine =>
+            {
+                Assert.False(string.IsNullOrEmpty(Versions.OctEngine));
+                Assert.False(string.IsNullOrEmpty(Versions.Firmware));
+                Assert.Equal(1, OctManager.Delay(1));
+
+                engine.Chinrest.MoveIncremental(ChinrestDirection.Up, 100);
+                engine.Fixation.On();
+                engine.Fixation.SlewToLocation(40, 60, false);
+                Assert.True(engine.Fixation.IsOn);
+                Assert.Equal(new System.Windows.Point(40, 60), engine.Fixation.LocationSetpoint);
+
+                ISld sld = ((IDiagnosticsController)engine).CameraController.OctCamera.Sld;
+                sld.SetCurrent(100);
+                Assert.Equal(100, sld.CurrentSetPoint);
+
+                IIrisIllumination iris = engine.IrisIllumination;
+                iris.SetIntensity(iris.MaximumIntensity / 2);
+                Assert.Equal(iris.MaximumIntensity / 2, iris.IntensitySetpoint);
+            });
+        }
+
+        [Fact]
+        public void AcquiredScanFramesArePulledIntoClientBuffers()
+        {
+            WithEngine(BindingCode.Tcp, true, engine =>
+            {
+                var complete = new ManualResetEvent(false);
+                AcquireCompleteStatus status = AcquireCompleteStatus.Failed;
+                engine.AcquireComplete += (sender, e) => { status = e.Status; complete.Set(); };
+                engine.SetScanType(PatternType.Line);
+                engine.Start();
+                engine.Acquire();
+                Wait(complete);
+                Assert.Equal(AcquireCompleteStatus.Success, status);
+
+                ScanData scan = engine.AcquisitionData.OctData.RasterScanData;
+                int frameLength = scan.FrameWidth * scan.FrameHeight;
+                byte[] pixels = scan.PixelData;
+                Assert.Equal(scan.NumberOfFrames * frameLength, pixels.Length);
+                FrameData last = scan.GetFrameData(scan.NumberOfFrames - 1);
+                Assert.Equal(pixels.Skip((scan.NumberOfFrames - 1) * frameLength).Take(frameLength), last.PixelData.Take(frameLength));
+                Assert.Contains(last.PixelData.Take(frameLength), value => value != 0);
+            });
+        }
+
+        [Fact]
+        public void AutoFocusReportsItsEventsAndImageSettingsRoundTrip()
+        {
+            WithEngine(BindingCode.Tcp, true, engine =>
+            {
+                var completed = new ManualResetEvent(false);
+                bool started = false;
+                OperationCompleteStatus status = OperationCompleteStatus.Failed;
+                engine.AutoFocus.Started += (sender, e) => started = true;
+                engine.AutoFocus.Completed += (sender, e) => { status = e.Status; completed.Set(); };
+                engine.AutoFocus.Start();
+                Wait(completed);
+                Assert.True(started);
+                Assert.Equal(OperationCompleteStatus.Success, status);
+
+                engine.OctImageSettings.BrightnessMono = 0.4;
+                engine.OctImageSettings.Gamma = 1.2;
+                Assert.Equal(0.4, engine.OctImageSettings.BrightnessMono, 6);
+                Assert.Equal(1.2, engine.OctImageSettings.Gamma, 6);
+            });
+        }
+
+        [Fact]
+        public void RebootRestartsTheHostAndRestoresTheState()
+        {
+            WithEngine(BindingCode.Tcp, true, engine =>
+            {
+                engine.SetScanType(PatternType.Line);
+                engine.OctImageSettings.BrightnessMono = 0.35;
+                OctManager.RebootWcfService();
+                Assert.True(HostProcess.IsRunning);
+                Assert.Equal(0.35, OctManager.OctEngineController.OctImageSettings.BrightnessMono, 6);
+                Assert.Equal(PatternType.Line, OctManager.OctEngineController.ScanType);
+            });
+        }
+
+        [Fact]
+        public void WithoutBindingTheEngineRunsInProcess()
+        {
+            WithEngine(BindingCode.None, true, engine =>
+            {
+                Assert.False(HostProcess.IsRunning);
+                Assert.IsNotType<OctEngineControllerClient>(engine);
+                IMotor motor = engine.Motors[MotorType.ReferenceArm];
+                var moved = new ManualResetEvent(false);
+                motor.MoveComplete += (sender, e) => moved.Set();
+                motor.SetPosition(motor.GetMinimum() + 5);
+                Wait(moved);
+                Assert.Equal(motor.GetMinimum() + 5, motor.GetPosition());
+            });
+        }
+    }
+}
