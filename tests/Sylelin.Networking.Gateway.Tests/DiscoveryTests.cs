@@ -9,6 +9,8 @@ using Xunit;
 
 namespace Sylelin.Networking.Gateway.Tests
 {
+    using ForumServer = Sylelin.GenericDevice.AutoConfiguration.Tests.ForumServer;
+
     public class DiscoveryTests
     {
         [Fact]
@@ -53,40 +55,6 @@ namespace Sylelin.Networking.Gateway.Tests
             // the FORUM is gone: no temp AE
             Assert.False(FORUMAETitleProvider.GetTempAET("127.0.0.1", server.Port, out string none, out int zero));
             Assert.Equal(new object[] { "", 0 }, new object[] { none, zero });
-        }
-    }
-
-    /// <summary>Runs the FORUM stand-in (stubs/ForumServer) as its own process; Dispose stops it.</summary>
-    class ForumServer : IDisposable
-    {
-        Process process;
-
-        public int Port { get; private set; }
-
-        /// <summary>Starts the stand-in on a free port of 127.0.0.1.</summary>
-        public static ForumServer Start(string name)
-        {
-            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ForumServer.exe");
-            bool mono = Type.GetType("Mono.Runtime") != null;
-            var info = new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + "--port " + port + " --name \"" + name + "\"")
-            {
-                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
-            };
-            var server = new ForumServer { process = Process.Start(info), Port = port };
-            Assert.Contains("FORUM stand-in", server.process.StandardOutput.ReadLine());
-            return server;
-        }
-
-        public void Dispose()
-        {
-            process.StandardInput.WriteLine("quit");
-            if (!process.WaitForExit(5000))
-                process.Kill();
-            process.Dispose();
         }
     }
 }
