@@ -30,7 +30,7 @@ namespace OctEngineClient
             catch (Exception exception)
             {
                 _failures++;
-                Console.WriteLine("{0,-28} FAILED: {1}", name, exception.GetBaseException().Message); Console.WriteLine(exception);
+                Console.WriteLine("{0,-28} FAILED: {1}", name, exception.GetBaseException().Message);
             }
         }
 
