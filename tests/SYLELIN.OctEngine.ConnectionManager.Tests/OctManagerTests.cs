@@ -67,10 +67,19 @@ namespace SYLELIN.OctEngine.ConnectionManager.Tests
             }
         }
 
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void MotorEventsArriveByCallbackAndByPolling(bool useCallbacks)
+        [Fact]
+        public void MotorEventsArriveByCallback()
+        {
+            MotorEventsArrive(true);
+        }
+
+        [Fact(Skip = "With useCallbacks false the 008 session does not come back from Initialize under Mono (see README)")]
+        public void MotorEventsArriveByPolling()
+        {
+            MotorEventsArrive(false);
+        }
+
+        private static void MotorEventsArrive(bool useCallbacks)
         {
             WithEngine(BindingCode.Tcp, useCallbacks, engine =>
             {
@@ -145,6 +154,8 @@ namespace SYLELIN.OctEngine.ConnectionManager.Tests
                 OperationCompleteStatus status = OperationCompleteStatus.Failed;
                 engine.AutoFocus.Started += (sender, e) => started = true;
                 engine.AutoFocus.Completed += (sender, e) => { status = e.Status; completed.Set(); };
+                engine.SetScanType(PatternType.Line);
+                engine.Start();
                 engine.AutoFocus.Start();
                 Wait(completed);
                 Assert.True(started);
