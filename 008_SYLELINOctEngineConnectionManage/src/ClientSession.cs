@@ -490,10 +490,19 @@ namespace SYLELIN.OctEngine.ConnectionManager
 		/// </summary>
 		void _backgroundWorkerEventsPump_RunWorkerCompleted(Object sender, RunWorkerCompletedEventArgs e)
 		{
-			DoRemoteEvents();
-			// StopEventsPolling detaches this handler before clearing the field, so once stopped,
-			// a finished pass no longer reaches this restart.
-			_backgroundWorkerEventsPump.RunWorkerAsync();
+			// A pass that finishes after StopEventsPolling (the field then holds no worker or another one) ends the
+			// loop; one that is running when it stops restarts its own worker, which has no handlers any more.
+			if (sender != _backgroundWorkerEventsPump)
+				return;
+			try
+			{
+				DoRemoteEvents();
+			}
+			catch (Exception) when (sender != _backgroundWorkerEventsPump)
+			{
+				return;
+			}
+			((BackgroundWorker)sender).RunWorkerAsync();
 		}
 
 		void _clientSessionEventCallback_EventReported(object sender, ClientSessionEventArgs e)

@@ -24,6 +24,9 @@ namespace SYLELIN.OctEngine.Wcf.Host
         private static int Main()
         {
             string directory = AppDomain.CurrentDomain.BaseDirectory;
+            // Under Mono each service's NetTcp listener holds a pool thread while it waits for a connection, which
+            // leaves none for the engine's timers (motor steps) while a client polls for events.
+            ThreadPool.SetMinThreads(64, 64);
             StatusManager.Instance.LoadConfiguration(Path.Combine(directory, "StatusLog.config"));
 
             List<WcfService> services = WcfServiceHostManager.Instance.GetServices().ToList();
