@@ -24,9 +24,6 @@ namespace SYLELIN.OctEngine.Wcf.Host
         private static int Main()
         {
             string directory = AppDomain.CurrentDomain.BaseDirectory;
-            // Under Mono each service's NetTcp listener holds a pool thread while it waits for a connection, which
-            // leaves none for the engine's timers (motor steps) while a client polls for events.
-            ThreadPool.SetMinThreads(64, 64);
             StatusManager.Instance.LoadConfiguration(Path.Combine(directory, "StatusLog.config"));
 
             List<WcfService> services = WcfServiceHostManager.Instance.GetServices().ToList();
@@ -52,6 +49,9 @@ namespace SYLELIN.OctEngine.Wcf.Host
             {
                 return 1;
             }
+            // Under Mono each service's NetTcp listener holds a pool thread while it waits for a connection, which
+            // leaves none for the engine's timers (motor steps) while a client polls for events.
+            ThreadPool.SetMinThreads(64, 64);
             ApplicationStatus.ReportGeneralStatus("OCT engine service host is running " + services.Count + " services.");
             Console.WriteLine("OCT engine service host is running " + services.Count + " services (log: SYLELIN.OctEngine.Wcf.Host.log).");
 
