@@ -12,7 +12,8 @@ namespace LUCSharp.Tests
             "<msg:Request><msg:Command><msg:sylelin_command>C-STORE</msg:sylelin_command><msg:message_id>7</msg:message_id>" +
             "</msg:Command></msg:Request></msg:SYLELIN-XML>";
         private readonly string _config = Path.GetTempFileName();
-        private readonly NIMLUImpl _nim = new NIMLUImpl();
+        // One instance for every test: its finalizer ends the shared worker, which must not happen during a test.
+        private static readonly NIMLUImpl _nim = new NIMLUImpl();
 
         public NIMLUImplTests()
         {
