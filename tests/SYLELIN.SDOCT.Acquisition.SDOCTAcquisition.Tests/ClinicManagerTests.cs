@@ -67,12 +67,11 @@ namespace SYLELIN.SDOCT.Acquisition.SDOCTAcquisition.Tests
         }
 
         [Fact]
-        public void GetFrodoScanTypeFindsTheFirstScanOfThePatternForTheEye()
+        public void GetFrodoScanTypeFindsTheProtocolsScanOfThePatternForTheEye()
         {
-            FrodoScanType scan = ClinicManager.GetFrodoScanType(ScanID.MacularCombo512x128, EyeSite.OD);
-            // Both macular cubes use the Cube pattern, so the first one of the protocol is found.
-            Assert.Equal("MacularCombo200x200", scan.Name);
-            Assert.Contains(scan, Data.CurrentFrodoProtocol.FrodoODScans);
+            FrodoScanType scan = ClinicManager.GetFrodoScanType(ScanID.HDCornea, EyeSite.OD);
+            // HDCornea shares the HighDefinition pattern with other scans; the protocol holds one scan of it.
+            Assert.Equal(new[] { scan }, Data.CurrentFrodoProtocol.FrodoODScans.Where(s => s.Parameters.AcquisitionProtocol.PatternType == PatternType.HighDefinition));
             Assert.DoesNotContain(ClinicManager.GetFrodoScanType(ScanID.Raster5Line, EyeSite.OS), Data.CurrentFrodoProtocol.FrodoODScans);
             Assert.Null(ClinicManager.GetFrodoScanType(ScanID.Raster5Line, EyeSite.Undefined));
             Assert.Null(ClinicManager.GetFrodoScanType(ScanID.None, EyeSite.OD));

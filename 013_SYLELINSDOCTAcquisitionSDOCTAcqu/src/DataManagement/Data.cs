@@ -79,8 +79,8 @@ namespace SYLELIN.SDOCT.DataManagement.Model.ZDB
         }
 
         /// <summary>
-        /// The protocol used until the host sets another: every scan of ScanID for both eyes, with
-        /// the size its name gives (e.g. Angio3mm245x245 is 3 mm; 6 mm otherwise).
+        /// The protocol used until the host sets another: for both eyes, one scan per pattern type,
+        /// the ScanID the interop maps that pattern to, with the size its name gives (6 mm otherwise).
         /// </summary>
         private static FrodoProtocol CreateDefaultProtocol()
         {
@@ -88,7 +88,7 @@ namespace SYLELIN.SDOCT.DataManagement.Model.ZDB
             var os = new List<FrodoScanType>();
             foreach (ScanID id in Enum.GetValues(typeof(ScanID)))
             {
-                if (id == ScanID.None || id == ScanID.Undefined) continue;
+                if (id == ScanID.None || OCTEngineInterop.TransformToScanID(OCTEngineInterop.TransformToPatternType(id)) != id) continue;
                 Match size = Regex.Match(id.ToString(), @"(\d+)mm");
                 float mm = size.Success ? float.Parse(size.Groups[1].Value) : 6f;
                 int lines = id == ScanID.Raster5Line ? 5 : id == ScanID.HDSpotlightRadial ? 6 : 1;
