@@ -38,7 +38,8 @@ namespace SYLELIN.Utility
 		public Bitmap BitMapFromForm(Form form)
 		{
 			Bitmap bitmap = new Bitmap(form.Width, form.Height);
-			form.DrawToBitmap(bitmap, new Rectangle(0, 0, form.Width, form.Height));
+			using (Graphics graphics = Graphics.FromImage(bitmap))
+				graphics.CopyFromScreen(form.Location, Point.Empty, form.Size);
 			return bitmap;
 		}
 

@@ -33,7 +33,6 @@ namespace SYLELIN.Utility.Tests
 {
     using System.Data;
     using System.Diagnostics;
-    using System.Drawing;
     using System.Windows.Forms;
 
     public class Sample
@@ -163,10 +162,13 @@ namespace SYLELIN.Utility.Tests
             {
                 var label = new Label { Text = "baseline", Width = 150 };
                 form.Controls.Add(label);
+                form.Show();
+                Application.DoEvents();
                 var compare = new ScreenCompare();
                 compare.BitMapFromForm(form).Save(baseline);
                 Assert.True(compare.CompareBitmaps(form, baseline));
-                form.BackColor = Color.Blue;
+                label.Text = "changed";
+                Application.DoEvents();
                 Assert.False(compare.CompareBitmaps(form, baseline));
             }
             File.Delete(baseline);
