@@ -19,9 +19,9 @@ namespace Sylelin.Networking.Gateway
         static LogcommandLogger()
         {
             _theLock = new Object();
-            // Throws from the type initializer if the UserLogs folder is missing, which makes
-            // every later use of this class fail.
-            _logger = new StreamWriter(System.IO.Path.Combine(Paths.CommonAppDataPath, USER_LOG_FILE_NAME), true);  
+            string path = System.IO.Path.Combine(Paths.CommonAppDataPath, USER_LOG_FILE_NAME);
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+            _logger = new StreamWriter(path, true);
         }
 
         public static void LogUserMessage(string message)
