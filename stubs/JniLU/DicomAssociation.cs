@@ -14,6 +14,7 @@ namespace JniLUStandIn
 	{
 		private const string ApplicationContext = "1.2.840.10008.3.1.1.1";
 		private const string ImplementationClassUid = "1.2.826.0.1.3680043.9.7433.1.1";
+		private static readonly string[] Results = { "acceptance", "user rejection", "no reason", "abstract syntax not supported", "transfer syntaxes not supported" };
 
 		public static List<KeyValuePair<string, List<string>>> Verify(string host, int port, string callingAe, string calledAe,
 			string[] abstractSyntaxes, string[] transferSyntaxes, int timeoutMs)
@@ -45,9 +46,12 @@ namespace JniLUStandIn
 					throw new IOException("Unexpected PDU type " + type + " in answer to A-ASSOCIATE-RQ");
 
 				var accepted = new List<KeyValuePair<string, List<string>>>();
+				var refused = new SortedSet<string>();
 				for (int i = 68; i + 4 <= pdu.Length; i += 4 + Len16(pdu, i + 2))
 				{
 					// Presentation context AC item: id, result (0 = acceptance), transfer syntax sub-item
+					if (pdu[i] == 0x21 && pdu[i + 6] != 0)
+						refused.Add(pdu[i + 6] < Results.Length ? Results[pdu[i + 6]] : "result " + pdu[i + 6]);
 					if (pdu[i] != 0x21 || pdu[i + 6] != 0)
 						continue;
 					string[] pc = contexts[(pdu[i + 4] - 1) / 2];
@@ -59,6 +63,8 @@ namespace JniLUStandIn
 				}
 				s.Write(new byte[] { 5, 0, 0, 0, 0, 4, 0, 0, 0, 0 }, 0, 10);
 				try { ReadPdu(s, out type); } catch (IOException) { }
+				if (accepted.Count == 0)
+					throw new IOException("A-ASSOCIATE-AC: no presentation context accepted (" + string.Join(", ", refused) + ")");
 				return accepted;
 			}
 		}

@@ -134,7 +134,7 @@ namespace JniLUStandIn
 			return e == null ? "" : e.Value.Trim();
 		}
 
-		// One association per configured service; the result lists what the partner accepted.
+		// One association per service; the result lists what the partner accepted, an item without any carries the reason.
 		private IEnumerable<XElement> Verify()
 		{
 			int timeout;
@@ -144,11 +144,11 @@ namespace JniLUStandIn
 			{
 				string aet = Value("DICOM", service[0], "AE"), ip = Value("DICOM", service[0], "IP");
 				int port;
-				if (ip.Length == 0 || !int.TryParse(Value("DICOM", service[0], "Port"), out port))
-					continue;
 				XElement item = new XElement(Sio + "item", new XElement(Sio + "partner_aet", aet), new XElement(Sio + "service", service[1]));
 				try
 				{
+					if (ip.Length == 0 || !int.TryParse(Value("DICOM", service[0], "Port"), out port))
+						throw new ArgumentException("java.lang.IllegalArgumentException: no IP address or port configured for " + service[1]);
 					var accepted = DicomAssociation.Verify(ip, port, Value("DICOM", "NIM", "AE"), aet, service.Skip(2).ToArray(), TransferSyntaxes, timeout);
 					item.Add(new XElement(Sio + "result_sequence", accepted.Select(a => new XElement(Sio + "item",
 						new XElement(Sio + "abstract_syntax", a.Key),
