@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Xml.Linq;
 using Sylelin.GenericDevice.AutoConfiguration;
+using Sylelin.Networking.DicomConfiguration.Core;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -128,6 +129,65 @@ namespace Sylelin.Networking.Gateway.Service.Tests
             {
                 storescp.Kill();
             }
+        }
+
+        [Fact]
+        public void VerificationAnswersForEveryServiceWithTheReasonOfAPartnerThatAcceptsNoContext()
+        {
+            int port = FreePort();
+            string profile = Path.GetTempFileName(); // storescp accepting only Verification, which the NIM does not propose
+            File.WriteAllText(profile, "[[TransferSyntaxes]]\n[TS]\nTransferSyntax1 = LittleEndianImplicit\n[[PresentationContexts]]\n" +
+                "[PC]\nPresentationContext1 = VerificationSOPClass\\TS\n[[Profiles]]\n[EchoOnly]\nPresentationContexts = PC\n");
+            var storescp = Process.Start(new ProcessStartInfo("storescp", $"-xf {profile} EchoOnly -od /tmp {port}") { UseShellExecute = false });
+            try
+            {
+                using (new GatewayProcess())
+                using (var client = new GatewayClient(51010))
+                {
+                    string original = null;
+                    client.Send(GatewayCommand.GET_CONFIGURATION, ref original);
+                    var config = new GatewayRepository(original) { StorageIP = "127.0.0.1", StoragePort = port.ToString(), QueryIP = "" };
+                    try
+                    {
+                        string xml = config.XmlContent;
+                        Assert.Equal("0", client.Send(GatewayCommand.SET_CONFIGURATION, ref xml));
+                        xml = CommonValues.COMPATIBILITY_KEY;
+                        Assert.Equal("0", client.Send(GatewayCommand.RUN_VERIFICATION, ref xml));
+
+                        // the tool reads the error of every provider when none is available
+                        var response = new VerificationResponse(new VerificationResponseImpl(xml));
+                        Assert.All(response.Providers, p => Assert.NotNull(p.ErrorMessage));
+                        Assert.Equal("A-ASSOCIATE-AC: no presentation context accepted (abstract syntax not supported)", response.StorageProvider.ErrorMessage);
+                    }
+                    finally
+                    {
+                        string xml = original;
+                        client.Send(GatewayCommand.SET_CONFIGURATION, ref xml);
+                    }
+                }
+            }
+            finally
+            {
+                storescp.Kill();
+                File.Delete(profile);
+            }
+        }
+
+        [Fact]
+        public void LogMessageWritesTheUserLog()
+        {
+            string userLogs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+                "Sylelin.Networking.Gateway.Service", "Sylelin.Networking.Gateway.Service", "UserLogs");
+            if (Directory.Exists(userLogs))
+                Directory.Delete(userLogs, true); // the service makes it
+            string message = "User message " + Guid.NewGuid();
+            using (new GatewayProcess())
+            using (var client = new GatewayClient(51010))
+            {
+                string xml = message;
+                Assert.Equal("0", client.Send(GatewayCommand.LOG_MESSAGE, ref xml));
+            }
+            Assert.Contains(message, File.ReadAllText(Path.Combine(userLogs, "UserLog.txt")));
         }
 
         [Fact]
