@@ -126,13 +126,18 @@ namespace Sylelin.Networking.Gateway
                 ProviderName, Aet);
 
             // "<NONE>" is shown when every result was filtered out or no result sequence was
-            // present.
+            // present, followed by the partner's error when there is one.
             if (_services.Count == 0)
             {
                 sb.Append(System.Environment.NewLine);
                 sb.Append(VerificationResponseItem.SEPARATOR);
                 sb.Append(System.Environment.NewLine);
                 sb.Append("<NONE>");
+                if (_errorMsg != null)
+                {
+                    sb.Append(System.Environment.NewLine);
+                    sb.Append(_errorMsg);
+                }
             }
             else
             {
