@@ -1,8 +1,9 @@
 // Stand-in for Apple's Bonjour .NET API (dnssd.NET, namespace Apple.DNSSD) and the mDNSResponder daemon behind it.
 // Registrations are kept as files in one folder (APPLE_DNSSD_DIR, default <temp>/Apple.DNSSD), so every process on
-// this machine sees them; a registration whose process has ended is ignored and removed. Every service is on the
-// local host, whose A record is 127.0.0.1. Register, Resolve and QueryRecord answer on the caller's thread; a browse
-// polls the folder on its own thread and reports services that come (flag Add) and go (no flag).
+// this machine sees them; a registration whose process has ended is ignored and removed. Every service is on this
+// machine: a host that is an IPv4 address (127.x) has that address as its A record, any other host 127.0.0.1.
+// Register, Resolve and QueryRecord answer on the caller's thread; a browse polls the folder on its own thread and
+// reports services that come (flag Add) and go (no flag).
 namespace Apple.DNSSD
 {
     using System;
@@ -125,9 +126,15 @@ namespace Apple.DNSSD
             const int TypeA = 1;
             var sdRef = new ServiceRef(null);
             var known = Live().Any(r => string.Equals(r.Host, fullName, StringComparison.OrdinalIgnoreCase));
+            IPAddress address;
             if (rrtype == TypeA && known)
             {
-                callback(sdRef, 0, interfaceIndex, ErrorCode.NoError, fullName, rrtype, rrclass, IPAddress.Loopback.GetAddressBytes(), 120);
+                if (!IPAddress.TryParse(fullName, out address) || address.GetAddressBytes().Length != 4)
+                {
+                    address = IPAddress.Loopback;
+                }
+
+                callback(sdRef, 0, interfaceIndex, ErrorCode.NoError, fullName, rrtype, rrclass, address.GetAddressBytes(), 120);
             }
             else
             {

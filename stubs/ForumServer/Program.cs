@@ -1,9 +1,10 @@
 // Stand-in for a FORUM archive server (the parts the DICOM gateway and its configuration tool talk to): it registers
 // "_czmforum._tcp" through the DNS-SD stand-in (stubs/Apple.DNSSD) with the TXT record "url" of its autoconfiguration,
 // serves that forumConfiguration XML over HTTP, and answers the temporary-AE request plugin/v1_1/dicomConfiguration
-// with an AE title kept per requesting plugin host. HTTP on 127.0.0.1 only. It stops on a "quit" line or end of input.
-// Usage: ForumServer.exe [--port 8080] [--name FORUM] [--aet FORUMARCHIVE] [--mwl-aet FORUMMWL] [--dicom-port 11112]
-//                        [--plugin-port 11113]
+// with an AE title kept per requesting plugin host. HTTP on the --address (any 127.x address is this machine), which
+// is registered as its host, so several stand-ins are told apart. It stops on a "quit" line or end of input.
+// Usage: ForumServer.exe [--address 127.0.0.1] [--port 8080] [--name FORUM] [--aet FORUMARCHIVE] [--mwl-aet FORUMMWL]
+//                        [--dicom-port 11112] [--plugin-port 11113]
 namespace ForumServer
 {
     using System;
@@ -26,8 +27,8 @@ namespace ForumServer
         {
             var options = new Dictionary<string, string>
             {
-                { "--port", "8080" }, { "--name", "FORUM" }, { "--aet", "FORUMARCHIVE" }, { "--mwl-aet", "FORUMMWL" },
-                { "--dicom-port", "11112" }, { "--plugin-port", "11113" },
+                { "--address", "127.0.0.1" }, { "--port", "8080" }, { "--name", "FORUM" }, { "--aet", "FORUMARCHIVE" },
+                { "--mwl-aet", "FORUMMWL" }, { "--dicom-port", "11112" }, { "--plugin-port", "11113" },
             };
             for (var i = 0; i + 1 < args.Length; i += 2)
             {
@@ -42,16 +43,16 @@ namespace ForumServer
 
             var port = int.Parse(options["--port"]);
             var listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Prefixes.Add("http://" + options["--address"] + ":" + port + "/");
             listener.Start();
             new Thread(() => Serve(listener, options)) { IsBackground = true }.Start();
 
             var txt = new TextRecord();
             txt.SetValue("url", ConfigurationPath);
             string registeredName = null;
-            using (DNSService.Register(0, 0, options["--name"], "_czmforum._tcp", null, null, port, txt.GetBytes(), (s, f, e, name, r, d) => registeredName = name))
+            using (DNSService.Register(0, 0, options["--name"], "_czmforum._tcp", null, options["--address"], port, txt.GetBytes(), (s, f, e, name, r, d) => registeredName = name))
             {
-                Console.WriteLine("FORUM stand-in '{0}' on http://127.0.0.1:{1}/ (registered _czmforum._tcp)", registeredName, port);
+                Console.WriteLine("FORUM stand-in '{0}' on http://{1}:{2}/ (registered _czmforum._tcp)", registeredName, options["--address"], port);
                 string line;
                 while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
                 {
