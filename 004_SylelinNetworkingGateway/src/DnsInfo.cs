@@ -27,9 +27,9 @@ namespace Sylelin.Networking.Gateway
         {
             try
             {
-                // An empty host name resolves the local machine. A failure is only logged, leaving
+                // This machine's own name resolves the local machine. A failure is only logged, leaving
                 // m_host null, so every getter must tolerate null.
-                this.m_host = Dns.GetHostEntry(string.Empty);
+                this.m_host = Dns.GetHostEntry(Dns.GetHostName());
                 if (DebugOutputState.UseExtendedLog)
                 {
                     if (this.m_host != null)
