@@ -58,7 +58,8 @@ namespace Sylelin.Networking.Gateway.Configurator.Tests
                     Assert.Equal(data.QueryAE, Ui.Get<TextBox>(form, "_txtQueryAETitle").Text);
                     Assert.Equal(data.MwlIP, Ui.Get<TextBox>(form, "_mtxtMWLIPAddr").Text);
                     Assert.Equal(data.GatewayLocalIP, Ui.Get<ComboBox>(form, "_cboLocalIPAddr").SelectedItem);
-                    Assert.Equal("Configuration Tool", form.Text);
+                    Assert.Equal("DICOM Gateway Configuration Tool " + typeof(NimConfigurationControl).Assembly.GetName().Version, form.Text);
+                    Assert.Equal(Dns.GetHostName(), Ui.Get<HostnameTextBox>(form, "_txtLocalHostName").Text);
                     Assert.Empty(ui.Dialogs);
                 });
             }
