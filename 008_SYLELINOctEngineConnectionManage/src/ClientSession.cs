@@ -358,8 +358,12 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
 			foreach (EventRecord e in events)
 			{
-				// ReportEvent dispatches to a snapshot of the instances (they may register more while handling).
-				ReportEvent(e);
+				// Frame events bring their pixels from the host's depot, as pushed ones do in ClientSessionEventCallback;
+				// a frame whose data is gone is dropped. ReportEvent dispatches to a snapshot of the instances (they may
+				// register more while handling).
+				if (e.TranserLargeDataBlocks(_largeDataDeliveryDepot, new RemoteLargeDataStreamer(this)))
+					ReportEvent(e);
+				e.Dispose();
 
 				if (e.Ticks > _lastEventTick)
 					_lastEventTick = e.Ticks;

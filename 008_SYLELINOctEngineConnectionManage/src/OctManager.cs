@@ -145,6 +145,11 @@ namespace SYLELIN.OctEngine.ConnectionManager
                         {
                             exception = e;
                         }
+                        catch (System.Net.Sockets.SocketException e)
+                        {
+                            // Under Mono a host that is not listening yet refuses the connection this way.
+                            exception = e;
+                        }
                         Thread.Sleep(500);
                     }
                     if (!isAvailable)

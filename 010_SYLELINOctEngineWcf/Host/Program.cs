@@ -27,16 +27,16 @@ namespace SYLELIN.OctEngine.Wcf.Host
             StatusManager.Instance.LoadConfiguration(Path.Combine(directory, "StatusLog.config"));
 
             List<WcfService> services = WcfServiceHostManager.Instance.GetServices().ToList();
+            // Each service opens on its own thread; under Mono, opening them all at once can freeze the runtime, so each
+            // one has opened or failed before the next starts.
+            Stopwatch stopwatch = Stopwatch.StartNew();
             foreach (WcfService service in services)
             {
                 service.StartService();
-            }
-
-            // Each service opens on its own thread; wait until every one has opened or failed.
-            Stopwatch stopwatch = Stopwatch.StartNew();
-            while (services.Any(service => !service.IsRunning && service.StatusMessage == "Ready to run.") && stopwatch.ElapsedMilliseconds < 60000)
-            {
-                Thread.Sleep(50);
+                while (!service.IsRunning && service.StatusMessage == "Ready to run." && stopwatch.ElapsedMilliseconds < 60000)
+                {
+                    Thread.Sleep(10);
+                }
             }
 
             List<WcfService> failed = services.Where(service => !service.IsRunning).ToList();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -43,7 +44,7 @@ namespace SYLELIN.OctEngine.ConnectionManager.Tests
             }
         }
 
-        private static void Wait(ManualResetEvent done)
+        private static void Wait(WaitHandle done)
         {
             Assert.True(done.WaitOne(30000));
         }
@@ -84,14 +85,36 @@ namespace SYLELIN.OctEngine.ConnectionManager.Tests
             WithEngine(BindingCode.Tcp, useCallbacks, engine =>
             {
                 IMotor motor = engine.Motors[MotorType.ReferenceArm];
-                var moved = new ManualResetEvent(false);
-                int reported = -1;
-                motor.MoveComplete += (sender, e) => { reported = e.ActualPosition; moved.Set(); };
-                int target = (motor.GetPosition() + motor.GetMinimum()) / 2 + 1;
-                motor.SetPosition(target);
-                Wait(moved);
-                Assert.Equal(target, reported);
-                Assert.Equal(target, motor.GetPosition());
+                var moved = new AutoResetEvent(false);
+                var completed = new ConcurrentQueue<int>();
+                var positions = new ConcurrentQueue<int>();
+                motor.MoveComplete += (sender, e) => { completed.Enqueue(e.ActualPosition); moved.Set(); };
+                motor.PositionChanged += (sender, e) => positions.Enqueue(e.Position);
+                int first = (motor.GetPosition() + motor.GetMinimum()) / 2 + 1;
+                int second = (first + motor.GetMinimum()) / 2 + 1;
+                foreach (int target in new[] { first, second })
+                {
+                    motor.SetPosition(target);
+                    Wait(moved);
+                    Assert.Equal(target, motor.GetPosition());
+                }
+                Thread.Sleep(1000);
+                // one MoveComplete per move, and every position once, with its own value
+                Assert.Equal(new[] { first, second }, completed);
+                Assert.Equal(positions.Count, positions.Distinct().Count());
+                Assert.Contains(first, positions);
+                Assert.Contains(second, positions);
+            });
+        }
+
+        [Fact]
+        public void RefusedCallShowsTheEnginesReason()
+        {
+            WithEngine(BindingCode.Tcp, true, engine =>
+            {
+                IMotor motor = engine.Motors[MotorType.ReferenceArm];
+                Exception refused = Record.Exception(() => motor.SetPosition(motor.GetMaximum() + 1));
+                Assert.Contains("motor position must be within", refused.Message);
             });
         }
 
@@ -121,15 +144,34 @@ namespace SYLELIN.OctEngine.ConnectionManager.Tests
         }
 
         [Fact]
-        public void AcquiredScanFramesArePulledIntoClientBuffers()
+        public void LiveFramesAndAcquiredScanArriveByCallback()
         {
-            WithEngine(BindingCode.Tcp, true, engine =>
+            FramesArrive(true);
+        }
+
+        [Fact]
+        public void LiveFramesAndAcquiredScanArriveByPolling()
+        {
+            FramesArrive(false);
+        }
+
+        private static void FramesArrive(bool useCallbacks)
+        {
+            WithEngine(BindingCode.Tcp, useCallbacks, engine =>
             {
                 var complete = new ManualResetEvent(false);
+                var framesWithPixels = new ManualResetEvent(false);
+                int frames = 0;
                 AcquireCompleteStatus status = AcquireCompleteStatus.Failed;
                 engine.AcquireComplete += (sender, e) => { status = e.Status; complete.Set(); };
+                engine.OctFrameComplete += (sender, e) =>
+                {
+                    if (e.FrameData.PixelData != null && e.FrameData.PixelData.Take(e.FrameData.Width * e.FrameData.Height).Any(value => value != 0) && Interlocked.Increment(ref frames) == 3)
+                        framesWithPixels.Set();
+                };
                 engine.SetScanType(PatternType.Line);
                 engine.Start();
+                Wait(framesWithPixels);
                 engine.Acquire();
                 Wait(complete);
                 Assert.Equal(AcquireCompleteStatus.Success, status);
@@ -142,6 +184,11 @@ namespace SYLELIN.OctEngine.ConnectionManager.Tests
                 FrameData last = scan.GetFrameData(scan.NumberOfFrames - 1);
                 Assert.Equal(pixels.Skip((scan.NumberOfFrames - 1) * frameLength).Take(frameLength), last.PixelData.Take(frameLength));
                 Assert.Contains(last.PixelData.Take(frameLength), value => value != 0);
+
+                // the settings of the acquisition come back as the engine's own values
+                Assert.Equal(PatternType.Line, engine.GetScanPatternPropertiesAcquisition().PatternType);
+                Assert.Equal(scan.FrameWidth, engine.GetScanSettingsAcquisition().AScansPerBScan);
+                Assert.True(engine.GetScannerSettings().XScale > 0);
             });
         }
 

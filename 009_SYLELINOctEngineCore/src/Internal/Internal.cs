@@ -1,3 +1,4 @@
+using System.Runtime.Serialization;
 using SYLELIN.OctEngine.Core.OctSystem;
 
 namespace SYLELIN.OctEngine.Core.Internal
@@ -15,43 +16,46 @@ namespace SYLELIN.OctEngine.Core.Internal
         int CameraMode { get; }
     }
 
+    [DataContract]
     public class OCTScannerSettings : IOCTScannerSettings
     {
         public OCTScannerSettings(double xScale, double yScale, double angleDegrees, double xOffsetMm, double yOffsetMm, bool mirrorX, bool mirrorY, bool swapXY)
         {
             XScale = xScale; YScale = yScale; AngleDegrees = angleDegrees; XOffsetMm = xOffsetMm; YOffsetMm = yOffsetMm; MirrorX = mirrorX; MirrorY = mirrorY; SwapXY = swapXY;
         }
-        public double XScale { get; private set; }
-        public double YScale { get; private set; }
-        public double AngleDegrees { get; private set; }
-        public double XOffsetMm { get; private set; }
-        public double YOffsetMm { get; private set; }
-        public bool MirrorX { get; private set; }
-        public bool MirrorY { get; private set; }
-        public bool SwapXY { get; private set; }
+        [DataMember] public double XScale { get; private set; }
+        [DataMember] public double YScale { get; private set; }
+        [DataMember] public double AngleDegrees { get; private set; }
+        [DataMember] public double XOffsetMm { get; private set; }
+        [DataMember] public double YOffsetMm { get; private set; }
+        [DataMember] public bool MirrorX { get; private set; }
+        [DataMember] public bool MirrorY { get; private set; }
+        [DataMember] public bool SwapXY { get; private set; }
     }
 
-    class ScanSettings : IScanSettings
+    [DataContract]
+    public class ScanSettings : IScanSettings
     {
         public ScanSettings(int aScans, int pixels, int bScans, double widthMm, double heightMm, double depthMm)
         { AScansPerBScan = aScans; PixelsPerAScan = pixels; NumberOfBScans = bScans; WidthMm = widthMm; HeightMm = heightMm; DepthMm = depthMm; }
-        public int AScansPerBScan { get; private set; }
-        public int PixelsPerAScan { get; private set; }
-        public int NumberOfBScans { get; private set; }
-        public double WidthMm { get; private set; }
-        public double HeightMm { get; private set; }
-        public double DepthMm { get; private set; }
+        [DataMember] public int AScansPerBScan { get; private set; }
+        [DataMember] public int PixelsPerAScan { get; private set; }
+        [DataMember] public int NumberOfBScans { get; private set; }
+        [DataMember] public double WidthMm { get; private set; }
+        [DataMember] public double HeightMm { get; private set; }
+        [DataMember] public double DepthMm { get; private set; }
     }
 
-    class ScanPatternProperties : IScanPatternProperties
+    [DataContract]
+    public class ScanPatternProperties : IScanPatternProperties
     {
         public ScanPatternProperties(PatternType type, double length, double spacing, double angle, int lines)
         { PatternType = type; LengthMm = length; SpacingMm = spacing; AngleDegrees = angle; NumberOfRasterLines = lines; }
-        public PatternType PatternType { get; private set; }
-        public double LengthMm { get; private set; }
-        public double SpacingMm { get; private set; }
-        public double AngleDegrees { get; private set; }
-        public int NumberOfRasterLines { get; private set; }
+        [DataMember] public PatternType PatternType { get; private set; }
+        [DataMember] public double LengthMm { get; private set; }
+        [DataMember] public double SpacingMm { get; private set; }
+        [DataMember] public double AngleDegrees { get; private set; }
+        [DataMember] public int NumberOfRasterLines { get; private set; }
     }
 }
 

@@ -19,9 +19,7 @@ namespace SYLELIN.OctEngine.Wcf.Data
         // We only use this on the server side.
         List<LargeDataBlock> _largeDataBlocks;
 
-        /// <summary>
-        /// Not a data member, so it is never serialized and arrives on the other side as zero.
-        /// </summary>
+        [DataMember]
         public long Ticks { get; set; }
 
 

@@ -395,6 +395,7 @@ namespace SYLELIN.OctEngine.Wcf.Services
 
         private void FundusFrameComplete(object sender, AcquiredImageEventArgs args)
         {
+            if (LargeDataManager.Instance.LargeDataDeliveryDepot.IsFull) return; // the client is behind: drop the frame
             var data = new FrameEventData(args, LargeDataManager.Instance.LargeDataDeliveryDepot);
             ReportEvent(data);
         }
@@ -413,6 +414,7 @@ namespace SYLELIN.OctEngine.Wcf.Services
 
         private void ExternalFundusFrameComplete(object sender, AcquiredImageEventArgs args)
         {
+            if (LargeDataManager.Instance.LargeDataDeliveryDepot.IsFull) return; // the client is behind: drop the frame
             var data = new FrameEventData(args, LargeDataManager.Instance.LargeDataDeliveryDepot);
             ReportEvent(data);
         }
@@ -429,6 +431,7 @@ namespace SYLELIN.OctEngine.Wcf.Services
 
         private void LoReFoFrameComplete(object sender, AcquiredImageEventArgs args)
         {
+            if (LargeDataManager.Instance.LargeDataDeliveryDepot.IsFull) return; // the client is behind: drop the frame
             var data = new FrameEventData(args, LargeDataManager.Instance.LargeDataDeliveryDepot);
             // Frame events pass the same two flags as OctFrameComplete. Logging below reads data
             // after reporting, so data must not be changed by ReportEvent.
@@ -592,6 +595,7 @@ namespace SYLELIN.OctEngine.Wcf.Services
 
             // Reached for all frames outside optimize mode and for every nth one per index while
             // it is active.
+            if (LargeDataManager.Instance.LargeDataDeliveryDepot.IsFull) return; // the client is behind: drop the frame
             var data = new FrameEventData(args, LargeDataManager.Instance.LargeDataDeliveryDepot);
             ReportEvent(data, true, false);
 

@@ -13,7 +13,6 @@ namespace SYLELIN.OctEngine.Wcf.Services
     {
         protected SessionEventAgent _sessionEventAgent;
         protected InstanceType _instanceType;
-        private EventRecord _eventRecord = new EventRecord();
 
         #region Constructor(s)
 
@@ -59,17 +58,8 @@ namespace SYLELIN.OctEngine.Wcf.Services
         protected void ReportEvent(object eventArgs, bool raiseEventOnNewClientThread, bool reportEventFromNewServerThread)
         {
             long ticks = Utility.ConsistentClock.Ticks;
-            EventRecord eventRecord;
-            // With callbacks one record is reused per listener, so its fields are overwritten by
-            // the next event; otherwise each event gets a fresh record.
-            if (_sessionEventAgent.IsUsingCallbacks)
-            {
-                eventRecord = _eventRecord;
-            }
-            else
-            {
-                eventRecord = new EventRecord();
-            }
+            // Each event gets a fresh record: a one-way callback may still be sending the previous one.
+            EventRecord eventRecord = new EventRecord();
 
             eventRecord.EventType = this.EventTypeId;
             eventRecord.InstanceId = this.InstanceId;

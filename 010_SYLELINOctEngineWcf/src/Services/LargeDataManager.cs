@@ -21,7 +21,7 @@ namespace SYLELIN.OctEngine.Wcf.Services
 		private LargeDataManager()
 		{
 			_largeDataDeliveryDepot = new LargeDataDeliveryDepot();
-			// The shared depot holds at most two data items at a time.
+			// Live frames are dropped while the shared depot holds two that no client has taken yet.
 			_largeDataDeliveryDepot.MaxDataCount = 2;
 		}
 

@@ -17,6 +17,7 @@ namespace SYLELIN.OctEngine.Wcf.Utility.CustomChannelFactory
         private CustomChannelFactory(EndpointSettings settings)
             : base(settings.Binding, settings.Address)
         {
+            WcfServiceHost.PrepareContract(Endpoint.Contract);
         }
     }
 
@@ -33,6 +34,7 @@ namespace SYLELIN.OctEngine.Wcf.Utility.CustomChannelFactory
         private CustomDuplexChannelFactory(InstanceContext callbackInstance, EndpointSettings settings)
             : base(callbackInstance, settings.Binding, settings.Address)
         {
+            WcfServiceHost.PrepareContract(Endpoint.Contract);
         }
     }
 

@@ -13,14 +13,29 @@ namespace SYLELIN.OctEngine.Wcf.Utility.LargeDataTransfer
     public sealed class LargeDataDeliveryDepot : IDisposable
     {
         private readonly Dictionary<int, LargeDataBlock> _blocks = new Dictionary<int, LargeDataBlock>();
-        private readonly Queue<int> _submittedIds = new Queue<int>();
         private readonly LargeArrayRecycler _bufferManager = new LargeArrayRecycler();
         private int _lastDataId;
 
         /// <summary>
-        /// The most submitted blocks kept at once; when exceeded, the oldest is removed. Zero: no limit.
+        /// The number of blocks that expire (live data, which may be dropped) at which the depot is full. Zero: never full.
         /// </summary>
         public int MaxDataCount { get; set; }
+
+        /// <summary>
+        /// True while MaxDataCount unexpired blocks that expire are held: a producer of live data drops it then, since
+        /// its consumer has not yet taken what it was given.
+        /// </summary>
+        public bool IsFull
+        {
+            get
+            {
+                RemoveExpiredBlocks();
+                lock (_blocks)
+                {
+                    return MaxDataCount > 0 && _blocks.Values.Count(block => block.ExpieresAfterMilliseconds > 0) >= MaxDataCount;
+                }
+            }
+        }
 
         public LargeArrayRecycler BufferManager
         {
@@ -68,34 +83,9 @@ namespace SYLELIN.OctEngine.Wcf.Utility.LargeDataTransfer
         /// </summary>
         public LargeDataManifest SubmitData(byte[] data, int length, int roundUpByIncrement, bool useAnyAvailableBlock, int expiresAfterMilliseconds)
         {
-            if (MaxDataCount > 0)
-            {
-                while (true)
-                {
-                    int oldestId;
-                    lock (_blocks)
-                    {
-                        while (_submittedIds.Count > 0 && !_blocks.ContainsKey(_submittedIds.Peek()))
-                        {
-                            _submittedIds.Dequeue();
-                        }
-                        if (_submittedIds.Count < MaxDataCount)
-                        {
-                            break;
-                        }
-                        oldestId = _submittedIds.Dequeue();
-                    }
-                    RemoveData(oldestId);
-                }
-            }
-
             var block = new LargeDataBlock(data, length, this, NextDataId(), roundUpByIncrement, useAnyAvailableBlock);
             block.ExpieresAfterMilliseconds = expiresAfterMilliseconds;
-            lock (_blocks)
-            {
-                _blocks.Add(block.DataId, block);
-                _submittedIds.Enqueue(block.DataId);
-            }
+            Add(block);
             LargeDataManifest manifest = block.ToLargeDataManifest();
             manifest.DataBytes = length;
             return manifest;

@@ -228,14 +228,13 @@ namespace SYLELIN.OctEngine.Wcf.Services.Contracts
         void ReLoadAlignmentPattern(bool suppressEventNotification = false);
 
         /// <summary>
-        /// These three return interfaces, so the serializer must be able to resolve their concrete
-        /// types.
+        /// These three return interfaces; the known type of each is the engine's class.
         /// </summary>
-        [OperationContract]
+        [OperationContract, ServiceKnownType(typeof(Core.Internal.ScanPatternProperties))]
         IScanPatternProperties GetScanPatternPropertiesAcquisition();
-        [OperationContract]
+        [OperationContract, ServiceKnownType(typeof(Core.Internal.ScanSettings))]
         IScanSettings GetScanSettingsAcquisition();
-        [OperationContract]
+        [OperationContract, ServiceKnownType(typeof(Core.Internal.OCTScannerSettings))]
         IOCTScannerSettings GetScannerSettings();
 
         #endregion
