@@ -57,8 +57,11 @@ namespace SYLELIN.OctEngine.Wcf.Host
 
             if (Helpers.GetCommandLineArgument("tray", null) != null)
             {
-                // "/tray": a tray icon whose menu stops the host (needs a display).
+                // "/tray": a tray icon whose menu opens the WPF service and status windows (Windows only: Mono has no
+                // WPF) and stops the host (needs a display).
                 var trayMenu = new SystemTrayMenu(SystemIcons.Application, "OCT Engine Service Host");
+                trayMenu.AddMenuItem("Services", (sender, e) => { DisplayManager.Instance.RegisterWpfDispatcher(System.Windows.Threading.Dispatcher.CurrentDispatcher); DisplayManager.Instance.ShowServiceWindow(); });
+                trayMenu.AddMenuItem("Status viewer", (sender, e) => { DisplayManager.Instance.RegisterWpfDispatcher(System.Windows.Threading.Dispatcher.CurrentDispatcher); DisplayManager.Instance.ShowStatusViewerWindow(); });
                 trayMenu.AddMenuItem("Stop service host", (sender, e) => Application.Exit());
                 Application.Run(trayMenu);
             }
