@@ -21,6 +21,7 @@ namespace SYLELIN.OctEngine.Wcf.Host
     {
         private static readonly ManualResetEvent _stop = new ManualResetEvent(false);
 
+        [STAThread] // the tray menu's WPF windows need a single-threaded apartment
         private static int Main()
         {
             string directory = AppDomain.CurrentDomain.BaseDirectory;
