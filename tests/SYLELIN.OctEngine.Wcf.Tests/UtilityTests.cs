@@ -42,19 +42,21 @@ namespace SYLELIN.OctEngine.Wcf.Tests
         }
 
         [Fact]
-        public void DepotKeepsAtMostMaxDataCountSubmittedBlocks()
+        public void DepotIsFullWhileMaxDataCountLiveBlocksAreHeld()
         {
             var depot = new LargeDataDeliveryDepot { MaxDataCount = 2 };
             var data = Enumerable.Range(0, 100000).Select(i => (byte)i).ToArray();
-            LargeDataManifest first = depot.SubmitData(data, data.Length, 0, false);
-            LargeDataBlock reserved = depot.ReserveData(1000, 0, false);
-            LargeDataManifest second = depot.SubmitData(data, 5000, 0, false);
-            LargeDataManifest third = depot.SubmitData(data, data.Length, 0, false);
+            LargeDataManifest kept = depot.SubmitData(data, 5000, 0, false);
+            LargeDataManifest first = depot.SubmitData(data, data.Length, 0, false, 60000);
+            Assert.False(depot.IsFull);
+            LargeDataManifest second = depot.SubmitData(data, data.Length, 0, false, 60000);
+            Assert.True(depot.IsFull);
 
-            Assert.Null(depot.RetrieveData(first.DataId));
-            Assert.Equal(5000, depot.RetrieveData(second.DataId).Length);
-            Assert.Equal(data, depot.RetrieveData(third.DataId).Buffer.Take(data.Length));
-            Assert.Same(reserved, depot.RetrieveData(reserved.DataId));
+            // data that does not expire is always kept; taking a live block away makes room again
+            Assert.Equal(5000, depot.RetrieveData(kept.DataId).Length);
+            Assert.Equal(data, depot.RetrieveData(second.DataId).Buffer.Take(data.Length));
+            depot.RemoveData(first.DataId);
+            Assert.False(depot.IsFull);
         }
 
         [Fact]
