@@ -29,10 +29,9 @@ namespace SYLELIN.OctEngine.Wcf.Utility.LargeDataTransfer
         {
             get
             {
-                RemoveExpiredBlocks();
                 lock (_blocks)
                 {
-                    return MaxDataCount > 0 && _blocks.Values.Count(block => block.ExpieresAfterMilliseconds > 0) >= MaxDataCount;
+                    return MaxDataCount > 0 && _blocks.Values.Count(block => block.ExpieresAfterMilliseconds > 0 && !block.IsExpired()) >= MaxDataCount;
                 }
             }
         }
