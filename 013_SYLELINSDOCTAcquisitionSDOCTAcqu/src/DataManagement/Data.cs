@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
-using System.Text.RegularExpressions;
 using SYLELIN.SDOCT.Acquisition.InfoModel;
 using SYLELIN.SDOCT.Acquisition.OCTAcquisition;
 using SYLELIN.SDOCT.CDMLight;
@@ -79,8 +78,8 @@ namespace SYLELIN.SDOCT.DataManagement.Model.ZDB
         }
 
         /// <summary>
-        /// The protocol used until the host sets another: for both eyes, one scan per pattern type,
-        /// the ScanID the interop maps that pattern to, with the size its name gives (6 mm otherwise).
+        /// The protocol used until the host sets another: for both eyes, one 6 mm scan per pattern type,
+        /// the ScanID the interop maps that pattern to.
         /// </summary>
         private static FrodoProtocol CreateDefaultProtocol()
         {
@@ -88,11 +87,9 @@ namespace SYLELIN.SDOCT.DataManagement.Model.ZDB
             var os = new List<FrodoScanType>();
             foreach (ScanID id in Enum.GetValues(typeof(ScanID)))
             {
-                if (id == ScanID.None || OCTEngineInterop.TransformToScanID(OCTEngineInterop.TransformToPatternType(id)) != id) continue;
-                Match size = Regex.Match(id.ToString(), @"(\d+)mm");
-                float mm = size.Success ? float.Parse(size.Groups[1].Value) : 6f;
-                int lines = id == ScanID.Raster5Line ? 5 : id == ScanID.HDSpotlightRadial ? 6 : 1;
-                var protocol = new AcquisitionProtocol(OCTEngineInterop.TransformToPatternType(id), mm, mm, lines, 0.25f, 0f);
+                var pattern = OCTEngineInterop.TransformToPatternType(id);
+                if (id == ScanID.None || OCTEngineInterop.TransformToScanID(pattern) != id) continue;
+                var protocol = new AcquisitionProtocol(pattern, 6f, 6f, id == ScanID.Raster5Line ? 5 : 1, 0.25f, 0f);
                 od.Add(new FrodoScanType(id.ToString(), protocol));
                 os.Add(new FrodoScanType(id.ToString(), protocol));
             }
