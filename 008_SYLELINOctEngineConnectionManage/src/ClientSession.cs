@@ -99,6 +99,8 @@ namespace SYLELIN.OctEngine.ConnectionManager
 			// The session id must be known before subscribing, because every subscription and
 			// event query is keyed by it.
 			_sessionId = _sessionProxyWrapper.GetSessionId();
+			// A new server session (a restarted host counts its ticks from its own start) starts from all of its events.
+			_lastEventTick = -1;
 
 			if (_useCallbackEvents)
 			{

@@ -219,14 +219,29 @@ namespace SYLELIN.OctEngine.ConnectionManager.Tests
         [Fact]
         public void RebootRestartsTheHostAndRestoresTheState()
         {
-            WithEngine(BindingCode.Tcp, true, engine =>
+            // polling: the new host's clock starts again, below the ticks of the old host's last events
+            WithEngine(BindingCode.Tcp, false, engine =>
             {
                 engine.SetScanType(PatternType.Line);
                 engine.OctImageSettings.BrightnessMono = 0.35;
-                OctManager.RebootWcfService();
-                Assert.True(HostProcess.IsRunning);
-                Assert.Equal(0.35, OctManager.OctEngineController.OctImageSettings.BrightnessMono, 6);
-                Assert.Equal(PatternType.Line, OctManager.OctEngineController.ScanType);
+                IMotor motor = engine.Motors[MotorType.ReferenceArm];
+                var completed = new BlockingCollection<int>();
+                var positions = new ConcurrentQueue<int>();
+                motor.MoveComplete += (sender, e) => completed.Add(e.ActualPosition);
+                motor.PositionChanged += (sender, e) => positions.Enqueue(e.Position);
+                for (int reboot = 0; reboot < 2; reboot++)
+                {
+                    OctManager.RebootWcfService();
+                    Assert.True(HostProcess.IsRunning);
+                    Assert.Equal(0.35, OctManager.OctEngineController.OctImageSettings.BrightnessMono, 6);
+                    Assert.Equal(PatternType.Line, OctManager.OctEngineController.ScanType);
+
+                    int target = (motor.GetPosition() + motor.GetMinimum()) / 2 + 1;
+                    motor.SetPosition(target);
+                    Assert.True(completed.TryTake(out int actual, 30000));
+                    Assert.Equal(target, actual);
+                    Assert.True(SpinWait.SpinUntil(() => positions.Contains(target), 5000));
+                }
             });
         }
 
