@@ -16,6 +16,13 @@ namespace Sylelin.GenericDevice.AutoConfiguration.Tests
         const string DeviceType = "_czmgd._tcp";
         const int FromPort = 24610;
 
+        /// <summary>The DNS-SD stand-in's registrations of these tests (and the FORUM stand-ins they start) go to a folder
+        /// of their own, which the services that other test projects announce on this machine do not reach.</summary>
+        static AutoConfigurationTests()
+        {
+            Environment.SetEnvironmentVariable("APPLE_DNSSD_DIR", Path.Combine(Path.GetTempPath(), "Apple.DNSSD." + typeof(AutoConfigurationTests).Assembly.GetName().Name));
+        }
+
         [Fact]
         public void AnnounceServesTheBuiltXml_SecondAnnounceTakesNextPort_StopRemovesIt()
         {

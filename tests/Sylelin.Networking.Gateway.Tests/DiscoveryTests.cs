@@ -13,6 +13,13 @@ namespace Sylelin.Networking.Gateway.Tests
 
     public class DiscoveryTests
     {
+        /// <summary>The DNS-SD stand-in's registrations of these tests (and the FORUM stand-ins they start) go to a folder
+        /// of their own, which the services that other test projects announce on this machine do not reach.</summary>
+        static DiscoveryTests()
+        {
+            Environment.SetEnvironmentVariable("APPLE_DNSSD_DIR", Path.Combine(Path.GetTempPath(), "Apple.DNSSD." + typeof(DiscoveryTests).Assembly.GetName().Name));
+        }
+
         [Fact]
         public void AnnouncementOfTheGatewayIsSeenByABrowse()
         {
