@@ -10,8 +10,8 @@ namespace Sylelin.Networking.Tests
     /// <summary>
     /// Runs the gateway service from the test output folder as README starts it (mono-service --no-daemon). The
     /// lock file is the one every gateway test uses, so only one gateway runs at a time on the machine; a lock
-    /// left by a process that has ended is removed. Dispose stops the service with SIGTERM and puts back the
-    /// GatewayRepository.xml that was there before.
+    /// left by a process that has ended is removed. Dispose puts back the GatewayRepository.xml that the service
+    /// started with, then stops it with SIGTERM: both while it holds the lock, so no other test's gateway sees the file change.
     /// </summary>
     public sealed class RunningGateway : IDisposable
     {
@@ -19,7 +19,7 @@ namespace Sylelin.Networking.Tests
         public static readonly string BinDir = Path.GetDirectoryName(typeof(RunningGateway).Assembly.Location);
         public static readonly string RepositoryFile = Path.Combine(Gateway.CommonValues.CommonDataPath, "GatewayRepository.xml");
         private readonly Process _process;
-        private readonly string _savedRepository = File.Exists(RepositoryFile) ? File.ReadAllText(RepositoryFile) : null;
+        private readonly string _savedRepository;
 
         public RunningGateway()
         {
@@ -33,6 +33,7 @@ namespace Sylelin.Networking.Tests
                 _process = Process.Start(info);
                 if (WaitFor(() => _process.HasExited || (HoldsLock(_process.Id) && IsListening(51010)), 30000) && !_process.HasExited)
                 {
+                    _savedRepository = File.Exists(RepositoryFile) ? File.ReadAllText(RepositoryFile) : null;
                     // The configurator port serves one client at a time and is bound again after each; wait for an answer.
                     if (!WaitFor(Answers, 60000))
                         throw new TimeoutException("The gateway service does not answer.");
@@ -48,12 +49,12 @@ namespace Sylelin.Networking.Tests
 
         public void Dispose()
         {
+            if (_savedRepository != null)
+                File.WriteAllText(RepositoryFile, _savedRepository);
             if (!_process.HasExited)
                 Process.Start("kill", "-TERM " + _process.Id).WaitForExit();
             if (!_process.WaitForExit(20000))
                 _process.Kill();
-            if (_savedRepository != null)
-                File.WriteAllText(RepositoryFile, _savedRepository);
         }
 
         private static bool Answers()
