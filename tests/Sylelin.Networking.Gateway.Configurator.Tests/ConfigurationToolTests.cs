@@ -48,8 +48,9 @@ namespace Sylelin.Networking.Gateway.Configurator.Tests
         {
             using (new RunningGateway())
             {
-                IConfigurableData data = ConfiguratorClientCommunicator.GetConfiguration();
-                RunningGateway.Pause();
+                // a known configuration: the one the service starts with on a new machine has Query "same as Storage"
+                // with an AE of its own, which the form shows as Storage's
+                IConfigurableData data = Configure(RunningGateway.FreePort(), RunningGateway.FreePort());
                 Ui.Run((form, ui) =>
                 {
                     Assert.Equal(data.LocalNimAE, Ui.Get<TextBox>(form, "_txtAETitle").Text);
