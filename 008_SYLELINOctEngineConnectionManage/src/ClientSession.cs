@@ -131,6 +131,8 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
 			// Creation code
 			_backgroundWorkerEventsPump = new BackgroundWorker();
+			// StopEventsPolling cancels a worker that is busy, which one without this setting refuses with an exception.
+			_backgroundWorkerEventsPump.WorkerSupportsCancellation = true;
 			_backgroundWorkerEventsPump.DoWork += new DoWorkEventHandler(_backgroundWorkerEventsPump_DoWork);
 			_backgroundWorkerEventsPump.RunWorkerCompleted += new RunWorkerCompletedEventHandler(_backgroundWorkerEventsPump_RunWorkerCompleted);
 			_backgroundWorkerEventsPump.RunWorkerAsync();
