@@ -271,8 +271,8 @@ namespace Elrevia.Vcl
                         param.SetData(Buffer);
                     }
                 }
-                // Reuses Buffer, which always holds at least one byte here for the one-byte flags,
-                // except when a known type had zero-length data.
+                // A fresh one-byte buffer holds the one-byte flags.
+                Buffer = new byte[1];
                 Stream.ReadBuffer(Buffer, 1);
                 if (Buffer[0] != 0)
                 {
