@@ -678,7 +678,8 @@ namespace Elrevia.Vcl
             // Only the first 52 bytes of the field map are kept.
             FFieldMap = new byte[52];
             FDecimalSeparator = Elrevia.Vcl.Units.SysUtils.DecimalSeparator;
-            System.Array.Copy(FieldMap, 0, FFieldMap, 0, 52);
+            if (FieldMap != null)
+                System.Array.Copy(FieldMap, 0, FFieldMap, 0, 52);
             FStrTrue = Elrevia.Delphi.Units.System.GetResourceString(typeof(Elrevia.Vcl.Units.DBConsts), "Elrevia.Vcl.DBConsts:STextTrue");
             FStrFalse = Elrevia.Delphi.Units.System.GetResourceString(typeof(Elrevia.Vcl.Units.DBConsts), "Elrevia.Vcl.DBConsts:STextFalse");
             FDataSet = DataSet;
