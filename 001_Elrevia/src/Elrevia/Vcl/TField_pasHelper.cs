@@ -1111,7 +1111,7 @@ namespace Elrevia.Vcl
                 IntPtr p = Marshal.AllocHGlobal(DataSize);
                 try
                 {
-                    Marshal.Copy(Value, 0, p, (Value == null) ? 0 : Value.Length);
+                    if (Value != null) Marshal.Copy(Value, 0, p, Value.Length);
                     SetData(p, false);
                 }
                 finally
