@@ -209,7 +209,7 @@ public static TBcd VarToBcd([In][Variant]object AValue)
 {
     TBcd p = default(TBcd);
     p.__Initialize__();
-    p = (TBcd)AValue;
+    p = TBcd.op_Implicit(AValue);
     p.ee();
     return p;
 }
