@@ -64,7 +64,7 @@ namespace Elrevia.Vcl
 			TStream stream = DataSet.CreateBlobStream(this, TBlobStreamMode.bmWrite);
 			try
 			{
-				if ((GraphicHeader && (DataType == TFieldType.ftGraphic)) || (DataType == TFieldType.ftTypedBinary))
+				if (GraphicHeader && ((DataType == TFieldType.ftGraphic) || (DataType == TFieldType.ftTypedBinary)))
 				{
 					GraphicHeaderRecord header = default(GraphicHeaderRecord);
 					header.Count = 1;
