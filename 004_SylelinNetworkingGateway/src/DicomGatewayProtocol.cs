@@ -118,6 +118,12 @@ namespace Sylelin.Networking.Gateway
             for (int i = 0; i < count; i++)
             {
                 byte[] section = ReadSection();
+                if (section == null)
+                {
+                    string message = string.Format("Sockets disconnected while reading binary data row {0} of {1}", i, count);
+                    Logger.Log.Error(message);
+                    throw new System.Exception(message);
+                }
                 rows.Add(section);
             }
             result = rows.ToArray();

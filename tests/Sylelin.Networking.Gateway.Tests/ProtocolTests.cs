@@ -50,8 +50,9 @@ namespace Sylelin.Networking.Gateway.Tests
                 Assert.False(new DicomGatewayProtocol(pair.Server).ReceiveMessage(out string c, out string x, out byte[][] b, out string v));
             }
 
-            // a negative section size, and a section cut short
-            foreach (byte[] wire in new[] { Frame(-5), Frame(10).Concat(new byte[] { 1, 2 }).ToArray() })
+            // a negative section size, a section cut short, and binary data that ends after the first of two rows
+            byte[] oneOfTwoRows = Frame(4).Concat(Encoding.UTF8.GetBytes("ECHO")).Concat(Frame(0)).Concat(Frame(2)).Concat(Frame(1)).Concat(new byte[] { 7 }).ToArray();
+            foreach (byte[] wire in new[] { Frame(-5), Frame(10).Concat(new byte[] { 1, 2 }).ToArray(), oneOfTwoRows })
             {
                 using (var pair = new SocketPair())
                 {
