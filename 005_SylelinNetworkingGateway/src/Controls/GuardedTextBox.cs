@@ -90,7 +90,8 @@ namespace Sylelin.Networking.Gateway.Controls
         protected override void OnKeyPress(KeyPressEventArgs e)
         {
             const char BACKSPACE = '\u0008';
-            const char CUT = '\u0003';
+            const char COPY = '\u0003';
+            const char CUT = '\u0018';
             const char PASTE = '\u0016';
 
             char ch = e.KeyChar;
@@ -98,7 +99,7 @@ namespace Sylelin.Networking.Gateway.Controls
 
             if (!this.CharacterSetIsValid(temp))
             {
-                if (ch != BACKSPACE && ch != CUT && ch != PASTE)
+                if (ch != BACKSPACE && ch != COPY && ch != CUT && ch != PASTE)
                 {
                     DenyTypedCharacter(e);
                 }
