@@ -2522,6 +2522,12 @@ namespace Sylelin.Networking.Gateway
         // Network Address Change event handler
         private void OnNetworkAddressChanged(object sender, EventArgs e)
         {
+            if (this.InvokeRequired)
+            {
+                this.BeginInvoke(new EventHandler(this.OnNetworkAddressChanged), sender, e);
+                return;
+            }
+
             Logger.Log.Debug("NetworkAddressChanged. Refresh IP address");
             ServiceInfoConfig serviceInfo = this.GetServiceConfig();
             if (serviceInfo == null)
