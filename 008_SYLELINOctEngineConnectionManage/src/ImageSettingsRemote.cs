@@ -27,12 +27,14 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
         /// <summary>
         /// Same target as the constructor above, but seeded from values already read from the
-        /// service. Only the six values passed to the base constructor are taken; the color-mode
-        /// values start at the base defaults.
+        /// service. Six values are passed to the base constructor; the color-mode values are
+        /// taken in the body.
         /// </summary>
         public ImageSettingsRemote(ClientSession clientSession, ImageSettingsInstanceId imageSettingsInstanceId, ImageSettingsData imageSettingsData)
             : base(imageSettingsData.BrightnessMono, imageSettingsData.ContrastMono, imageSettingsData.Gamma, imageSettingsData.DepthMM, imageSettingsData.HeightMM, imageSettingsData.WidthMM)
         {
+            base.BrightnessColorMode = imageSettingsData.BrightnessColorMode;
+            base.ContrastColorMode = imageSettingsData.ContrastColorMode;
             _clientSession = clientSession;
             _imageSettingsInstanceId = imageSettingsInstanceId;
             _scanDataInstanceId = 0;
@@ -48,6 +50,8 @@ namespace SYLELIN.OctEngine.ConnectionManager
         public ImageSettingsRemote(ClientSession clientSession, int acquisitionDataInstanceId, ScanDataInstanceId scanDataInstanceId, ImageSettingsData imageSettingsData)
             : base(imageSettingsData.BrightnessMono, imageSettingsData.ContrastMono, imageSettingsData.Gamma, imageSettingsData.DepthMM, imageSettingsData.HeightMM, imageSettingsData.WidthMM)
         {
+            base.BrightnessColorMode = imageSettingsData.BrightnessColorMode;
+            base.ContrastColorMode = imageSettingsData.ContrastColorMode;
             _clientSession = clientSession;
             _imageSettingsInstanceId = 0;
             _scanDataInstanceId = scanDataInstanceId;
