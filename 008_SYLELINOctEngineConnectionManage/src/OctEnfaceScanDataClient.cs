@@ -47,8 +47,8 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
         public override void AppendMultiFrameData(byte[] pixelData, int startIndex, int length)
         {
-            // Forwards to the client's AppendFrameData with the same three arguments.
-            _scanDataClient.AppendFrameData(pixelData, startIndex, length);
+            // Forwards to the client's AppendMultiFrameData with the same three arguments.
+            _scanDataClient.AppendMultiFrameData(pixelData, startIndex, length);
         }
 
         public void ResetObjectState()
