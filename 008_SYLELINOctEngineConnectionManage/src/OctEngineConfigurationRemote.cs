@@ -33,13 +33,14 @@ namespace SYLELIN.OctEngine.ConnectionManager
         /// <summary>
         /// Copies every field from host data into this object through the overridden setters. Once
         /// the object is initialized, each changed value sends its own WriteBack, so one update can
-        /// cause several host calls. FileCorecoParameters is not copied here.
+        /// cause several host calls.
         /// </summary>
         public void UpdateData(OctEngineConfigurationData octEngineConfigurationData)
         {
             DoNotDeleteProcessedData = octEngineConfigurationData.DoNotDeleteProcessedData;
             FileAlgorithmParameters = octEngineConfigurationData.FileAlgorithmParameters;
             FileCorecoCalibration = octEngineConfigurationData.FileCorecoCalibration;
+            FileCorecoParameters = octEngineConfigurationData.FileCorecoParameters;
             FileDiagnosticParameters = octEngineConfigurationData.FileDiagnosticParameters;
             FileFirmwareCalibration = octEngineConfigurationData.FileFirmwareCalibration;
             FileFirmwareParameters = octEngineConfigurationData.FileFirmwareParameters;

@@ -17,14 +17,12 @@ namespace SYLELIN.OctEngine.Wcf.Data
         {
         }
 
-        /// <summary>
-        /// FileCorecoParameters is not filled from the configuration, so it stays null.
-        /// </summary>
         public OctEngineConfigurationData(OctEngineConfiguration octEngineConfiguration)
         {
             this.DoNotDeleteProcessedData = octEngineConfiguration.DoNotDeleteProcessedData;
             this.FileAlgorithmParameters = octEngineConfiguration.FileAlgorithmParameters;
             this.FileCorecoCalibration = octEngineConfiguration.FileCorecoCalibration;
+            this.FileCorecoParameters = octEngineConfiguration.FileCorecoParameters;
             this.FileDiagnosticParameters = octEngineConfiguration.FileDiagnosticParameters;
             this.FileFirmwareCalibration = octEngineConfiguration.FileFirmwareCalibration;
             this.FileFirmwareParameters = octEngineConfiguration.FileFirmwareParameters;
@@ -53,7 +51,7 @@ namespace SYLELIN.OctEngine.Wcf.Data
         }
 
         /// <summary>
-        /// Not symmetric with the constructor: FileFundusCameraConfiguration,
+        /// Not symmetric with the constructor: FileCorecoParameters, FileFundusCameraConfiguration,
         /// FileOctCameraConfiguration and PathConfigurations are not written back, so the target
         /// keeps its own values for them.
         /// </summary>
@@ -96,7 +94,7 @@ namespace SYLELIN.OctEngine.Wcf.Data
 
 
         /// <summary>
-        /// Neither the constructor nor AssignToOctEngineConfiguration maps this member.
+        /// AssignToOctEngineConfiguration does not map this member.
         /// </summary>
         [DataMember]
         public string FileCorecoParameters { get; set; }
