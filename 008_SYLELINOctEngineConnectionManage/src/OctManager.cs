@@ -377,6 +377,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
                 if (controllerType == OctControllerType.OctExotics || controllerType == OctControllerType.OctUltraExotics || controllerType==OctControllerType.Dev)
                 {
                     _octEngineController = new OctEngineControllerClient(_clientSession, pathOctEngineConfiguration);
+                    _octControllerType = controllerType;
                 }
                 else
                 {
