@@ -78,11 +78,12 @@ namespace SYLELIN.OctEngine.ConnectionManager
         }
 
         /// <summary>
-        /// Disposes the remote client only; the base class Dispose is not called.
+        /// Disposes the remote client, if one is attached, and then the base class.
         /// </summary>
         public override void Dispose()
         {
-            _scanDataClient.Dispose();
+            _scanDataClient?.Dispose();
+            base.Dispose();
         }
 
         public override int FrameHeight
@@ -126,11 +127,11 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
         /// <summary>
         /// Hash follows the wrapped client's identity, so two wrappers around one client hash
-        /// alike; the cast to object keeps the default identity hash.
+        /// alike; the cast to object keeps the default identity hash. Without a client the base hash is used.
         /// </summary>
         public override int GetHashCode()
         {
-            return ((object)_scanDataClient).GetHashCode();
+            return _scanDataClient != null ? ((object)_scanDataClient).GetHashCode() : base.GetHashCode();
         }
 
         public override FrameData GetSlowBScan(int verticalSlice, byte[] bScan)
