@@ -274,6 +274,7 @@ namespace SYLELIN.OctEngine.Core.Controllers
                 Logger.Log(this, LogEntryType.Info, "Acquire()", "TIME to Raise Tracking AcquisitionStarted: " + timer1.ElapsedMilliseconds);
                
                 timer1.Restart();
+                _snapTimer.Restart();
                 _octCamera.Acquire();
                 Logger.Log(this, LogEntryType.Info, "Acquire()", "TIME to call Acquire(): " + timer1.ElapsedMilliseconds);
                 Logger.Log(this, LogEntryType.Info, "Acquire()", "TIME between calling Stop and Acquire(): " + timeBetweenStopAndAcquire.ElapsedMilliseconds);
@@ -790,10 +791,13 @@ namespace SYLELIN.OctEngine.Core.Controllers
                 LogGalvoTemperature();
             }
 
-            // In tracking mode the snap timer is not restarted in Acquire, so this duration is
-            // only measured for non-tracking scans.
+            // The snap timer is restarted in Acquire; in tracking mode it keeps running across
+            // patterns so the duration covers the whole tracked scan.
             _scanDuration = _snapTimer.ElapsedMilliseconds;
-            _snapTimer.Reset();
+            if (!_scanStartedInTrackingMode)
+            {
+                _snapTimer.Reset();
+            }
             OctTracing.WriteLine(TraceLevel.Info, "OctEngineTrackingController: PatternComplete");
 
             if (e.Status != AcquireCompleteStatus.Success)
