@@ -31,9 +31,13 @@ namespace SYLELIN.OctEngine.Wcf.Services
         /// <returns>Session object.</returns>
         public Session GetSession(int sessionId)
         {
-            // An unknown id throws from the dictionary indexer; this read does not take the lock.
-            Session session = _sessionIndex[sessionId];
-            session.Touch();
+            // An unknown id throws from the dictionary indexer; this read takes the shared lock.
+            Session session;
+            lock (_syncRoot)
+            {
+                session = _sessionIndex[sessionId];
+                session.Touch();
+            }
             return session;
         }
 
