@@ -69,9 +69,14 @@ namespace SYLELIN.OctEngine.Wcf.Services.Utility
         {
             // A fresh endpoint receives the sender's address; it is not kept after the callback.
             EndPoint endPoint = new IPEndPoint(IPAddress.Parse("0.0.0.0"), 0);
+            Socket socket = _socket;
+            if (socket == null)
+            {
+                return;
+            }
             try
             {
-                _socket.EndReceiveFrom(result, ref endPoint);
+                socket.EndReceiveFrom(result, ref endPoint);
                 _clockMessage.ProcessMessage();
                 // Ignore invalid message samples
                 if (_clockMessage.Sequence > 0)
@@ -86,6 +91,11 @@ namespace SYLELIN.OctEngine.Wcf.Services.Utility
             {
                 // A socket error drops that sample but the receive loop continues below.
                 Console.WriteLine("Error " + e.Message);
+            }
+            catch (ObjectDisposedException)
+            {
+                // The socket was closed by Dispose; no further receive is posted.
+                return;
             }
             if (_sampleCount >= SAMPLES)
             {
