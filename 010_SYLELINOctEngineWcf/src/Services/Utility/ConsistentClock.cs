@@ -9,7 +9,9 @@ namespace SYLELIN.OctEngine.Wcf.Services.Utility
         /// <summary>Start time.</summary>
         private static DateTime _startTime;
         /// <summary>Stop watch object.</summary>
-        private static Stopwatch _stopWatch;
+        private static volatile Stopwatch _stopWatch;
+        /// <summary>Initialization lock.</summary>
+        private static readonly object _initLock = new object();
         /// <summary>Adjustment.</summary>
         private static Int64 _adjustment;
 
@@ -23,9 +25,17 @@ namespace SYLELIN.OctEngine.Wcf.Services.Utility
         {
             // Time comes from a start time plus stopwatch elapsed time, so later system clock
             // changes do not affect it.
-            _stopWatch = new Stopwatch();
-            _stopWatch.Start();
-            _startTime = DateTime.Now;
+            lock (_initLock)
+            {
+                if (_stopWatch != null)
+                {
+                    return;
+                }
+                Stopwatch stopWatch = new Stopwatch();
+                stopWatch.Start();
+                _startTime = DateTime.Now;
+                _stopWatch = stopWatch;
+            }
         }
 
         /// <summary>Gets current time.</summary>
