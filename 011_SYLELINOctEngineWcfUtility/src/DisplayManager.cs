@@ -301,7 +301,14 @@ namespace SYLELIN.OctEngine.Wcf.Utility
         {
             while (_isBackgroundThreadExecuting)
             {
-                UpdateDependencyObjects();
+                try
+                {
+                    UpdateDependencyObjects();
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine(ex.Message);
+                }
 
                 _refreshIntervalStopwatch.Restart();
 
@@ -371,7 +378,7 @@ namespace SYLELIN.OctEngine.Wcf.Utility
                     if (newStatusAggregateData == null)
                     {
                         // this is to avoid crashing when a user logged off - statusAggregateData is null
-                        return;
+                        continue;
                     }
 
                     var openTheLoopStatusAggregate = _monitoredStatusAggregates[key];
