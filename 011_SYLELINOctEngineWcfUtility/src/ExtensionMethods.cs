@@ -294,7 +294,8 @@ namespace SYLELIN.OctEngine.Wcf.Utility
             {
                 var builder = new StringBuilder();
                 var serializer = new DataContractSerializer(typeof(T));
-                serializer.WriteObject(XmlWriter.Create(builder), obj);
+                using (var writer = XmlWriter.Create(builder))
+                    serializer.WriteObject(writer, obj);
 
                 return builder.Length;
             }
