@@ -42,6 +42,7 @@ namespace SYLELIN.OctEngine.Wcf.Utility
                 case "MEANINTERVAL": return AggregateCode.MeanInterval;
                 case "LASTVALUE": return AggregateCode.LastValue;
                 case "LASTREQUENCYPERSECOND": return AggregateCode.LastFrequencyPerSecond;
+                case "LASTFREQUENCYPERSECOND": return AggregateCode.LastFrequencyPerSecond;
                 case "COUNT": return AggregateCode.Count;
                 case "MAXIMUM": return AggregateCode.MaximumValue;
                 case "MINIMUM": return AggregateCode.MinimumValue;
@@ -102,11 +103,19 @@ namespace SYLELIN.OctEngine.Wcf.Utility
             }
 
             object value = appKey.GetValue(valueName);
+            if (value == null)
+            {
+                return defaultValue;
+            }
             try
             {
                 return Convert.ToInt32(value, CultureInfo.InvariantCulture);
             }
             catch (InvalidCastException)
+            {
+                return defaultValue;
+            }
+            catch (FormatException)
             {
                 return defaultValue;
             }
