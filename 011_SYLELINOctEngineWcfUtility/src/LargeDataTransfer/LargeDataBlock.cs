@@ -149,7 +149,7 @@ namespace SYLELIN.OctEngine.Wcf.Utility.LargeDataTransfer
             _dataId = dataId;
             _buffer = _depot.BufferManager.TakeBuffer(dataToStore.Length);
             Array.Copy(dataToStore, _buffer, _length);
-            _memoryStream = new MemoryStream(_buffer);
+            _memoryStream = new MemoryStream(_buffer, 0, _length);
         }
 
         /// <summary>
@@ -188,7 +188,7 @@ namespace SYLELIN.OctEngine.Wcf.Utility.LargeDataTransfer
             _dataId = dataId;
             _buffer = _depot.BufferManager.TakeBuffer(_length, roundUpByIncrement, useAnyAvailableBlock);
             Array.Copy(dataToStore, _buffer, _length);
-            _memoryStream = new MemoryStream(_buffer);
+            _memoryStream = new MemoryStream(_buffer, 0, _length);
         }
 
         /// <summary>
