@@ -79,6 +79,7 @@ namespace SYLELIN.OctEngine.Wcf.Utility
         {
             Maximum = double.MinValue;
             Minimum = double.MaxValue;
+            Total = 0;
         }
     }
 }
