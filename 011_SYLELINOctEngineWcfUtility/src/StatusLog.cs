@@ -336,9 +336,9 @@ namespace SYLELIN.OctEngine.Wcf.Utility
                 if (_statusReports.Count == 0) {
                     return null;
                 }
-                // Dictionary enumeration order is not documented. After removals, the enumerated
-                // Last() may not be the most recently added report.
-                StatusReport statusReport = _statusReports.Values.Last();
+                // The newest report is the one whose id is at the tail of the active reports
+                // queue, because the dictionary does not keep insertion order.
+                StatusReport statusReport = _statusReports[_activeReports.Last()];
                 return statusReport.GetFieldValue(statusFieldName);
             }
 
