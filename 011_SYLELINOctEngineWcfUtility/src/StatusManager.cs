@@ -347,7 +347,9 @@ namespace SYLELIN.OctEngine.Wcf.Utility
             if (!_enableStatusLogging) {
                 return ;
             }
-            _submittedStatusReports.Enqueue(statusReport);
+            lock (_submittedStatusReports) {
+                _submittedStatusReports.Enqueue(statusReport);
+            }
         }
 
         /// <summary>
@@ -361,7 +363,10 @@ namespace SYLELIN.OctEngine.Wcf.Utility
             // being closed into any log.
             while (_submittedStatusReports.Count > 0)
             {
-                StatusReport statusReport = _submittedStatusReports.Dequeue();
+                StatusReport statusReport;
+                lock (_submittedStatusReports) {
+                    statusReport = _submittedStatusReports.Dequeue();
+                }
 
                 if (statusReport != null)
                 {
@@ -418,6 +423,12 @@ namespace SYLELIN.OctEngine.Wcf.Utility
         }
 
         void _backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
+            if (e.Error != null) {
+                Trace.TraceError("Status report processing failed: " + e.Error);
+                if (_isBackgroundThreadExecuting) {
+                    _backgroundWorker.RunWorkerAsync();
+                }
+            }
         }
 
         /// <summary>
