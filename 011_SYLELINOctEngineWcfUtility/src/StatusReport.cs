@@ -253,10 +253,10 @@ namespace SYLELIN.OctEngine.Wcf.Utility
                         if (statusField.IsNumeric) {
                             if (statusField.DefaultValue == null) {
                                 //  Use not a number to identify that the field was mistakeably not ported
-                                Report(statusField.Name, double.NaN);    
+                                _fieldValues[statusField.Name] = double.NaN;
                             }
                             else {
-                                Report(statusField.Name, Convert.ToDouble(statusField.DefaultValue,CultureInfo.InvariantCulture));
+                                _fieldValues[statusField.Name] = Convert.ToDouble(statusField.DefaultValue,CultureInfo.InvariantCulture);
                             }
                         }
                         else {
@@ -265,11 +265,11 @@ namespace SYLELIN.OctEngine.Wcf.Utility
                             if (statusField.DefaultValue == null)
                             {
                                 //  Use not a number to identify that the field was mistakeably not ported
-                                Report(statusField.Name, double.NaN);
+                                _fieldValues[statusField.Name] = double.NaN;
                             }
                             else
                             {
-                                Report(statusField.Name, statusField.DefaultValue.ToString());
+                                _fieldValues[statusField.Name] = statusField.DefaultValue.ToString();
                             }
 
                         }

@@ -25,17 +25,18 @@ namespace SYLELIN.OctEngine.Wcf.Tests
             // framework's synchronization-context threads.
             SynchronizationContext.SetSynchronizationContext(null);
             StatusManager.Instance.LoadConfiguration(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StatusTest.config"));
-            foreach (double duration in new[] { 10.0, 20.0, 60.0 })
+            foreach (double duration in new[] { 10.0, 20.0, 30.0, 60.0 })
             {
                 StatusReport report = ApplicationStatus.OpenStatusReport("testLog");
-                report.Report("name", "call");
+                // a report that leaves a field out is logged too
+                if (duration != 30.0) report.Report("name", "call");
                 report.Report("duration", duration);
                 report.Submit();
             }
             Thread.Sleep(700);
 
             var aggregates = new StatusService().GetStatusAggregates("Test").ToDictionary(aggregate => aggregate.Name, aggregate => aggregate.Value);
-            Assert.Equal("3", aggregates["testCount"]);
+            Assert.Equal("4", aggregates["testCount"]);
             Assert.Equal("30", aggregates["testAverage"]);
             Assert.Equal("60", aggregates["testMaximum"]);
             Assert.Empty(new StatusService().GetStatusAggregates("NoSuchGroup"));
