@@ -52,7 +52,7 @@ namespace SYLELIN.OctEngine.Wcf.Utility
         {
             lock (this)
             {
-                if (IsRunning)
+                if (IsRunning || (serviceThread != null && serviceThread.IsAlive))
                 {
                     return;
                 }
