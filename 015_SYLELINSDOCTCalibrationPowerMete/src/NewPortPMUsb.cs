@@ -196,8 +196,8 @@ namespace SYLELIN.SDOCT.Calibration.PowerMeter
     }
 
     /// <summary>
-    /// Reads the meter's own stored zero value, then fails if the current power is below
-    /// ZeroMaxValueWatts, the opposite test to SetZeroLevel.
+    /// Reads the meter's own stored zero value, then fails if the current power is above
+    /// ZeroMaxValueWatts, the same test as SetZeroLevel.
     /// </summary>
     public bool ReadZeroValue(out double zeroLevel)
     {
@@ -219,9 +219,9 @@ namespace SYLELIN.SDOCT.Calibration.PowerMeter
             bool bGetPowerRslt = GetPower(out zero);
             if (bGetPowerRslt)
             {
-                if (zero < _powerMeterParams.ZeroMaxValueWatts)
+                if (zero > _powerMeterParams.ZeroMaxValueWatts)
                 {
-                    Logger.Log.Warn("USB Power Meter Zeroed Incorrectly, intermediate power less than MaxValueWatts");
+                    Logger.Log.Warn("USB Power Meter Zeroed Incorrectly, intermediate power greater than MaxValueWatts");
                     return false;
                 }
             }
@@ -418,7 +418,7 @@ namespace SYLELIN.SDOCT.Calibration.PowerMeter
       Read(out sReply);
       if (sReply != "ERROR")
       {
-        double dbExpResult = Convert.ToDouble(sReply);
+        double dbExpResult = Convert.ToDouble(sReply, CultureInfo.InvariantCulture);
         int expResult = (int)dbExpResult;
         // ToInt16 limits arguments to -32768..32767 and throws on text such as a decimal value.
         int intCmdArg = Convert.ToInt16(cmdArg);
