@@ -91,9 +91,9 @@ namespace SYLELIN.SDOCT.Calibration.PowerMeter
                 }
               }
 
-              // index counts every device scanned, not only matching meters, so a list with one
-              // meter and another device still opens the dialog.
-              if (index > 1)
+              // count holds only matching meters, so the dialog opens only when more than one
+              // meter is attached.
+              if (count > 1)
               {
                 using (SelectPM pmSelectDialog = new SelectPM(items, m_commTypeDescription))
                 {
@@ -104,15 +104,16 @@ namespace SYLELIN.SDOCT.Calibration.PowerMeter
                 }
                 listIndex = itemd[PMnumber];
               }
-              else if (index == 0)
+              else if (count == 0)
               {
                 // didn't find
                 Logger.Log.Error("searchNum == 0");
+                return false;
               }
               else
               {
-                // index == 1
-                listIndex = 0;
+                // count == 1
+                listIndex = itemd[0];
               }
             }
             
