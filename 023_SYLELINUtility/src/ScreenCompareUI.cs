@@ -107,7 +107,7 @@ namespace SYLELIN.Utility
 				}
 				else
 				{
-					if(cbShowDiff.Checked == false)
+					if(cbShowDiff.Checked == true)
 						MessageBox.Show(this, "Screen != BaseLine", "Screen Compare");
 				}
 			}
