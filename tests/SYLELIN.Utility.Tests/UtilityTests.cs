@@ -202,11 +202,11 @@ namespace SYLELIN.Utility.Tests
                 Func<int, string[]> column = c => view.Items.Cast<ListViewItem>().Select(i => i.SubItems[c].Text).ToArray();
                 sorter.ProcessColumnClick(view, new ColumnClickEventArgs(1));
                 string[] first = column(1);
-                Assert.Contains(string.Join(",", first), new[] { "9,10,100", "100,10,9" });
+                Assert.Equal(new[] { "9", "10", "100" }, first);
                 sorter.ProcessColumnClick(view, new ColumnClickEventArgs(1));
                 Assert.Equal(first.Reverse(), column(1));
                 sorter.ProcessColumnClick(view, new ColumnClickEventArgs(0));
-                Assert.Equal(first[0] == "9" ? new[] { "a", "b", "c" } : new[] { "c", "b", "a" }, column(0));
+                Assert.Equal(new[] { "a", "b", "c" }, column(0));
             }
         }
     }

@@ -197,7 +197,7 @@ namespace SYLELIN.Utility.UI
                     s2 = item2.SubItems[SortColumn].Text;
                 }
 
-                var OrderMultiplier = ListViewSorter._sortOrder > (int)SortOrder.Ascending ? 1 : -1;
+                var OrderMultiplier = ListViewSorter._sortOrder > (int)SortOrder.Ascending ? -1 : 1;
 
                 switch (sorttype.ToLower())
                 {
