@@ -245,7 +245,7 @@ namespace Quabevel
         public static Range<T> FromTolerance(T value, double d)
         {
             // value 10 with d 2 gives [8,12].
-            return new Range<T>(value - (dynamic)d, value + (dynamic)d);
+            return new Range<T>((T)(value - (dynamic)d), (T)(value + (dynamic)d));
         }
 
         public static Range<T> FromRatio(T value, double r)

@@ -181,6 +181,7 @@ public class HelperTests
         Assert.Equal(new Range<double>(4), a.Intersect(new Range<double>(4, 5)));
         Assert.True(a.Intersect(new Range<double>(5, 6)).IsEmpty());
         Assert.Same(a, a.Union(Range<double>.Empty));
+        Assert.Equal(new Range<int>(8, 12), Range<int>.FromTolerance(10, 2));
         Assert.True(Range.IsWithinPercentageOf(14.6, 15, 5));
         Assert.False(Range.IsWithinPercentageOf(14, 15, 5));
     }
