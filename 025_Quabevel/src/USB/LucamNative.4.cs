@@ -27,7 +27,7 @@ namespace Quabevel.USB
 
         /// <summary>
         /// The file names are marshalled as UTF-16 because CharSet is Unicode. The display and save
-        /// imports here do not set it and use ANSI.
+        /// imports here, other than the W save imports, do not set it and use ANSI.
         /// </summary>
         [SuppressUnmanagedCodeSecurity()]
         [DllImport("lucamapi", CharSet = CharSet.Unicode)]
@@ -74,12 +74,12 @@ namespace Quabevel.USB
         public static extern Boolean LucamEnableInterfacePowerSpecViolation(IntPtr hCamera, Boolean enabled);
 
         /// <summary>
-        /// pSettings is marked [Out], so the array contents are copied back after the call. A
+        /// pSettings is marked [In], so the array contents are copied in before the call. A
         /// second overload with IntPtr arrays returns an Int32.
         /// </summary>
         [SuppressUnmanagedCodeSecurity()]
         [DllImport("lucamapi")]
-        public static extern IntPtr LucamEnableSynchronousSnapshots(int numberOfCameras, IntPtr hCamera, [Out] LucamSnapshot[] pSettings);
+        public static extern IntPtr LucamEnableSynchronousSnapshots(int numberOfCameras, IntPtr hCamera, [In] LucamSnapshot[] pSettings);
 
         /// <summary>
         /// With an IntPtr argument, the caller can pass a null pointer instead of an array. The
@@ -572,14 +572,14 @@ namespace Quabevel.USB
 
         // Saves data out to DIB, handles padding to DIB boundaries.
         [SuppressUnmanagedCodeSecurity()]
-        [DllImport("lucamapi")]
+        [DllImport("lucamapi", CharSet = CharSet.Unicode)]
         public static extern Boolean LucamSaveImageW(Int32 width, Int32 height, LucamPixelFormat pixelFormat, IntPtr pData, String pFilename);
 
         /// <summary>
         /// pixelFormat is a plain Int32 here, not LucamPixelFormat.
         /// </summary>
         [SuppressUnmanagedCodeSecurity()]
-        [DllImport("lucamapi")]
+        [DllImport("lucamapi", CharSet = CharSet.Unicode)]
         public static extern Boolean LucamSaveImageWEx(IntPtr hCamera, Int32 width, Int32 height, Int32 pixelFormat, IntPtr pData, String pFilename);
 
         //----------------------------------------------------------
