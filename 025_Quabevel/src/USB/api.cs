@@ -569,7 +569,7 @@ namespace Quabevel.USB
                 return true;
 
             var baseProp = getBaseProperty(p);
-            var v = GetProperty(h, p);
+            var v = GetProperty(h, baseProp);
             var f = GetPropertyFlags(h, p);
 
             return LucamNative.LucamSetProperty(h, baseProp, v, f);
@@ -813,7 +813,7 @@ namespace Quabevel.USB
             if (p == LucamNative.LucamProperty.PSEUDO_BLACK_LEVEL8)
             {
                 int d8 = GetTruePixelDepthTo8(h);
-                return new Range<float>((u / d8), (l / d8));
+                return new Range<float>((l / d8), (u / d8));
             }
 
             return new Range<float>(l, u);
@@ -1191,8 +1191,8 @@ namespace Quabevel.USB
         }
         public static void TakeFastFrameNoTrigger(IntPtr hCamera, IntPtr data)
         {
-            if (!LucamNative.LucamTakeFastFrame(hCamera, data))
-                throw new LucamException(hCamera, "LucamTakeFastFrame(IntPtr)");
+            if (!LucamNative.LucamTakeFastFrameNoTrigger(hCamera, data))
+                throw new LucamException(hCamera, "LucamTakeFastFrameNoTrigger(IntPtr)");
         }
         public static void SetTriggerMode(IntPtr hCamera, bool useHwTrigger)
         {
@@ -1429,28 +1429,34 @@ namespace Quabevel.USB
         static Thread monitorThread;
         static AutoResetEvent cancelEvent, kickEvent;
         static List<WaitHandle> controlEventList;
+        private static readonly object monitorLock = new object();
         private static void monitorThreadFn()
         {
             // The handle array is laid out as index 0 = cancelEvent, index 1 = kickEvent, then one
             // event per monitor in monitorEvents order. The thread works from this snapshot, so it
             // only sees added or removed monitors after a kick rebuilds the array.
-            var monitorHandles = controlEventList.Concat(monitorEvents.Select(x => x.Event)).ToArray();
+            WaitHandle[] monitorHandles;
+            lock (monitorLock) monitorHandles = controlEventList.Concat(monitorEvents.Select(x => x.Event)).ToArray();
 
             while (true)
             {
-                var evIndex = WaitHandle.WaitAny(monitorHandles);
+                int evIndex;
+                try { evIndex = WaitHandle.WaitAny(monitorHandles); }
+                catch (ObjectDisposedException) { evIndex = 1; }
                 // Index 0 is the cancel event, which ends the thread.
                 if (evIndex == 0) return;
                 // Index 1 is the kick event. It is set after each registration change so the wait
                 // array is rebuilt from the current monitor list.
                 if (evIndex == 1) // Control message received
                 {
-                    monitorHandles = controlEventList.Concat(monitorEvents.Select(x => x.Event)).ToArray();
+                    lock (monitorLock) monitorHandles = controlEventList.Concat(monitorEvents.Select(x => x.Event)).ToArray();
                     continue;
                 }
                 // WaitAny returns an index into the snapshot array, so the monitor is found by
                 // matching its event object rather than by position in monitorEvents.
-                var c = monitorEvents.First(x => x.Event == monitorHandles[evIndex]);
+                eventMonitor c;
+                lock (monitorLock) c = monitorEvents.FirstOrDefault(x => x.Event == monitorHandles[evIndex]);
+                if (c == null) continue;
                 // An exception from reading the notification or from the user action is only
                 // traced. The thread stays alive for the other monitors.
                 try
@@ -1486,19 +1492,23 @@ namespace Quabevel.USB
         {
             // Only one monitor may exist per (camera handle, event id) pair. A duplicate throws
             // before any native registration is made.
-            if (monitorEvents.FirstOrDefault(x => x.Handle == hCamera && x.Id == eventId) != null)
-                throw new ArgumentException("EventNotification is already monitored.");
+            lock (monitorLock)
+            {
+                if (monitorEvents.FirstOrDefault(x => x.Handle == hCamera && x.Id == eventId) != null)
+                    throw new ArgumentException("EventNotification is already monitored.");
 
-            monitorEvents.Add(new eventMonitor(hCamera, eventId, action, readNotification));
-            // The first registration creates the control events and starts the thread. The
-            // thread's initial snapshot already includes the new monitor. Later registrations only
-            // need a kick to refresh the snapshot.
-            if (controlEventList == null) monitorStartup();
-            else kickEvent.Set();
+                monitorEvents.Add(new eventMonitor(hCamera, eventId, action, readNotification));
+                // The first registration creates the control events and starts the thread. The
+                // thread's initial snapshot already includes the new monitor. Later registrations only
+                // need a kick to refresh the snapshot.
+                if (controlEventList == null) monitorStartup();
+                else kickEvent.Set();
+            }
         }
         public static void UnregisterEventNotification(IntPtr hCamera, LucamNative.LucamEvent eventId)
         {
-            var c = monitorEvents.FirstOrDefault(x => x.Handle == hCamera && x.Id == eventId);
+            eventMonitor c;
+            lock (monitorLock) c = monitorEvents.FirstOrDefault(x => x.Handle == hCamera && x.Id == eventId);
             if (c == null)
                 throw new ArgumentException("EventNotification is not monitored.");
 
@@ -1510,8 +1520,11 @@ namespace Quabevel.USB
             }
             finally
             {
-                c.Event.Close();
-                monitorEvents.Remove(c);
+                lock (monitorLock)
+                {
+                    c.Event.Close();
+                    monitorEvents.Remove(c);
+                }
                 kickEvent.Set();
             }
         }
@@ -1953,13 +1966,13 @@ namespace Quabevel.USB
             // The native structure's address value passes through NetworkToHostOrder before it is
             // handed to the IPAddress constructor. The same conversion is applied to every address
             // field.
-            r.cameraIPAddress = new IPAddress(IPAddress.NetworkToHostOrder((long)c.IPAddress));
-            r.cameraSubnetMask = new IPAddress(IPAddress.NetworkToHostOrder((long)c.SubnetMask));
-            r.cameraDefaultGateway = new IPAddress(IPAddress.NetworkToHostOrder((long)c.DefaultGateway));
+            r.cameraIPAddress = new IPAddress((uint)IPAddress.NetworkToHostOrder((int)c.IPAddress));
+            r.cameraSubnetMask = new IPAddress((uint)IPAddress.NetworkToHostOrder((int)c.SubnetMask));
+            r.cameraDefaultGateway = new IPAddress((uint)IPAddress.NetworkToHostOrder((int)c.DefaultGateway));
 
-            r.hostIPAddress = new IPAddress(IPAddress.NetworkToHostOrder((long)h.IPAddress));
-            r.hostSubnetMask = new IPAddress(IPAddress.NetworkToHostOrder((long)h.SubnetMask));
-            r.hostDefaultGateway = new IPAddress(IPAddress.NetworkToHostOrder((long)h.DefaultGateway));
+            r.hostIPAddress = new IPAddress((uint)IPAddress.NetworkToHostOrder((int)h.IPAddress));
+            r.hostSubnetMask = new IPAddress((uint)IPAddress.NetworkToHostOrder((int)h.SubnetMask));
+            r.hostDefaultGateway = new IPAddress((uint)IPAddress.NetworkToHostOrder((int)h.DefaultGateway));
 
             return r;
         }
