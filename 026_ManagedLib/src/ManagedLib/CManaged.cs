@@ -50,6 +50,7 @@ namespace ManagedLib
 			{
 				JniLU.DLL_destroy(pLocalPointer);
 				CrtHeap.Delete(pLocalPointer);
+				m_pUnmanaged = null;
 			}
 		}
 
