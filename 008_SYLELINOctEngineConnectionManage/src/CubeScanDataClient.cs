@@ -48,7 +48,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
     public override void AppendMultiFrameData(byte[] pixelData, int startIndex, int length)
     {
-      this._scanDataClient.AppendFrameData(pixelData, startIndex, length);
+      this._scanDataClient.AppendMultiFrameData(pixelData, startIndex, length);
     }
 
     public override int FrameHeight

@@ -41,7 +41,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
         public override void AppendMultiFrameData(byte[] pixelData, int startIndex, int length)
         {
-            _scanDataClient.AppendFrameData(pixelData, startIndex, length);
+            _scanDataClient.AppendMultiFrameData(pixelData, startIndex, length);
         }
 
         public override void Dispose()

@@ -57,9 +57,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
         public override void AppendMultiFrameData(byte[] pixelData, int startIndex, int length)
         {
-            // This calls the inner single-frame AppendFrameData overload with the same arguments,
-            // not AppendMultiFrameData.
-            _scanDataClient.AppendFrameData(pixelData, startIndex, length);
+            _scanDataClient.AppendMultiFrameData(pixelData, startIndex, length);
         }
 
         /// <summary>

@@ -69,12 +69,11 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
 
         /// <summary>
-        /// Forwards to the same AppendFrameData call as the three-argument overload, so multi-frame
-        /// data is appended like a single byte range.
+        /// Forwards to the client's AppendMultiFrameData with the same three arguments.
         /// </summary>
         public override void AppendMultiFrameData(byte[] pixelData, int startIndex, int length)
         {
-            _scanDataClient.AppendFrameData(pixelData, startIndex, length);
+            _scanDataClient.AppendMultiFrameData(pixelData, startIndex, length);
         }
 
         /// <summary>

@@ -44,12 +44,11 @@ namespace SYLELIN.OctEngine.ConnectionManager
             _scanDataClient.AppendFrameData(pixelData, startIndex, length);
         }
         /// <summary>
-        /// Multi-frame appends go through the same single-range append as AppendFrameData, so both
-        /// reach the remote side identically.
+        /// Forwards to the client's AppendMultiFrameData with the same three arguments.
         /// </summary>
         public override void AppendMultiFrameData(byte[] pixelData, int startIndex, int length)
         {
-            _scanDataClient.AppendFrameData(pixelData, startIndex, length);
+            _scanDataClient.AppendMultiFrameData(pixelData, startIndex, length);
         }
         /// <summary>
         /// Disposes only the client; the base class Dispose is not called here.
