@@ -53,7 +53,8 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
     public override void Dispose()
     {
-      this._scanDataClient.Dispose();
+      this._scanDataClient?.Dispose();
+      base.Dispose();
     }
 
     public override int FrameHeight
@@ -121,7 +122,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
     public override int GetHashCode()
     {
-      return this._scanDataClient.GetHashCode();
+      return this._scanDataClient != null ? this._scanDataClient.GetHashCode() : base.GetHashCode();
     }
 
     public override FrameData GetSlowBScan(int verticalSlice, byte[] bScan)

@@ -116,7 +116,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
     public override int GetHashCode()
     {
-      return this._scanDataClient.GetHashCode();
+      return this._scanDataClient != null ? this._scanDataClient.GetHashCode() : base.GetHashCode();
     }
 
     public override FrameData GetSlowBScan(int verticalSlice, byte[] bScan)
