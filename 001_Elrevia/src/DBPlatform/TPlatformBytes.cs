@@ -41,7 +41,7 @@ namespace DBPlatform
 
         public static void BcdToBytes(TBcd Value, params byte[] Bytes)
         {
-            Value.ee();
+            Value.CloneDigits();
             Put(TBcd.ToBytes(Value), Bytes);
         }
 

@@ -28,7 +28,7 @@ namespace DBPlatform
         /// <summary>Writes the 34 bytes of value at Buffer, the layout GetFMTBcd reads back.</summary>
         public static void SetFMTBcd(IntPtr Buffer, TBcd value)
         {
-            value.ee();
+            value.CloneDigits();
             byte[] bytes = TBcd.ToBytes(value);
             System.Runtime.InteropServices.Marshal.Copy(bytes, 0, Buffer, bytes.Length);
         }
@@ -44,7 +44,7 @@ namespace DBPlatform
             byte[] buffer = new byte[0x22];
             System.Runtime.InteropServices.Marshal.Copy(Buffer, buffer, 0, 0x22);
             value = TBcd.FromBytes(buffer);
-            value.ee();
+            value.CloneDigits();
         }
         
         /// <summary>

@@ -125,11 +125,11 @@ namespace Elrevia.Vcl
         }
 
         /// <summary>The class reference TCheckConstraints creates its items from.</summary>
-        public class ay : TCollectionItem.ItemClassRef
+        public class CheckConstraintClass : TCollectionItem.ItemClassRef
         {
-            public static ay Instance = new ay();
+            public static CheckConstraintClass Instance = new CheckConstraintClass();
 
-            public ay()
+            public CheckConstraintClass()
             {
                 FInstanceTypeHandle = typeof(TCheckConstraint).TypeHandle;
             }

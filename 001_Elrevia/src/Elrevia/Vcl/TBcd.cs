@@ -39,7 +39,7 @@ namespace Elrevia.Vcl
         }
 
         /// <summary>Gives this copy its own digit array, so that copies of a value never share one.</summary>
-        public void ee()
+        public void CloneDigits()
         {
             if (Fraction != null) Fraction = (byte[])Fraction.Clone();
         }

@@ -220,14 +220,14 @@ namespace Elrevia.Vcl
 		{
 			static DataSetFieldMetaclass()
 			{
-				fz = new DataSetFieldMetaclass();
+				Instance = new DataSetFieldMetaclass();
 				RuntimeHelpers.RunClassConstructor(typeof(Elrevia.Vcl.TDataSetField).TypeHandle);
 			}
 
 			public DataSetFieldMetaclass()
 			{
 				FInstanceTypeHandle = typeof(TDataSetField).TypeHandle;
-				FClassParent = TObjectField.ObjectFieldMetaclass.fp;
+				FClassParent = TObjectField.ObjectFieldMetaclass.Instance;
 			}
 
 			public override object CreateInstance(System.ComponentModel.Component AOwner)

@@ -927,7 +927,7 @@ namespace Elrevia.Vcl
 			/// </summary>
 			static DataSourceMetaclass()
 			{
-				fy = new DataSourceMetaclass();
+				Instance = new DataSourceMetaclass();
 				RuntimeHelpers.RunClassConstructor(typeof(Elrevia.Vcl.TDataSource).TypeHandle);
 			}
 

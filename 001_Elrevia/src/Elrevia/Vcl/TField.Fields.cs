@@ -129,7 +129,7 @@ namespace Elrevia.Vcl
         internal TDataSet FOwnedDataSet;
         internal bool FIncludeObjectField;
 
-        public partial class DataSetFieldMetaclass { public static DataSetFieldMetaclass fz; }
+        public partial class DataSetFieldMetaclass { public static new DataSetFieldMetaclass Instance; }
     }
 
     public partial class TDataSource
@@ -144,7 +144,7 @@ namespace Elrevia.Vcl
         internal TNotifyEvent FOnUpdateData;
         protected internal bool Disposed_;
 
-        public partial class DataSourceMetaclass { public static DataSourceMetaclass fy; }
+        public partial class DataSourceMetaclass { public static DataSourceMetaclass Instance; }
     }
 
     public partial class TExprParser

@@ -17,7 +17,7 @@ namespace Elrevia.Vcl
     /// </summary>
     [TUnitName("Elrevia.Vcl.Db")]
     [RootDesignerSerializer("", "", false)]
-    public partial class TField : System.ComponentModel.Component, System.IDisposable, Elrevia.Vcl.__n9de0807717f490d4afbefe37, Elrevia.Vcl.IPersistentObject
+    public partial class TField : System.ComponentModel.Component, System.IDisposable, Elrevia.Vcl.IVclComponent, Elrevia.Vcl.IPersistentObject
     {
         #region Useful stuff
 
@@ -64,7 +64,7 @@ namespace Elrevia.Vcl
         /// This explicit implementation forwards to the virtual method. Callers that only hold the
         /// interface still reach overrides.
         /// </summary>
-        void Elrevia.Vcl.__n9de0807717f490d4afbefe37.SetName(string NewName)
+        void Elrevia.Vcl.IVclComponent.SetName(string NewName)
         {
             this.SetName(NewName);
         }
@@ -124,7 +124,7 @@ namespace Elrevia.Vcl
             TComponentHelper.GetChildren(this, Proc, Root);
         }
 
-        void Elrevia.Vcl.__n9de0807717f490d4afbefe37.GetChildren(TGetChildProc Proc, System.ComponentModel.Component Root)
+        void Elrevia.Vcl.IVclComponent.GetChildren(TGetChildProc Proc, System.ComponentModel.Component Root)
         {
             this.GetChildren(Proc, Root);
         }
@@ -134,7 +134,7 @@ namespace Elrevia.Vcl
             return TComponentHelper.GetChildOwner(this);
         }
 
-        System.ComponentModel.Component Vcl.__n9de0807717f490d4afbefe37.GetChildOwner()
+        System.ComponentModel.Component Vcl.IVclComponent.GetChildOwner()
         {
             return this.GetChildOwner();
         }
@@ -144,7 +144,7 @@ namespace Elrevia.Vcl
             return TComponentHelper.GetChildParent(this);
         }
 
-        System.ComponentModel.Component Vcl.__n9de0807717f490d4afbefe37.GetChildParent()
+        System.ComponentModel.Component Vcl.IVclComponent.GetChildParent()
         {
             return this.GetChildParent();
         }
@@ -182,7 +182,7 @@ namespace Elrevia.Vcl
             TComponentHelper.Loaded(this);
         }
 
-        void Elrevia.Vcl.__n9de0807717f490d4afbefe37.Loaded()
+        void Elrevia.Vcl.IVclComponent.Loaded()
         {
             this.Loaded();
         }
@@ -192,7 +192,7 @@ namespace Elrevia.Vcl
             TComponentHelper.PaletteCreated(this);
         }
 
-        void Elrevia.Vcl.__n9de0807717f490d4afbefe37.PaletteCreated()
+        void Elrevia.Vcl.IVclComponent.PaletteCreated()
         {
             this.PaletteCreated();
         }
@@ -222,7 +222,7 @@ namespace Elrevia.Vcl
             TComponentHelper.SetChildOrder(this, Child, Order);
         }
 
-        void Elrevia.Vcl.__n9de0807717f490d4afbefe37.SetChildOrder(System.ComponentModel.Component Child, int Order)
+        void Elrevia.Vcl.IVclComponent.SetChildOrder(System.ComponentModel.Component Child, int Order)
         {
             this.SetChildOrder(Child, Order);
         }
@@ -232,7 +232,7 @@ namespace Elrevia.Vcl
             TComponentHelper.Updating(this);
         }
 
-        void Elrevia.Vcl.__n9de0807717f490d4afbefe37.Updating()
+        void Elrevia.Vcl.IVclComponent.Updating()
         {
             this.Updating();
         }
@@ -242,7 +242,7 @@ namespace Elrevia.Vcl
             TComponentHelper.Updated(this);
         }
 
-        void Elrevia.Vcl.__n9de0807717f490d4afbefe37.Updated()
+        void Elrevia.Vcl.IVclComponent.Updated()
         {
             this.Updated();
         }
@@ -256,7 +256,7 @@ namespace Elrevia.Vcl
             TComponentHelper.ValidateRename(this, AComponent, CurName, NewName);
         }
 
-        void Elrevia.Vcl.__n9de0807717f490d4afbefe37.ValidateRename(System.ComponentModel.Component AComponent, string CurName, string NewName)
+        void Elrevia.Vcl.IVclComponent.ValidateRename(System.ComponentModel.Component AComponent, string CurName, string NewName)
         {
             this.ValidateRename(AComponent, CurName, NewName);
         }
@@ -266,7 +266,7 @@ namespace Elrevia.Vcl
             TComponentHelper.ValidateContainer(this, AComponent);
         }
 
-        void Elrevia.Vcl.__n9de0807717f490d4afbefe37.ValidateContainer(System.ComponentModel.Component AComponent)
+        void Elrevia.Vcl.IVclComponent.ValidateContainer(System.ComponentModel.Component AComponent)
         {
             this.ValidateContainer(AComponent);
         }
@@ -276,7 +276,7 @@ namespace Elrevia.Vcl
             TComponentHelper.ValidateInsert(this, AComponent);
         }
 
-        void Elrevia.Vcl.__n9de0807717f490d4afbefe37.ValidateInsert(System.ComponentModel.Component AComponent)
+        void Elrevia.Vcl.IVclComponent.ValidateInsert(System.ComponentModel.Component AComponent)
         {
             this.ValidateInsert(AComponent);
         }
@@ -290,7 +290,7 @@ namespace Elrevia.Vcl
             TComponentHelper.WriteState(this, Writer);
         }
 
-        void Elrevia.Vcl.__n9de0807717f490d4afbefe37.WriteState(TWriter Writer)
+        void Elrevia.Vcl.IVclComponent.WriteState(TWriter Writer)
         {
             this.WriteState(Writer);
         }

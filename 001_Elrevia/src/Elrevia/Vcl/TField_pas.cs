@@ -153,7 +153,7 @@ namespace Elrevia.Vcl
                         }
                         else
                         {
-                            string Msg = Elrevia.Delphi.Units.System.__n1ed976cf218efd4876055e6d(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SFieldValueError");
+                            string Msg = Elrevia.Delphi.Units.System.LoadResString(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SFieldValueError");
                             object[] Args = new object[]
                             {
                                 DisplayName
@@ -197,7 +197,7 @@ namespace Elrevia.Vcl
             bool Result;
             if ((FDataSet == null))
             {
-                string Msg = Elrevia.Delphi.Units.System.__n1ed976cf218efd4876055e6d(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SDataSetMissing");
+                string Msg = Elrevia.Delphi.Units.System.LoadResString(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SDataSetMissing");
                 object[] Args = new object[]
                 {
                     DisplayName
@@ -229,7 +229,7 @@ namespace Elrevia.Vcl
             Buffer = null;
             if ((FDataSet == null))
             {
-                string Msg = Elrevia.Delphi.Units.System.__n1ed976cf218efd4876055e6d(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SDataSetMissing");
+                string Msg = Elrevia.Delphi.Units.System.LoadResString(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SDataSetMissing");
                 object[] Args = new object[]
                 {
                     DisplayName
@@ -320,7 +320,7 @@ namespace Elrevia.Vcl
         {
             if ((FDataSet == null))
             {
-                string Msg = Elrevia.Delphi.Units.System.__n1ed976cf218efd4876055e6d(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SDataSetMissing");
+                string Msg = Elrevia.Delphi.Units.System.LoadResString(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SDataSetMissing");
                 object[] Args = new object[]
                 {
                     DisplayName
@@ -342,7 +342,7 @@ namespace Elrevia.Vcl
         {
             if ((FDataSet == null))
             {
-                string Msg = Elrevia.Delphi.Units.System.__n1ed976cf218efd4876055e6d(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SDataSetMissing");
+                string Msg = Elrevia.Delphi.Units.System.LoadResString(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SDataSetMissing");
                 object[] Args = new object[]
                 {
                     DisplayName
@@ -413,7 +413,7 @@ namespace Elrevia.Vcl
             {
                 TBcd Result = default(TBcd);
                 Result = GetAsBCD();
-                Result.ee();
+                Result.CloneDigits();
                 return Result;
             }
             [param: In]
@@ -995,12 +995,12 @@ namespace Elrevia.Vcl
             get
             {
                 byte[] Result = default(byte[]);
-                Elrevia.Delphi.Units.System.__ndb8827b9a3a58a4c9f8879b9(ref Result, FValidChars, 32);
+                Elrevia.Delphi.Units.System.SetCopy(ref Result, FValidChars, 32);
                 return Result;
             }
             set
             {
-                Elrevia.Delphi.Units.System.__ndb8827b9a3a58a4c9f8879b9(ref FValidChars, value, 32);
+                Elrevia.Delphi.Units.System.SetCopy(ref FValidChars, value, 32);
             }
         }
 
@@ -1558,7 +1558,7 @@ namespace Elrevia.Vcl
             {
                 if ((Value != 0 && !IsBlob()))
                 {
-                    Units.Db.DatabaseError(Elrevia.Delphi.Units.System.__n1ed976cf218efd4876055e6d(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SInvalidFieldSize"), null);
+                    Units.Db.DatabaseError(Elrevia.Delphi.Units.System.LoadResString(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SInvalidFieldSize"), null);
                 }
             }
 

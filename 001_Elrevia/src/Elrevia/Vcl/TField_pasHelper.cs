@@ -78,7 +78,7 @@ namespace Elrevia.Vcl
         internal string GetDisplayName()
         {
             string Result;
-            if (Elrevia.Delphi.Units.System.__n5c13c701d68c16d38d30a747(FDisplayLabel, "") != 0)
+            if (Elrevia.Delphi.Units.System.CompareStr(FDisplayLabel, "") != 0)
             {
                 Result = FDisplayLabel;
             }
@@ -249,7 +249,7 @@ namespace Elrevia.Vcl
 
         internal bool IsDisplayLabelStored()
         {
-            bool Result = Elrevia.Delphi.Units.System.__n5c13c701d68c16d38d30a747(FDisplayLabel, "") != 0;
+            bool Result = Elrevia.Delphi.Units.System.CompareStr(FDisplayLabel, "") != 0;
             return Result;
         }
 
@@ -326,11 +326,11 @@ namespace Elrevia.Vcl
         /// </summary>
         internal void SetDisplayLabel(string Value)
         {
-            if (Elrevia.Delphi.Units.System.__n5c13c701d68c16d38d30a747(Value, FFieldName) == 0)
+            if (Elrevia.Delphi.Units.System.CompareStr(Value, FFieldName) == 0)
             {
                 Value = "";
             }
-            if (Elrevia.Delphi.Units.System.__n5c13c701d68c16d38d30a747(FDisplayLabel, Value) != 0)
+            if (Elrevia.Delphi.Units.System.CompareStr(FDisplayLabel, Value) != 0)
             {
                 FDisplayLabel = Value;
                 PropertyChanged(true);
@@ -389,7 +389,7 @@ namespace Elrevia.Vcl
             FFieldNameHashValue = TNamedItem.HashName(FFieldName);
             // If the label matched the new name, it is cleared, for the same reason as in
             // SetDisplayLabel.
-            if (Elrevia.Delphi.Units.System.__n5c13c701d68c16d38d30a747(FDisplayLabel, Value) == 0)
+            if (Elrevia.Delphi.Units.System.CompareStr(FDisplayLabel, Value) == 0)
             {
                 FDisplayLabel = "";
             }
@@ -433,7 +433,7 @@ namespace Elrevia.Vcl
             CheckInactive();
             if (Value != null && Object.Equals(Value, FDataSet))
             {
-                Db.DatabaseError(Elrevia.Delphi.Units.System.__n1ed976cf218efd4876055e6d(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SCircularDataLink"), this);
+                Db.DatabaseError(Elrevia.Delphi.Units.System.LoadResString(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SCircularDataLink"), this);
             }
             FLookupDataSet = Value;
         }
@@ -496,9 +496,9 @@ namespace Elrevia.Vcl
         /// </summary>
         internal void ValidateLookupInfo(bool All)
         {
-            if (All && (FLookupDataSet == null || Elrevia.Delphi.Units.System.__n5c13c701d68c16d38d30a747(FLookupKeyFields, "") == 0 || Elrevia.Delphi.Units.System.__n5c13c701d68c16d38d30a747(FLookupResultField, "") == 0) || Elrevia.Delphi.Units.System.__n5c13c701d68c16d38d30a747(FKeyFields, "") == 0)
+            if (All && (FLookupDataSet == null || Elrevia.Delphi.Units.System.CompareStr(FLookupKeyFields, "") == 0 || Elrevia.Delphi.Units.System.CompareStr(FLookupResultField, "") == 0) || Elrevia.Delphi.Units.System.CompareStr(FKeyFields, "") == 0)
             {
-                string Fmt = Elrevia.Delphi.Units.System.__n1ed976cf218efd4876055e6d(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SLookupInfoError");
+                string Fmt = Elrevia.Delphi.Units.System.LoadResString(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SLookupInfoError");
                 object[] Args = new object[]
                 {
                     DisplayName
@@ -544,7 +544,7 @@ namespace Elrevia.Vcl
         /// </summary>
         protected internal virtual EDatabaseError AccessError([In] string TypeName)
         {
-            string Msg = Elrevia.Delphi.Units.System.__n1ed976cf218efd4876055e6d(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SFieldAccessError");
+            string Msg = Elrevia.Delphi.Units.System.LoadResString(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SFieldAccessError");
 
             EDatabaseError Result;
             object[] args = new object[]
@@ -655,7 +655,7 @@ namespace Elrevia.Vcl
             }
             else
             {
-                Result = Elrevia.Delphi.Units.System.__n5c13c701d68c16d38d30a747(Self.FAttributeSet, "") != 0;
+                Result = Elrevia.Delphi.Units.System.CompareStr(Self.FAttributeSet, "") != 0;
             }
             return Result;
         }
@@ -704,7 +704,7 @@ namespace Elrevia.Vcl
         {
             TBcd Result = default(TBcd);
             Result = (TBcd)(GetAsCurrency());
-            Result.ee();
+            Result.CloneDigits();
             return Result;
         }
 
@@ -804,7 +804,7 @@ namespace Elrevia.Vcl
         protected internal virtual AnsiString GetAsAnsiString()//virtual
         {
             AnsiString Result = default(AnsiString);
-            Result.Data = Elrevia.Delphi.Units.System.__nb13b4484d67b9c3774c37499(GetAsString());
+            Result.Data = Elrevia.Delphi.Units.System.BytesOf(GetAsString());
             return Result;
         }
 
@@ -867,8 +867,8 @@ namespace Elrevia.Vcl
             string Result = default(string);
             byte[] ClassNameBytes = new byte[64];
             byte[] NameBuffer = new byte[256];
-            Elrevia.Delphi.Units.System.__nf957b88e6f47dace8bdf982e(ref NameBuffer, 255, ClassName(Elrevia.Delphi.Units.System.__nef0726f7190bd53527b35cfc(this) as TField.FieldClass));
-            Elrevia.Delphi.Units.System.__n11de0bb93e63e39de11bec31(ref ClassNameBytes, NameBuffer, 63);
+            Elrevia.Delphi.Units.System.StringToShortString(ref NameBuffer, 255, ClassName(TObjectHelper.ClassType(this) as TField.FieldClass));
+            Elrevia.Delphi.Units.System.ShortStringCopy(ref ClassNameBytes, NameBuffer, 63);
             i = 1;
             Len = ClassNameBytes[0];
             if ((ClassNameBytes[1] == 84))
@@ -878,15 +878,15 @@ namespace Elrevia.Vcl
             if (((Len - i) >= 5))
             {
                 byte[] Temp = new byte[64];
-                Elrevia.Delphi.Units.System.__nad0af9d5e32e88671d49c42e(ref Temp, 64, ClassNameBytes, Len - 4, 5);
-                if ((Units.SysUtils.CompareText(Elrevia.Delphi.Units.System.__n433a4fb8f6cf7cb9320e9275(Temp), "FIELD") == 0))
+                Elrevia.Delphi.Units.System.ShortStringSubstring(ref Temp, 64, ClassNameBytes, Len - 4, 5);
+                if ((Units.SysUtils.CompareText(Elrevia.Delphi.Units.System.ShortStringToString(Temp), "FIELD") == 0))
                 {
                     Len = (int)(Len - 5);
                 }
             }
 
             byte[] Desc = new byte[64];
-            Elrevia.Delphi.Units.System.__nad0af9d5e32e88671d49c42e(ref Desc, 64, ClassNameBytes, i, (Len + 1) - i);
+            Elrevia.Delphi.Units.System.ShortStringSubstring(ref Desc, 64, ClassNameBytes, i, (Len + 1) - i);
             object[] Args = new object[]
             {
                 Desc
@@ -946,7 +946,7 @@ namespace Elrevia.Vcl
             int Result;
             TObjectField p;
             Result = FFieldNo;
-            if (FParentField != null && !(Elrevia.Delphi.Units.System.__nef0726f7190bd53527b35cfc(this) as TField.FieldClass).IsBlob() && FieldKind == TFieldKind.fkData)
+            if (FParentField != null && !(TObjectHelper.ClassType(this) as TField.FieldClass).IsBlob() && FieldKind == TFieldKind.fkData)
             {
                 if (Offset > 0)
                 {
@@ -981,7 +981,7 @@ namespace Elrevia.Vcl
         protected internal virtual bool GetHasConstraints()//virtual
         {
             int v;
-            if (Elrevia.Delphi.Units.System.__n5c13c701d68c16d38d30a747(CustomConstraint, "") == 0 && Elrevia.Delphi.Units.System.__n5c13c701d68c16d38d30a747(ImportedConstraint, "") == 0 && Elrevia.Delphi.Units.System.__n5c13c701d68c16d38d30a747(DefaultExpression, "") == 0)
+            if (Elrevia.Delphi.Units.System.CompareStr(CustomConstraint, "") == 0 && Elrevia.Delphi.Units.System.CompareStr(ImportedConstraint, "") == 0 && Elrevia.Delphi.Units.System.CompareStr(DefaultExpression, "") == 0)
             {
                 v = 0;
             }
@@ -1027,7 +1027,7 @@ namespace Elrevia.Vcl
             }
         }
 
-        void Vcl.__n9de0807717f490d4afbefe37.Notification(System.ComponentModel.Component AComponent, Elrevia.Vcl.TOperation Operation)
+        void Vcl.IVclComponent.Notification(System.ComponentModel.Component AComponent, Elrevia.Vcl.TOperation Operation)
         {
             this.Notification(AComponent, Operation);
         }
@@ -1061,7 +1061,7 @@ namespace Elrevia.Vcl
             }
         }
 
-        void Vcl.__n9de0807717f490d4afbefe37.ReadState(TReader Reader)
+        void Vcl.IVclComponent.ReadState(TReader Reader)
         {
             this.ReadState(Reader);
         }
@@ -1093,7 +1093,7 @@ namespace Elrevia.Vcl
             }
             if (Len > DataSize)
             {
-                string Msg = Elrevia.Delphi.Units.System.__n1ed976cf218efd4876055e6d(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SInvalidVarByteArray");
+                string Msg = Elrevia.Delphi.Units.System.LoadResString(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SInvalidVarByteArray");
                 object[] Args = new object[]
                 {
                     DisplayName
@@ -1173,7 +1173,7 @@ namespace Elrevia.Vcl
 
         protected internal virtual void SetAsAnsiString([In] AnsiString Value)//virtual
         {
-            SetAsString(Elrevia.Delphi.Units.System.__n295aa26e710f203661a48328(Value.Data));
+            SetAsString(Elrevia.Delphi.Units.System.StringOf(Value.Data));
         }
 
         protected internal virtual void SetAsBytes([In] byte[] Value)//virtual
@@ -1201,14 +1201,14 @@ namespace Elrevia.Vcl
                 {
                     // The exception is kept in the runtime slot while the database error is
                     // raised, and reset once the call returns.
-                    Elrevia.Delphi.Units.System.__n27183e02080b4dd4d85181a9 = e;
-                    string Msg = Elrevia.Delphi.Units.System.__n1ed976cf218efd4876055e6d(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SFieldValueError");
+                    Elrevia.Delphi.Units.System.ExceptObject = e;
+                    string Msg = Elrevia.Delphi.Units.System.LoadResString(typeof(Units.DBConsts), "Elrevia.Vcl.DBConsts:SFieldValueError");
                     object[] Args = new object[]
                     {
                         DisplayName
                     };
                     Units.Db.DatabaseErrorFmt(Msg, Args, null);
-                    Elrevia.Delphi.Units.System.__n27183e02080b4dd4d85181a9 = null;
+                    Elrevia.Delphi.Units.System.ExceptObject = null;
                 }
             }
         }
@@ -1355,7 +1355,7 @@ namespace Elrevia.Vcl
         protected internal virtual void SetSize(int Value)//virtual
         {
             CheckInactive();
-            (Elrevia.Delphi.Units.System.__nef0726f7190bd53527b35cfc(this) as TField.FieldClass).CheckTypeSize(Value);
+            (TObjectHelper.ClassType(this) as TField.FieldClass).CheckTypeSize(Value);
             FSize = Value;
         }
 

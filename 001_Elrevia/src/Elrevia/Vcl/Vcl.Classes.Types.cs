@@ -48,7 +48,7 @@ namespace Elrevia.Vcl
     }
 
     /// <summary>The same component methods under the interface name the field classes implement.</summary>
-    public interface __n9de0807717f490d4afbefe37
+    public interface IVclComponent
     {
         void SetName(string NewName);
         void GetChildren(TGetChildProc Proc, Component Root);

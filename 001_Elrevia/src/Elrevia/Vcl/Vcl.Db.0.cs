@@ -26,9 +26,9 @@ protected internal override MarshalByRefObject GetOwner()
 MarshalByRefObject result = FOwner;
 return result;
 }
-protected internal static TCheckConstraint.ay GetCheckConstraintClass()
+protected internal static TCheckConstraint.CheckConstraintClass GetCheckConstraintClass()
 {
-TCheckConstraint.ay result = Vcl.Units.Db.DefaultCheckConstraintClass;
+TCheckConstraint.CheckConstraintClass result = Vcl.Units.Db.DefaultCheckConstraintClass;
 return result;
 }
 /// <summary>

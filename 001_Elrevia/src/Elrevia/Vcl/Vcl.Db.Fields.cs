@@ -186,7 +186,7 @@ namespace Elrevia.Vcl
 
         public class ObjectFieldMetaclass : TField.FieldClass
         {
-            public static ObjectFieldMetaclass fp = new ObjectFieldMetaclass();
+            public static new ObjectFieldMetaclass Instance = new ObjectFieldMetaclass();
             public ObjectFieldMetaclass()
             {
                 FInstanceTypeHandle = typeof(TObjectField).TypeHandle;

@@ -14,13 +14,13 @@ namespace Elrevia.Vcl
 		#region Methods
 		protected internal void RangeError([Elrevia.Delphi.Extended] double Value, [Elrevia.Delphi.Extended] double Min, [Elrevia.Delphi.Extended] double Max)
 		{
-			string start = Elrevia.Delphi.Units.System.__n1ed976cf218efd4876055e6d(typeof(Elrevia.Vcl.Units.DBConsts), "Elrevia.Vcl.DBConsts:SFieldRangeError");
+			string start = Elrevia.Delphi.Units.System.LoadResString(typeof(Elrevia.Vcl.Units.DBConsts), "Elrevia.Vcl.DBConsts:SFieldRangeError");
 			Elrevia.Vcl.Units.Db.DatabaseErrorFmt(start, new object[] {Value, DisplayName, Min, Max}, null);
 		}
 		
 		protected internal void SetDisplayFormat([In] string Value)
 		{
-			if (Elrevia.Delphi.Units.System.__n5c13c701d68c16d38d30a747(FDisplayFormat, Value) != 0)
+			if (Elrevia.Delphi.Units.System.CompareStr(FDisplayFormat, Value) != 0)
 			{
 				FDisplayFormat = Value;
 				PropertyChanged(false);
@@ -29,7 +29,7 @@ namespace Elrevia.Vcl
 		
 		protected internal void SetEditFormat([In] string Value)
 		{
-			if (Elrevia.Delphi.Units.System.__n5c13c701d68c16d38d30a747(FEditFormat, Value) != 0)
+			if (Elrevia.Delphi.Units.System.CompareStr(FEditFormat, Value) != 0)
 			{
 				FEditFormat = Value;
 				PropertyChanged(false);
@@ -138,14 +138,14 @@ namespace Elrevia.Vcl
 		#region Methods
 		internal void BcdRangeError([Variant] object Value, string Max, string Min)
 		{
-			string start = Elrevia.Delphi.Units.System.__n1ed976cf218efd4876055e6d(typeof(Elrevia.Vcl.Units.DBConsts), "Elrevia.Vcl.DBConsts:SBcdFieldRangeError");
+			string start = Elrevia.Delphi.Units.System.LoadResString(typeof(Elrevia.Vcl.Units.DBConsts), "Elrevia.Vcl.DBConsts:SBcdFieldRangeError");
 			Elrevia.Vcl.Units.Db.DatabaseErrorFmt(start, new object[] {Value, FieldName, Max, Min}, null);
 		}
 		
 		internal void BcdRangeError(TBcd Value, string Max, string Min)
 		{
-			Value.ee();
-			string start = Elrevia.Delphi.Units.System.__n1ed976cf218efd4876055e6d(typeof(Elrevia.Vcl.Units.DBConsts), "Elrevia.Vcl.DBConsts:SBcdFieldRangeError");
+			Value.CloneDigits();
+			string start = Elrevia.Delphi.Units.System.LoadResString(typeof(Elrevia.Vcl.Units.DBConsts), "Elrevia.Vcl.DBConsts:SBcdFieldRangeError");
 			Elrevia.Vcl.Units.Db.DatabaseErrorFmt(start, new object[] {Value.ToString(), FieldName, Max, Min}, null);
 		}
 		
@@ -195,7 +195,7 @@ namespace Elrevia.Vcl
 		{
 			TFMTBCDField tmp = this;
 			int tmp2;
-			if ((Elrevia.Delphi.Units.System.__n5c13c701d68c16d38d30a747(FMinValue, "") == 0) && (Elrevia.Delphi.Units.System.__n5c13c701d68c16d38d30a747(FMaxValue, "") == 0))
+			if ((Elrevia.Delphi.Units.System.CompareStr(FMinValue, "") == 0) && (Elrevia.Delphi.Units.System.CompareStr(FMaxValue, "") == 0))
 			{
 				tmp2 = 0;
 			}
@@ -229,7 +229,7 @@ namespace Elrevia.Vcl
 			if (!GetValue(ref result))
 			{
 				result = TBcd.Empty();
-				result.ee();
+				result.CloneDigits();
 			}
 			return result;
 		}
@@ -327,7 +327,7 @@ namespace Elrevia.Vcl
 			{
 				if (GetValue(ref val))
 				{
-					if (DisplayText || Elrevia.Delphi.Units.System.__n5c13c701d68c16d38d30a747(EditFormat, "") == 0)
+					if (DisplayText || Elrevia.Delphi.Units.System.CompareStr(EditFormat, "") == 0)
 					{
 						mask = DisplayFormat;
 					}
@@ -335,7 +335,7 @@ namespace Elrevia.Vcl
 					{
 						mask = EditFormat;
 					}
-					if (Elrevia.Delphi.Units.System.__n5c13c701d68c16d38d30a747(mask, "") == 0)
+					if (Elrevia.Delphi.Units.System.CompareStr(mask, "") == 0)
 					{
 						if (FCurrency)
 						{
@@ -368,9 +368,9 @@ namespace Elrevia.Vcl
 			}
 			catch (Exception error)
 			{
-				Elrevia.Delphi.Units.System.__n27183e02080b4dd4d85181a9 = error;
-				Text = Elrevia.Delphi.Units.System.__n1ed976cf218efd4876055e6d(typeof(Elrevia.Vcl.Units.DBConsts), "Elrevia.Vcl.DBConsts:SBcdOverflow");
-				Elrevia.Delphi.Units.System.__n27183e02080b4dd4d85181a9 = null;
+				Elrevia.Delphi.Units.System.ExceptObject = error;
+				Text = Elrevia.Delphi.Units.System.LoadResString(typeof(Elrevia.Vcl.Units.DBConsts), "Elrevia.Vcl.DBConsts:SBcdOverflow");
+				Elrevia.Delphi.Units.System.ExceptObject = null;
 			}
 		}
 		
@@ -378,7 +378,7 @@ namespace Elrevia.Vcl
 		{
 			TBcd value = default(TBcd);
 			value = new TBcd(Value, 18, 4);
-			value.ee();
+			value.CloneDigits();
 			SetAsBCD(value);
 		}
 		
@@ -428,7 +428,7 @@ namespace Elrevia.Vcl
 		
 		protected internal override void SetAsString([In] string Value)
 		{
-			if (Elrevia.Delphi.Units.System.__n5c13c701d68c16d38d30a747(Value, "") == 0)
+			if (Elrevia.Delphi.Units.System.CompareStr(Value, "") == 0)
 			{
 				Clear();
 			}
@@ -448,7 +448,7 @@ namespace Elrevia.Vcl
 			bool result = base.IsValidChar(InputChar);
 			if (!result)
 			{
-				result = Elrevia.Delphi.Units.System.__n5c13c701d68c16d38d30a747(Elrevia.Delphi.Units.System.__n52585a4b315c98648166f32b(InputChar), Elrevia.Vcl.Units.SysUtils.DecimalSeparator) == 0;
+				result = Elrevia.Delphi.Units.System.CompareStr(Elrevia.Delphi.Units.System.CharToString(InputChar), Elrevia.Vcl.Units.SysUtils.DecimalSeparator) == 0;
 			}
 			return result;
 		}
@@ -482,7 +482,7 @@ namespace Elrevia.Vcl
 			{
 				TBcd result = default(TBcd);
 				result = GetAsBCD();
-				result.ee();
+				result.CloneDigits();
 				return result;
 			}
 			[param: In]
@@ -589,7 +589,7 @@ namespace Elrevia.Vcl
 			{
 				if (Value > 64)
 				{
-					Elrevia.Vcl.Units.Db.DatabaseError(Elrevia.Delphi.Units.System.__n1ed976cf218efd4876055e6d(typeof(Elrevia.Vcl.Units.DBConsts), "Elrevia.Vcl.DBConsts:SInvalidFieldSize"), null);
+					Elrevia.Vcl.Units.Db.DatabaseError(Elrevia.Delphi.Units.System.LoadResString(typeof(Elrevia.Vcl.Units.DBConsts), "Elrevia.Vcl.DBConsts:SInvalidFieldSize"), null);
 				}
 			}
 			

@@ -22,8 +22,6 @@ namespace Elrevia.Delphi.Units
 
         public static string GetResourceString(global::System.Type Unit, string Key) => LoadResString(Unit, Key);
 
-        public static string __n1ed976cf218efd4876055e6d(global::System.Type Unit, string Key) => LoadResString(Unit, Key);
-
         /// <summary>1-based position of SubStr in S, 0 when absent.</summary>
         public static int Pos(string SubStr, string S)
         {
@@ -44,23 +42,17 @@ namespace Elrevia.Delphi.Units
         /// <summary>Ordinal comparison, null being the empty string.</summary>
         public static int CompareStr(string S1, string S2) => global::System.Math.Sign(string.CompareOrdinal(S1 ?? "", S2 ?? ""));
         public static int CompareStrings(string S1, string S2) => CompareStr(S1, S2);
-        public static int __n5c13c701d68c16d38d30a747(string S1, string S2) => CompareStr(S1, S2);
 
-        public static string __n52585a4b315c98648166f32b(char C) => C.ToString();
+        public static string CharToString(char C) => C.ToString();
 
         public static string StringOf(byte[] Bytes) => Bytes == null ? "" : Ansi.GetString(Bytes);
         public static byte[] BytesOf(string S) => Ansi.GetBytes(S ?? "");
-        public static byte[] __nb13b4484d67b9c3774c37499(string S) => BytesOf(S);
-        public static string __n295aa26e710f203661a48328(byte[] Bytes) => StringOf(Bytes);
-
-        /// <summary>The class reference of an object.</summary>
-        public static ObjectClass __nef0726f7190bd53527b35cfc(object Obj) => TObjectHelper.ClassType(Obj);
 
         /// <summary>The exception being handled by the code that is running.</summary>
-        public static global::System.Exception __n27183e02080b4dd4d85181a9;
+        public static global::System.Exception ExceptObject;
 
         /// <summary>Copies a set of Size bytes into a new array held by Dest.</summary>
-        public static void __ndb8827b9a3a58a4c9f8879b9(ref byte[] Dest, byte[] Source, int Size)
+        public static void SetCopy(ref byte[] Dest, byte[] Source, int Size)
         {
             byte[] result = new byte[Size];
             if (Source != null)
@@ -69,7 +61,7 @@ namespace Elrevia.Delphi.Units
         }
 
         /// <summary>Stores S as a length-prefixed byte string of at most MaxLen characters.</summary>
-        public static void __nf957b88e6f47dace8bdf982e(ref byte[] Dest, int MaxLen, string S)
+        public static void StringToShortString(ref byte[] Dest, int MaxLen, string S)
         {
             byte[] bytes = Short.GetBytes(S ?? "");
             int len = global::System.Math.Min(global::System.Math.Min(bytes.Length, MaxLen), 255);
@@ -79,7 +71,7 @@ namespace Elrevia.Delphi.Units
         }
 
         /// <summary>Copies a length-prefixed byte string, cut to MaxLen characters.</summary>
-        public static void __n11de0bb93e63e39de11bec31(ref byte[] Dest, byte[] Source, int MaxLen)
+        public static void ShortStringCopy(ref byte[] Dest, byte[] Source, int MaxLen)
         {
             int len = global::System.Math.Min(Source[0], MaxLen);
             if (Dest == null || Dest.Length < len + 1) Dest = new byte[len + 1];
@@ -88,7 +80,7 @@ namespace Elrevia.Delphi.Units
         }
 
         /// <summary>Count characters of a length-prefixed byte string from the 1-based Index, into Dest.</summary>
-        public static void __nad0af9d5e32e88671d49c42e(ref byte[] Dest, int DestSize, byte[] Source, int Index, int Count)
+        public static void ShortStringSubstring(ref byte[] Dest, int DestSize, byte[] Source, int Index, int Count)
         {
             int srcLen = Source[0];
             if (Index < 1) Index = 1;
@@ -101,7 +93,7 @@ namespace Elrevia.Delphi.Units
         }
 
         /// <summary>The text of a length-prefixed byte string.</summary>
-        public static string __n433a4fb8f6cf7cb9320e9275(byte[] Source) => Source == null ? "" : Short.GetString(Source, 1, Source[0]);
+        public static string ShortStringToString(byte[] Source) => Source == null ? "" : Short.GetString(Source, 1, Source[0]);
 
         /// <summary>
         /// A set held in OldSize bytes whose first byte stands for element OldLow*8, widened or narrowed

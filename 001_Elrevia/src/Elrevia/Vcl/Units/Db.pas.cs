@@ -24,7 +24,7 @@ namespace Elrevia.Vcl.Units
     public sealed class Db
     {
         public static TParam.ParamClass DefaultParamClass;
-        public static TCheckConstraint.ay DefaultCheckConstraintClass;
+        public static TCheckConstraint.CheckConstraintClass DefaultCheckConstraintClass;
 
         public static readonly string[] FieldTypeNames =
         {
@@ -42,7 +42,7 @@ namespace Elrevia.Vcl.Units
         static Db()
         {
             DefaultParamClass = TParam.ParamClass.Instance;
-            DefaultCheckConstraintClass = TCheckConstraint.ay.Instance;
+            DefaultCheckConstraintClass = TCheckConstraint.CheckConstraintClass.Instance;
         }
 
         /// <summary>Raises EDatabaseError, prefixed with the component's name when it has one.</summary>

@@ -42,7 +42,7 @@ public static TBcd BcdFromBytes([In]byte[] AValue)
     TBcd p = default(TBcd);
     p.__Initialize__();
     p = TBcd.FromBytes(AValue);
-    p.ee();
+    p.CloneDigits();
     return p;
 }
     /// <summary>
@@ -168,7 +168,7 @@ public static TBcd StrToBcd([In]string AValue)
     TBcd p = default(TBcd);
     p.__Initialize__();
     p = TBcd.Parse(AValue, '\0');
-    p.ee();
+    p.CloneDigits();
     return p;
 }
     /// <summary>
@@ -176,11 +176,11 @@ public static TBcd StrToBcd([In]string AValue)
 /// </summary>
 public static TBcd StrToBcd([In]string AValue, TFormatSettings Format)
 {
-    Format.__nc8d204cec111633a37a5c28c();
+    Format.FillDefaults();
     TBcd p = default(TBcd);
     p.__Initialize__();
     p = TBcd.Parse(AValue, Format.DecimalSeparator[1 - 1]);
-    p.ee();
+    p.CloneDigits();
     return p;
 }
     /// <summary>
@@ -189,7 +189,7 @@ public static TBcd StrToBcd([In]string AValue, TFormatSettings Format)
 public static void DoubleToBcd([In]double AValue, ref TBcd Bcd)
 {
     Bcd = (TBcd)AValue;
-    Bcd.ee();
+    Bcd.CloneDigits();
 }
     /// <summary>
 /// Converts a double value to TBcd.
@@ -199,7 +199,7 @@ public static TBcd DoubleToBcd([In]double AValue)
     TBcd p = default(TBcd);
     p.__Initialize__();
     p = (TBcd)AValue;
-    p.ee();
+    p.CloneDigits();
     return p;
 }
     /// <summary>
@@ -210,7 +210,7 @@ public static TBcd VarToBcd([In][Variant]object AValue)
     TBcd p = default(TBcd);
     p.__Initialize__();
     p = TBcd.op_Implicit(AValue);
-    p.ee();
+    p.CloneDigits();
     return p;
 }
     /// <summary>
@@ -221,7 +221,7 @@ public static TBcd IntegerToBcd([In]int AValue)
     TBcd p = default(TBcd);
     p.__Initialize__();
     p = (TBcd)AValue;
-    p.ee();
+    p.CloneDigits();
     return p;
 }
     /// <summary>
@@ -253,7 +253,7 @@ public static int BcdToInteger([In]TBcd Bcd, [DefaultParameterValue(false)]bool 
     TBcd p = default(TBcd);
     p.__Initialize__();
     p = TBcd.Empty();
-    p.ee();
+    p.CloneDigits();
     return p;
 }
     public static bool TryStrToBcd([In]string AValue, ref TBcd Bcd)
@@ -265,7 +265,7 @@ public static int BcdToInteger([In]TBcd Bcd, [DefaultParameterValue(false)]bool 
 {
     bool p;
     OutBcd = InBcd.Normalize(Prec, Scale);
-    OutBcd.ee();
+    OutBcd.CloneDigits();
     p = true;
     return p;
 }
@@ -280,32 +280,32 @@ public static int BcdCompare([In]TBcd bcd1, [In]TBcd bcd2)
     public static void BcdSubtract([In]TBcd bcdIn1, [In]TBcd bcdIn2, ref TBcd bcdOut)
 {
     bcdOut = bcdIn1-bcdIn2;
-    bcdOut.ee();
+    bcdOut.CloneDigits();
 }
     public static void BcdMultiply(string StringIn1, string StringIn2, ref TBcd bcdOut)
 {
     bcdOut = TBcd.StringMultiply(StringIn1, StringIn2);
-    bcdOut.ee();
+    bcdOut.CloneDigits();
 }
     public static void BcdMultiply([In]TBcd bcdIn1, [In]TBcd bcdIn2, ref TBcd bcdOut)
 {
     bcdOut = bcdIn1*bcdIn2;
-    bcdOut.ee();
+    bcdOut.CloneDigits();
 }
     public static void BcdMultiply([In]TBcd bcdIn, [In]double DoubleIn, ref TBcd bcdOut)
 {
     bcdOut = bcdIn*DoubleIn;
-    bcdOut.ee();
+    bcdOut.CloneDigits();
 }
     public static void BcdMultiply([In]TBcd bcdIn, [In]string StringIn, ref TBcd bcdOut)
 {
     bcdOut = bcdIn*StringIn;
-    bcdOut.ee();
+    bcdOut.CloneDigits();
 }
     public static void BcdDivide(string Dividend, string Divisor, ref TBcd bcdOut)
 {
     bcdOut = TBcd.StringDivide(Dividend, Divisor);
-    bcdOut.ee();
+    bcdOut.CloneDigits();
 }
     /// <summary>
 /// Divides one BCD value by another.
@@ -313,22 +313,22 @@ public static int BcdCompare([In]TBcd bcd1, [In]TBcd bcd2)
 public static void BcdDivide([In]TBcd Dividend, [In]TBcd Divisor, ref TBcd bcdOut)
 {
     bcdOut = Dividend/Divisor;
-    bcdOut.ee();
+    bcdOut.CloneDigits();
 }
     public static void BcdDivide([In]TBcd Dividend, [In]double Divisor, ref TBcd bcdOut)
 {
     bcdOut = Dividend/Divisor;
-    bcdOut.ee();
+    bcdOut.CloneDigits();
 }
     public static void BcdDivide([In]TBcd Dividend, [In]string Divisor, ref TBcd bcdOut)
 {
     bcdOut = Dividend/Divisor;
-    bcdOut.ee();
+    bcdOut.CloneDigits();
 }
     public static void BcdAdd([In]TBcd bcdIn1, [In]TBcd bcdIn2, ref TBcd bcdOut)
 {
     bcdOut = bcdIn1+bcdIn2;
-    bcdOut.ee();
+    bcdOut.CloneDigits();
 }
     /// <summary>
 /// Converts a Binary-Coded Decimal (BCD) value to a string.
@@ -343,7 +343,7 @@ public static string BcdToStr([In]TBcd Bcd)
 /// </summary>
 public static string BcdToStr([In]TBcd Bcd, TFormatSettings Format)
 {
-    Format.__nc8d204cec111633a37a5c28c();
+    Format.FillDefaults();
     string p = Bcd.ToString();
     return p;
 }
@@ -375,7 +375,7 @@ public static bool IsBcdNegative([In]TBcd Bcd)
 {
     bool p;
     BCD = new TBcd(Curr, Precision, Decimals);
-    BCD.ee();
+    BCD.CloneDigits();
     p = true;
     return p;
 }
@@ -392,7 +392,7 @@ public static bool IsBcdNegative([In]TBcd Bcd)
 }
     public static string FormatBcd([In]string Format, TBcd Bcd)
 {
-    Bcd.ee();
+    Bcd.CloneDigits();
     string p = Bcd.Format(Format);
     return p;
 }

@@ -12,7 +12,7 @@ namespace Elrevia.Vcl.Units
         public string DecimalSeparator;
 
         /// <summary>Fills the fields the record was created without from the current settings.</summary>
-        public void __nc8d204cec111633a37a5c28c()
+        public void FillDefaults()
         {
             if (string.IsNullOrEmpty(DecimalSeparator))
                 DecimalSeparator = SysUtils.DecimalSeparator;
@@ -121,7 +121,7 @@ namespace Elrevia.Vcl.Units
                     case 'g': s = ToDouble(arg).ToString("G" + (prec < 0 ? 15 : prec), nf); break;
                     case 'p': s = arg == null ? "00000000" : arg.GetHashCode().ToString("X8"); break;
                     case 's':
-                        s = arg is byte[] bs ? Elrevia.Delphi.Units.System.__n433a4fb8f6cf7cb9320e9275(bs) : Convert.ToString(arg, CultureInfo.InvariantCulture);
+                        s = arg is byte[] bs ? Elrevia.Delphi.Units.System.ShortStringToString(bs) : Convert.ToString(arg, CultureInfo.InvariantCulture);
                         if (prec >= 0 && s.Length > prec) s = s.Substring(0, prec);
                         break;
                     default: throw new FormatException("Format '" + Fmt + "' invalid or incompatible with argument");
