@@ -34,7 +34,7 @@ static class Program
 
     static int Main()
     {
-        // Issue 10, 1: FMTBcd
+        // FMTBcd
         TBcd a = FMTBcd.StrToBcd("12345678901234567890.125"), b = FMTBcd.StrToBcd("-0.5"), r = default(TBcd);
         FMTBcd.BcdAdd(a, b, ref r); Console.WriteLine("add      " + FMTBcd.BcdToStr(r));
         FMTBcd.BcdSubtract(a, b, ref r); Console.WriteLine("subtract " + FMTBcd.BcdToStr(r));
@@ -44,7 +44,7 @@ static class Program
         Try("StrToBcd('12x')", () => FMTBcd.StrToBcd("12x"));
         Try("70-digit number", () => FMTBcd.StrToBcd(new string('9', 70)));
 
-        // Issue 10, 2: SqlTimSt
+        // SqlTimSt
         TSQLTimeStamp ts = SqlTimSt.StrToSQLTimeStamp("2024-02-29 13:45:10.250");
         TDateTime dt = SqlTimSt.SQLTimeStampToDateTime(ts);
         Console.WriteLine("timestamp " + SqlTimSt.SQLTimeStampToStr("yyyy-mm-dd hh:nn:ss.zzz", SqlTimSt.DateTimeToSQLTimeStamp(dt)) + " day " + SqlTimSt.SQLDayOfWeek(ts));
@@ -54,7 +54,7 @@ static class Program
         Console.WriteLine("UTC       " + utc.ToString("") + " back " + SqlTimSt.UTCToLocal(ref tz, ref utc).ToString(""));
         Try("2023-02-29", () => SqlTimSt.CheckSqlTimeStamp(new TSQLTimeStamp { Year = 2023, Month = 2, Day = 29 }));
 
-        // Issue 10, 3 and 4: DBCommon SQL utilities, TParams.ParseSQL
+        // DBCommon SQL utilities, TParams.ParseSQL
         string sql = "select a, b from Orders o where o.Cust = :cust and o.Day > :day order by b desc, a";
         Console.WriteLine("table " + DBCommon.GetTableNameFromSQL(sql) + " multi " + DBCommon.IsMultiTableQuery(sql) + "/" + DBCommon.IsMultiTableQuery("select * from A, B")
             + " params " + DBCommon.SQLRequiresParams(sql));
@@ -62,7 +62,7 @@ static class Program
         Console.WriteLine("parsed " + ps.ParseSQL(sql, true) + " -> " + ps.Count + " params: " + ps[0].Name + ", " + ps[1].Name);
         Console.WriteLine("detail " + DBCommon.AddParamSQLForDetail(ps, "select * from Lines", true, "\""));
 
-        // Issue 10, 5: DBPlatform buffers
+        // DBPlatform buffers
         IntPtr buf = TPlatformRecordBuffer.CreateRecordBuffer(34);
         TPlatformRecordBuffer.SetFMTBcd(buf, a);
         TBcd back = default(TBcd);
@@ -72,7 +72,7 @@ static class Program
         TPlatformRecordBuffer.Free(buf);
         Console.WriteLine("buffer " + FMTBcd.BcdToStr(back) + " bytes[0] " + copy[0]);
 
-        // Issue 11: a dataset with fields
+        // A dataset with fields
         TMemDataSet ds = new TMemDataSet(null) { Name = "Orders" };
         TSmallintField qty = new TSmallintField(ds) { FieldName = "Qty", Required = true }; qty.DataSet = ds;
         TFMTBCDField price = new TFMTBCDField(ds) { FieldName = "Price", Precision = 10 }; price.DataSet = ds;

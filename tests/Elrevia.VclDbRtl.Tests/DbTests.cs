@@ -19,7 +19,7 @@ class TMemDataSet : TDataSet
     protected override void SetRecord(int Index, object[] Values) { if (Index == FRows.Count) FRows.Add(Values); else FRows[Index] = Values; }
 }
 
-// Issue 11: fields, data sources and filter expressions on a dataset.
+// Fields, data sources and filter expressions on a dataset.
 public class Db11Tests
 {
     [Fact]

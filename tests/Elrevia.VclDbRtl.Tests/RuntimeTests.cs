@@ -5,7 +5,7 @@ using Elrevia.Vcl;
 using Elrevia.Vcl.Units;
 using Xunit;
 
-// Issue 10: the runtime's unit functions (FMTBcd, SqlTimSt, DBCommon, TParams.ParseSQL, DBPlatform).
+// The runtime's unit functions (FMTBcd, SqlTimSt, DBCommon, TParams.ParseSQL, DBPlatform).
 public class RuntimeTests
 {
     public RuntimeTests() { SysUtils.DecimalSeparator = "."; }

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace SYLELIN.OctEngine.Core.Tests
 {
-    /// <summary>Issue 6: start-up and device control.</summary>
+    /// <summary>Start-up and device control.</summary>
     public class EngineStartupAndDevicesTests : EngineTest
     {
         [Fact]

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace SYLELIN.OctEngine.Core.Tests
 {
-    /// <summary>Issue 7: scanning, acquisition, scan data, operations, tracking, raw data.</summary>
+    /// <summary>Scanning, acquisition, scan data, operations, tracking, raw data.</summary>
     public class ScanningAndAcquisitionTests : EngineTest
     {
         static AcquireCompleteEventArgs Acquire(IAcquisitionController engine)
