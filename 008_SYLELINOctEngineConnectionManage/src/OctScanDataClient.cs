@@ -126,11 +126,11 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
         /// <summary>
         /// Hash follows the wrapped client's identity, so two wrappers around one client hash
-        /// alike; the cast to object keeps the default identity hash. Without a client the base hash is used.
+        /// alike. Without a client the base hash is used.
         /// </summary>
         public override int GetHashCode()
         {
-            return _scanDataClient != null ? ((object)_scanDataClient).GetHashCode() : base.GetHashCode();
+            return _scanDataClient != null ? _scanDataClient.GetHashCode() : base.GetHashCode();
         }
 
         public override FrameData GetSlowBScan(int verticalSlice, byte[] bScan)
