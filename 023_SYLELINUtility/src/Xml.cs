@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Runtime.Serialization.Formatters;
@@ -35,6 +38,7 @@ namespace SYLELIN.Utility
             using (FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 var bf = new BinaryFormatter();
+                bf.Binder = new SavedTypesBinder(obj.GetType());
                 obj = (T) bf.Deserialize(stream);
             }
         }
@@ -164,5 +168,43 @@ namespace SYLELIN.Utility
             }
         }
         #endregion save
+
+        /// <summary>
+        /// Lets the binary loader build only the object's own type and the types its fields hold, so a
+        /// changed file cannot make it create any other type.
+        /// </summary>
+        private sealed class SavedTypesBinder : SerializationBinder
+        {
+            private readonly HashSet<Type> _types = new HashSet<Type>();
+
+            public SavedTypesBinder(Type type)
+            {
+                Add(type);
+            }
+
+            private void Add(Type type)
+            {
+                if (type == null || !_types.Add(type)) return;
+                Add(type.GetElementType());
+                foreach (Type argument in type.GetGenericArguments()) Add(argument);
+                for (Type declaring = type; declaring != null; declaring = declaring.BaseType)
+                {
+                    foreach (FieldInfo field in declaring.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        Add(field.FieldType);
+                    }
+                }
+            }
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !_types.Contains(type))
+                {
+                    throw new SerializationException("The file holds a type that the loaded object does not: " + typeName);
+                }
+                return type;
+            }
+        }
     }
 }

@@ -69,6 +69,11 @@ namespace SYLELIN.Utility.Tests
             BinarySample loadedBinary = new BinarySample();
             Xml.LoadBinary(bin, ref loadedBinary);
             Assert.Equal("raw", loadedBinary.Name);
+
+            // a file that holds another type is refused before that type is built
+            Xml.SaveBinary(bin, new System.Collections.ArrayList { "other" });
+            object expected = new BinarySample();
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => Xml.LoadBinary(bin, ref expected));
         }
 
         [Fact]
