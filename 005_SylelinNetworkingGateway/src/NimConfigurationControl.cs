@@ -294,9 +294,10 @@ namespace Sylelin.Networking.Gateway
                 InheritanceFlags setLevelDown = InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit;
 
                 // Construct our Access Rule
+                // Users may change the shared files, but not their permissions or owner
                 FileSystemAccessRule fsaLevelDown = new FileSystemAccessRule(
                                                                              strAccountName,
-                                                                             FileSystemRights.FullControl,
+                                                                             FileSystemRights.Modify,
                                                                              setLevelDown,
                                                                              PropagationFlags.None,
                                                                              AccessControlType.Allow);
