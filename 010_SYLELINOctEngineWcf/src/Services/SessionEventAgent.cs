@@ -44,8 +44,10 @@ namespace SYLELIN.OctEngine.Wcf.Services
         {
             var sw = new Stopwatch();
             sw.Start();
+            // Read once, so a client that unsubscribes meanwhile does not leave a null callback below.
+            ISessionEventCallback sessionCallback = _sessionCallback;
 
-            if (!IsUsingCallbacks)
+            if (sessionCallback == null)
             {
                 lock (_eventHistory)
                 {
@@ -70,7 +72,7 @@ namespace SYLELIN.OctEngine.Wcf.Services
 
                 try
                 {
-                    _sessionCallback.ReportEvent(eventRecord);
+                    sessionCallback.ReportEvent(eventRecord);
                 }
                 catch ( Exception ex )
                 {
