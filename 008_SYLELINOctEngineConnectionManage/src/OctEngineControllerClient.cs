@@ -1771,7 +1771,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
         public double DispersionCoefficient2OpticalDelta
         {
-            get { return this.ClientSession.AcquisitionControllerProxyWrapper.GetDispersionCoefficient2(); }
+            get { return this.ClientSession.AcquisitionControllerProxyWrapper.GEtDispersionCoefficient2OpticalDelta(); }
         }
 
         public int EnhancedDepthZOffset
