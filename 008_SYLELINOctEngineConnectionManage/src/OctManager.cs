@@ -394,6 +394,13 @@ namespace SYLELIN.OctEngine.ConnectionManager
         /// <exception cref="OctEngine.Core.Exceptions.OperationInProgressException">Connot create the controller while scanning or tracking.</exception>
         public static void Create(OctControllerType controllerType, string pathOctEngineConfiguration, bool forceSimulatedMode = false)
         {
+            // With a service session the controller is the service's, which runs as its configuration says.
+            Initialize();
+            if (_bindingCode != BindingCode.None)
+            {
+                Create(controllerType, pathOctEngineConfiguration);
+                return;
+            }
             SYLELIN.OctEngine.Core.OctManager.Create(controllerType, pathOctEngineConfiguration, forceSimulatedMode);
         }
 

@@ -57,8 +57,10 @@ namespace SYLELIN.OctEngine.ConnectionManager.Tests
             {
                 OctManager.StartSession(BindingCode.Tcp);
                 Assert.True(HostProcess.IsRunning);
-                OctManager.Create(OctControllerType.OctExotics, Configuration);
+                IAcquisitionController earlier = OctManager.OctEngineController;
+                OctManager.Create(OctControllerType.OctExotics, Configuration, false);
                 Assert.IsType<OctEngineControllerClient>(OctManager.OctEngineController);
+                Assert.NotSame(earlier, OctManager.OctEngineController);
                 OctManager.CloseSession();
                 Assert.False(HostProcess.IsRunning);
             }
@@ -140,6 +142,9 @@ namespace SYLELIN.OctEngine.ConnectionManager.Tests
                 IIrisIllumination iris = engine.IrisIllumination;
                 iris.SetIntensity(iris.MaximumIntensity / 2);
                 Assert.Equal(iris.MaximumIntensity / 2, iris.IntensitySetpoint);
+
+                engine.ConfigureOctReconstruction(false, 0.25, engine.AxialScaleFactor);
+                Assert.Equal(0.25, engine.DispersionCoefficient2OpticalDelta);
             });
         }
 
