@@ -1,5 +1,6 @@
 using System;
 using System.Resources;
+using System.Threading;
 using LUCSharp.Properties;
 
 namespace LUCSharp
@@ -16,17 +17,18 @@ namespace LUCSharp
 		/// Static, so every NIMLUImpl shares one worker thread and one managed layer.
 		/// </summary>
 		private static NIMLUWorkThread myNIMLUWork;
+		private static int instanceCount;
 		private string luConfigUrl = ".//config.xml";
 		public NIMLUImpl()
 		{
+			Interlocked.Increment(ref instanceCount);
 		}
 		~NIMLUImpl()
 		{
-			if (myNIMLUWork != null)
+			// Only the last instance to be finalized releases the shared worker.
+			if (Interlocked.Decrement(ref instanceCount) == 0 && myNIMLUWork != null)
 			{
 				myNIMLUWork.Exit();
-				// Releases the shared worker when any instance is finalized, which also affects
-				// other instances.
 				myNIMLUWork = null; //Release java
 			}
 		}

@@ -12,7 +12,7 @@ namespace LUCSharp.Tests
             "<msg:Request><msg:Command><msg:sylelin_command>C-STORE</msg:sylelin_command><msg:message_id>7</msg:message_id>" +
             "</msg:Command></msg:Request></msg:SYLELIN-XML>";
         private readonly string _config = Path.GetTempFileName();
-        // One instance for every test: its finalizer ends the shared worker, which must not happen during a test.
+        // One instance for every test: the finalizer of the last instance ends the shared worker.
         private static readonly NIMLUImpl _nim = new NIMLUImpl();
 
         public NIMLUImplTests()
@@ -54,6 +54,12 @@ namespace LUCSharp.Tests
             _nim.Exit();
             // An ended worker used to be kept, and Init then waited for it forever.
             Assert.True(Run(_nim.Init));
+            Assert.Equal(0, _nim.Execute(Request, new byte[0][]).ErrorCode);
+
+            // another instance that is dropped and finalized leaves the shared NIM running
+            Assert.True(Run(() => new NIMLUImpl()));
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             Assert.Equal(0, _nim.Execute(Request, new byte[0][]).ErrorCode);
         }
     }
