@@ -829,7 +829,7 @@ namespace Sylelin.GenericDevice.AutoConfiguration
             this.restServiceHost = this.restServiceHostFactory(fromPort, untilPort);
 
             // announce REST service
-            txtRecord.Add("url", "/Device/AutoConfig/DeviceConfiguration");
+            txtRecord["url"] = "/Device/AutoConfig/DeviceConfiguration";
             this.logger.LogInfo("REST service started, published configuration is:\n" + RestService.DeviceConfigurationXml);
         }
 

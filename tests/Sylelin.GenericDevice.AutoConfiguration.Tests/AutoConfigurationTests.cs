@@ -28,18 +28,19 @@ namespace Sylelin.GenericDevice.AutoConfiguration.Tests
         {
             string first = "DEV " + Guid.NewGuid().ToString("N"), second = "DEV " + Guid.NewGuid().ToString("N");
             XElement xml = Configuration("STATION1", "DEVAE1");
+            var record = new Dictionary<string, string>(); // both announcements take the same TXT record
             using (var announcer1 = new AutoConfigurationAnnouncer(new TestLogger()))
             using (var announcer2 = new AutoConfigurationAnnouncer(new TestLogger()))
             using (var browser = new AutoConfigurationAnnouncer(new TestLogger()))
             {
-                Assert.Null(Announce(announcer1, first, xml));
+                Assert.Null(Announce(announcer1, first, xml, record));
                 browser.BeginBrowse(DeviceType);
                 IServiceInfo found1 = WaitFor(browser, first);
                 Assert.Equal(FromPort, found1.Port);
                 Assert.True(XNode.DeepEquals(xml, XElement.Parse(found1.AutoConfiguration)));
                 Assert.Equal("/Device/AutoConfig/DeviceConfiguration", found1.TxtRecord["url"]);
 
-                Assert.Null(Announce(announcer2, second, xml));
+                Assert.Null(Announce(announcer2, second, xml, record));
                 Assert.Equal(FromPort + 1, WaitFor(browser, second).Port);
 
                 announcer1.StopAnnouncement();
@@ -122,13 +123,13 @@ namespace Sylelin.GenericDevice.AutoConfiguration.Tests
         }
 
         /// <summary>Announces on FromPort..FromPort+1 and returns the error of the background announcement.</summary>
-        static Exception Announce(AutoConfigurationAnnouncer announcer, string name, XElement xml)
+        static Exception Announce(AutoConfigurationAnnouncer announcer, string name, XElement xml, Dictionary<string, string> txtRecord = null)
         {
             var done = new ManualResetEventSlim();
             Exception error = null;
             EventHandler<AsyncCompletedEventArgs> handler = (s, e) => { error = e.Error; done.Set(); };
             announcer.AnnouncementCompleted += handler;
-            announcer.BeginAnnounce(name, DeviceType, FromPort, FromPort + 1, null, xml);
+            announcer.BeginAnnounce(name, DeviceType, FromPort, FromPort + 1, txtRecord, xml);
             Assert.True(done.Wait(10000));
             announcer.AnnouncementCompleted -= handler;
             return error;
