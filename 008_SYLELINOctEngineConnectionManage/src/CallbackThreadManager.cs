@@ -38,8 +38,7 @@ namespace SYLELIN.OctEngine.ConnectionManager
         #endregion
         
         /// <summary>
-        /// Adding the same thread twice has no effect, so nested calls on one thread still leave a
-        /// single entry.
+        /// Adds one entry per call, so a thread in nested calls holds one entry for each.
         /// </summary>
         internal void StartRemoteCall()
         {
@@ -47,16 +46,13 @@ namespace SYLELIN.OctEngine.ConnectionManager
 
             lock (_blockedThreads)
             {
-                if (!_blockedThreads.Contains(currentThreadId))
-                {
-                    _blockedThreads.Add(currentThreadId);
-                }
+                _blockedThreads.Add(currentThreadId);
             }
         }
 
         /// <summary>
-        /// Removes the thread's entry, so after a nested call the thread no longer counts as
-        /// blocked even if an outer call is still running.
+        /// Removes one of the thread's entries, so after a nested call the thread still counts as
+        /// blocked while an outer call is running.
         /// </summary>
         internal void CompleteRemoteCall()
         {
