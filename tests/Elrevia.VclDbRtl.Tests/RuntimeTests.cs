@@ -48,6 +48,8 @@ public class RuntimeTests
         Assert.Equal(1.2346, (double)c);
         TBcd bytes = FMTBcd.BcdFromBytes(FMTBcd.BcdToBytes(B("-987.65")));
         Assert.Equal("-987.65", S(bytes));
+        var comma = new TFormatSettings { DecimalSeparator = "," };
+        Assert.Equal("-987.65", S(FMTBcd.StrToBcd(FMTBcd.BcdToStr(bytes, comma), comma)));
     }
 
     [Fact]

@@ -344,7 +344,7 @@ public static string BcdToStr([In]TBcd Bcd)
 public static string BcdToStr([In]TBcd Bcd, TFormatSettings Format)
 {
     Format.FillDefaults();
-    string p = Bcd.ToString();
+    string p = Bcd.ToString().Replace(SysUtils.DecimalSeparator, Format.DecimalSeparator);
     return p;
 }
     /// <summary>
