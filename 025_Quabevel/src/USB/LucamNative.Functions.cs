@@ -705,7 +705,7 @@ namespace Quabevel.USB
         public static extern Boolean LucamGetMetadata(
             IntPtr hCamera,
             Byte[] pImageBuffer,
-            LucamImageFormat pFormat,
+            ref LucamImageFormat pFormat,
             Int32 metaDataIndex,
             out UInt64 pTimeStamp);
 
