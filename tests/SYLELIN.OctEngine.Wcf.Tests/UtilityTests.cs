@@ -40,6 +40,7 @@ namespace SYLELIN.OctEngine.Wcf.Tests
             Assert.Equal("30", aggregates["testAverage"]);
             Assert.Equal("60", aggregates["testMaximum"]);
             Assert.Empty(new StatusService().GetStatusAggregates("NoSuchGroup"));
+            Assert.Equal("testLog", new StatusService().GetLogLayout("testLog").Heading);
         }
 
         [Fact]

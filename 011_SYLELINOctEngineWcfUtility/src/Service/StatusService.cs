@@ -83,6 +83,7 @@ namespace SYLELIN.OctEngine.Wcf.Utility.Service
 			var layoutData = new LogLayoutData();
 
 			layoutData.Name = statusLog.Name;
+			layoutData.Heading = statusLog.Name;
             
             lock (statusLog)
 		    {
